@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Video;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using BEPUphysics;
 using BEPUphysics.MathExtensions;
-using ContentLib;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
 using BEPUphysics.CollisionTests;
 using MM25D.Weapons;
-using BEPUphysics.Vehicle;
 
 namespace MM25D
 {

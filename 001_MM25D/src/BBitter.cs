@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Entities;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.CollisionRuleManagement;
 

@@ -1,5 +1,4 @@
 using BEPUphysics;
-using BEPUphysics.Constraints;
 using BEPUphysics.Entities;
 using BEPUphysics.MathExtensions;
 using Microsoft.Xna.Framework;

@@ -4,8 +4,6 @@ using System.Linq;
 using MM25DContentLibBase;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.EntityStateManagement;
-using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Entities.Prefabs;

@@ -2,8 +2,6 @@ using System;
 using MM25DContentLibBase;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.EntityStateManagement;
-using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Entities.Prefabs;

@@ -1,9 +1,7 @@
-using ContentLib.Constants.CollisionDefinitions;
 using BEPUphysics.Collidables;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using System;
-using Graphics;
 using MM25D.StageObjects;
 using System.Collections.Generic;
 using MM25DContentLibBase;
@@ -15,12 +13,7 @@ using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.Paths.PathFollowing;
-using BEPUphysics.Paths;
-using ContentLib.Constants.Vectors;
-using ContentLib.Constants.Scales;
 using BEPUphysics.Entities.Prefabs;
-using Graphics.AnimationSystem;
 
 namespace MM25D
 {

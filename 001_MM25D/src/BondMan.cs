@@ -5,11 +5,9 @@ using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
 using Microsoft.Xna.Framework.Graphics;
 using MM25D;
 using MM25DContentLibBase;
-using NexusCommon;
 
 namespace MM25D
 {

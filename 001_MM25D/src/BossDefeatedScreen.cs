@@ -2,13 +2,9 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Graphics;
-using Nuclex.Input;
-using Nuclex.UserInterface;
-using Nuclex.UserInterface.Controls;
 
 namespace MM25D
 {

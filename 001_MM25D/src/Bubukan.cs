@@ -7,7 +7,6 @@ using BEPUphysics.Constraints.TwoEntity.Joints;
 using Microsoft.Xna.Framework;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.MathExtensions;
-using MM25DContentLib;
 using BEPUphysics.Collidables.MobileCollidables;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.NarrowPhaseSystems.Pairs;

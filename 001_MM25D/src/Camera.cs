@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Nuclex.Input;
 using MM25DContentLibBase;
 using System.Diagnostics;
-using MM25D.GUI;
 
 namespace MM25D
 {

@@ -15,7 +15,6 @@ namespace MM25D
     using BEPUphysics.MathExtensions;
     using BEPUphysics.PositionUpdating;
     using Microsoft.Xna.Framework;
-    using ContentLib.Code.Components;
 
     public class CharacterController : Updateable, IBeforeSolverUpdateable, ISpaceObject
     {

@@ -7,7 +7,6 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.Entities;
 using CollisionDefinitions;
-using ContentLib;
 
 namespace MM25D
 {

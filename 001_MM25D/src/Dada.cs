@@ -7,8 +7,6 @@ using BEPUphysics.Entities;
 using CollisionDefinitions;
 using BEPUphysics.CollisionRuleManagement;
 using Microsoft.Xna.Framework.Content;
-using ContentLib;
-using MMContentLibBase;
 using MM25DContentLibBase;
 using BEPUphysics.Collidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;

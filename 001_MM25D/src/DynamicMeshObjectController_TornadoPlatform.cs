@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Entities;
 using Microsoft.Xna.Framework.Graphics;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.Events;

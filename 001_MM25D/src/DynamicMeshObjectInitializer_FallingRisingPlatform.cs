@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Input;
 
 
 using BEPUphysics;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.Events;

@@ -1,6 +1,5 @@
 using System;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Entities;
 using BEPUphysics;

@@ -9,17 +9,13 @@ using BEPUphysics.Collidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics;
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.PositionUpdating;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities;
 using BEPUphysics.Materials;
-using BEPUux;
 using Microsoft.Xna.Framework.Input;
-using BEPUphysics.BroadPhaseSystems;
 
 
-using PX;
 using BEPUphysics.Materials;
 
 

@@ -1,8 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities.Prefabs;
-using MM25D.Manager;
-using MM25D.SPI;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25D.Weapons;
 using MM25DContentLibBase;

@@ -10,8 +10,6 @@ namespace MM25D
     using BEPUphysics.Materials;
     using BEPUphysics.MathExtensions;
     using BEPUphysics.NarrowPhaseSystems.Pairs;
-    using BEPUphysics.Paths.PathFollowing;
-    using ContentLib;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Nuclex.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
-using MM25D.Helpers;
 
 
 namespace MM25D

@@ -6,7 +6,6 @@ namespace MM25D
     using BEPUphysics.Entities;
     using BEPUphysics.Entities.Prefabs;
     using BEPUphysics.MathExtensions;
-    using ContentLib;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

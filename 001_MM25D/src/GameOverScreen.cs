@@ -1,12 +1,8 @@
-using Nuclex.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
-using MM25D.BlockObjects;
-using MM25D.Helpers;
 
 
 namespace MM25D

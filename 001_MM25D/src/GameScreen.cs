@@ -1,7 +1,6 @@
 #region Using Statements
 using System;
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
 #endregion
 
 namespace MM25D

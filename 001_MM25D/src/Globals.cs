@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MM25DContentLibBase;
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
 
 
 namespace MM25D

@@ -3,14 +3,10 @@ using BEPUphysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using BEPUphysics.Settings;
-using BEPUphysics.Constraints.SolverGroups;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
@@ -20,16 +16,10 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 
 using BEPUphysics.DataStructures;
 using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.Constraints;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints.TwoEntity.SingleEntityConstraints;
 using BEPUphysics.Materials;
 
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.Constraints.TwoEntity.LimitedRotation;
-using BEPUphysics.Constraints.TwoEntity.Motors;
-using BEPUphysics.EntityStateManagement;
 
 namespace MM25D
 {

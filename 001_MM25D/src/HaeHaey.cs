@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BEPUphysics;
 using BEPUphysics.Collidables;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using Microsoft.Xna.Framework;
 using BEPUphysics.MathExtensions;

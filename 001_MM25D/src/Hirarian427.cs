@@ -2,11 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
-using BEPUphysics.Settings;
-using BEPUphysics.Constraints.SolverGroups;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
@@ -16,7 +13,6 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 
 using BEPUphysics.DataStructures;
 using BEPUphysics.BroadPhaseEntries;
-using MM25D.Particles;
 
 namespace MM25D
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using MM25DContentLib.SpawnablesAndUnspawnves;
 using BEPUphysics;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 

@@ -2,7 +2,6 @@ using System;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using MM25DContentLib;
 
 namespace MM25D
 {

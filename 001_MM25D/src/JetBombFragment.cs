@@ -1,7 +1,6 @@
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using MM25DContentLib;
 
 namespace MM25D
 {

@@ -1,5 +1,4 @@
 using System;
-using Nuclex.Input;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
 using BEPUphysics.Entities;

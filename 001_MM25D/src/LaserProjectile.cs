@@ -3,7 +3,6 @@ using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities;
 using Microsoft.Xna.Framework.Graphics;
-using Nuclex.Input;
 using BEPUphysics;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionShapes.ConvexShapes;

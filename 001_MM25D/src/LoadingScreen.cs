@@ -4,7 +4,6 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 using Microsoft.Xna.Framework.Media;
-using ContentLib;
 
 namespace MM25D
 {

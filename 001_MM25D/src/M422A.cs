@@ -1,11 +1,9 @@
 using System;
-using Nuclex.Input;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.ResourceManagement;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.CollisionRuleManagement;

@@ -9,7 +9,6 @@ using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.Events;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.MathExtensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -3,7 +3,6 @@ using BEPUphysics;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using MM25DContentLib;
 using BEPUphysics.Entities;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 

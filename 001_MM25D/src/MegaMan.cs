@@ -5,11 +5,7 @@ using BEPUphysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using BEPUphysics.Constraints;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints.SingleEntity;
-using MM25DContentLib.SpawnablesAndUnspawnves;
-using MM25DContentLibBase.Spawnables;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25D;
 

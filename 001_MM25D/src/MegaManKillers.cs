@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using MM25DContentLib;
 using MM25DContentLibBase;
-using MM25D.Serializables;
 using BEPUphysics.Entities;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using Nuclex.Input;
 using CollisionDefinitions;
 using MM25D;
 

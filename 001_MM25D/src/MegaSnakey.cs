@@ -7,19 +7,13 @@ using Microsoft.Xna.Framework.Audio;
 using BEPUphysics;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Collidables;
 using BEPUphysics.MathExtensions;
 using MM25DContentLibBase;
-using Nuclex.Input;
-using MM25DRayTester;
 using CollisionDefinitions;
 using Microsoft.Xna.Framework.Input;
-using BEPUphysics.Paths;
-using BEPUphysics.Vehicle;
-using ContentLib;
 
 namespace MM25D
 {

@@ -1,12 +1,8 @@
 using System;
 using Microsoft.Xna.Framework;
-using BEPUphysics.BroadPhaseSystems.Events;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.BroadPhaseSystems;
-using BEPUphysics.CollisionTests.Manifolds;
-using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.Entities;

@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
-using ContentLib.Control;
 
 namespace MM25D
 {

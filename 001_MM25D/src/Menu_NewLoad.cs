@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using ContentLib.Control;
 
 namespace MM25D
 {

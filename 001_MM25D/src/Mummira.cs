@@ -5,16 +5,11 @@ using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.Constraints.TwoEntity.JointLimits;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionRuleManagement;
-using Nuclex.Input;
 using System.Xml.Serialization;
 using MM25DContentLibBase;
 

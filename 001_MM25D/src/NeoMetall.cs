@@ -1,5 +1,4 @@
 using System;
-using Nuclex.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;

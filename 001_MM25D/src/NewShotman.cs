@@ -1,8 +1,6 @@
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints.SingleEntity;
-using MM25DContentLib.SpawnablesAndUnspawnves;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 
 namespace MM25D

@@ -7,9 +7,7 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Collidables;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities;
-using BEPUphysics.Constraints;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.PhysicsDrawer.Lines;
 using BEPUphysics.CollisionRuleManagement;
 
 namespace MM25D

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework;
 using BEPUphysics.BroadPhaseEntries;
 using MM25D;
 using MM25D.CollisionDefinitions;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;
@@ -16,9 +15,7 @@ using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.PositionUpdating;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints;
 using BEPUphysics.MathExtensions;
-using SpriteStuff;
 namespace MM25D
 {
     /// <summary>

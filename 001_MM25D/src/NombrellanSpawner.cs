@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using BEPUphysics.BroadPhaseEntries;
 using MM25D;
 using MM25D.CollisionDefinitions;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;

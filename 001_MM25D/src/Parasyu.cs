@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using BEPUphysics.BroadPhaseEntries;
 using MM25DContentLibBase;
-using BEPUphysics.PhysicsDrawer.Lines;
 
 namespace MM25D
 {

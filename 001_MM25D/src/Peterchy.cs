@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities.Prefabs;
 using MM25DContentLibBase;
-using ContentLib;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.MathExtensions;

@@ -7,7 +7,6 @@ using MM25D;
 using MM25D.CollisionDefinitions;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Nuclex.Input;
 using MM25DContentLibBase;
 namespace MM25D
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics;
@@ -11,18 +10,9 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables.Events;
-using BEPUphysics.Constraints.SingleEntity;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.DataStructures;
 using BEPUphysics.Materials;
 using BEPUphysics.MathExtensions;
-using BEPUphysicsDemos;
-using BEPUphysicsDemos.AlternateMovement.Character;
-using BEPUphysicsDemos.AlternateMovement.Dynamics;
-using BEPUphysicsDemos.AlternateMovement.Dynamics.Terrain;
-using BEPUphysicsDemos.Demos;
-using BEPUphysicsDemos.Demos.Character;
-using BEPUphysicsDemos.Demos.Vehicle;
 
 namespace MM25D
 {

@@ -7,18 +7,12 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
 using BEPUphysics.Entities;
 using BEPUphysics.DataStructures;
-using BEPUphysics.EntityStateManagement;
-using MM25D.Weapons.VariableWeapons;
-using Microsoft.Xna.Framework.GamerServices;
 using MM25DContentLibBase;
 using BEPUphysics.UpdateableSystems;
-using MM25D.Collisions;
 using BEPUphysics.Materials;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.Character;
 using System.Collections;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints;
 
 
 namespace MM25D

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using BEPUphysics.BroadPhaseEntries;
 using MM25D;
 using MM25D.CollisionDefinitions;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;
@@ -14,7 +13,6 @@ using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.PositionUpdating;
 using MM25DContentLibBase;
-using BEPUphysics.Constraints;
 using BEPUphysics.MathExtensions;
 
 namespace MM25D

@@ -6,7 +6,6 @@ namespace MM25D {
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Content;
-    using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Media;
@@ -17,7 +16,6 @@ namespace MM25D {
     using BEPUphysics.Collidables.MobileCollidables;
     using BEPUphysics.Constraints.TwoEntity.Joints;
     using BEPUphysics.Entities.Prefabs;
-    using BEPUphysics.Settings;
     using BEPUphysics.Materials;
     using BEPUphysics.CollisionShapes.ConvexShapes;
     using BEPUphysics.MathExtensions;

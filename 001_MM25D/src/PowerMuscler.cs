@@ -5,7 +5,6 @@ namespace MM25D {
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Content;
-    using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Media;
@@ -14,11 +13,9 @@ namespace MM25D {
     using BEPUphysics.Collidables.MobileCollidables;
     using BEPUphysics.Entities;
     using BEPUphysics.Entities.Prefabs;
-    using BEPUphysics.Settings;
     using BEPUphysics.Materials;
     using BEPUphysics.CollisionShapes.ConvexShapes;
     using BEPUphysics.MathExtensions;
-    using BEPUphysics.UpdateableSystems.ForceFields;
     using BEPUphysics.Constraints.TwoEntity.Joints;
     #endregion
 

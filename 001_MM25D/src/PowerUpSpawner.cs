@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ContentLibrary.Serializer;
 using MM25DContentLibBase;
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
 
 namespace MM25D
 {

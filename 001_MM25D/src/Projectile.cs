@@ -5,9 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Input;
-using ContentLib2D;
 using System.Collections;
 
 namespace MM25D

@@ -16,7 +16,6 @@ namespace MM25D
 	using Microsoft.Xna.Framework.Graphics;
 	using Microsoft.Xna.Framework.Input;
 	using MM25DContentLibBase;
-	using MM25DContentLibInterface;
 	using System;
 	using System.Collections.Generic;
 

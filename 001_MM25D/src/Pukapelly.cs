@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ContentLibrary.Serializer;
-using BEPUphysics.Constraints.TwoEntity.Motors;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -11,7 +9,6 @@ using BEPUphysics;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using MM25D.Weapons;
 using BEPUphysics.Entities.Prefabs;
-using Nuclex.Input;
 
 namespace MM25D
 {

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ContentLibrary.Serializer;
 using MM25DContentLibBase;
 using MM25D.Weapons;
 using BEPUphysics.CollisionShapes.ConvexShapes;

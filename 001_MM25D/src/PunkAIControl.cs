@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using BEPUphysics.Vehicle;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics;
 

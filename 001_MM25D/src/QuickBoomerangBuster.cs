@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using ContentLib2D;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Input;
 
 namespace MM25D

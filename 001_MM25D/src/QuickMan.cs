@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities;
-using Nuclex.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;

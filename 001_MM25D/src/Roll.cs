@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities;
-using Nuclex.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25DContentLibBase;
 using System.Collections.Generic;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using MM25DContentLib;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Materials;
-using BEPUphysics.CollisionTests.Manifolds;
 using MM25DContentLibBase;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables;

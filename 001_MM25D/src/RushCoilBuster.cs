@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MM25D.Scenes.PlayingSubScenes;
 
 namespace MM25D
 {

@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using Microsoft.Xna.Framework.Audio;
 using BEPUphysics.Collidables;
-using BEPUphysics.Constraints.SingleEntity;
 using BEPUphysics.Collidables.MobileCollidables;
 using MM25DContentLibBase;
 

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
-using MM25D.Scenes.PlayingSubScenes;
 
 namespace MM25D
 {

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.Paths.PathFollowing;
-using BEPUphysics.Paths;
 using BEPUphysics;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables.MobileCollidables;

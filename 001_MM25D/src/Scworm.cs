@@ -1,8 +1,6 @@
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Input;
-using BEPUphysics.Constraints.SingleEntity;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25DContentLibBase;

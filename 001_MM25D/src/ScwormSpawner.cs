@@ -4,8 +4,6 @@ using System.Linq;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Nuclex.Input;
-using BEPUphysics.Constraints;
 using BEPUphysics.Collidables;
 using MM25DContentLibBase;
 using BEPUphysics.Constraints.TwoEntity.Joints;

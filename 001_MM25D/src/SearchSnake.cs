@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -11,7 +10,6 @@ using BEPUphysics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.CollisionRuleManagement;
 using CollisionDefinitions;
-using BEPUphysics.ResourceManagement;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.BroadPhaseEntries;
@@ -19,8 +17,6 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 
 
 
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace MM25D
 {

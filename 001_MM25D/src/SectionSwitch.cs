@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BEPUphysics.EntityStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

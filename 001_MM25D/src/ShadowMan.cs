@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Collidables;

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.CollisionRuleManagement;
 using MM25DContentLibBase;

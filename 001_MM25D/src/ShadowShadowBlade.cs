@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.Entities;
 using BEPUphysics.MathExtensions;
 

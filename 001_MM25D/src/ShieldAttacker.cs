@@ -7,7 +7,6 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
 using BEPUphysics.MathExtensions;
 using Microsoft.Xna.Framework.Graphics;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionRuleManagement;
 
 namespace MM25D

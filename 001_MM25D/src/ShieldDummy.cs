@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
 using BEPUphysics.Entities;
-using BEPUphysics.Vehicle;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics;
 

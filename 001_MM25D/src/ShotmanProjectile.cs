@@ -4,14 +4,12 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics;
 using BEPUphysics.CollisionRuleManagement;
-using ContentLib;
 #endregion
 
 namespace MM25D

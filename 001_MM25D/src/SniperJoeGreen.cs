@@ -5,17 +5,12 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics;
-using ContentLib;
-using MM25DContentLib.Content;
-using MM25DGame.CustomPhysicsSolve;
 using MM25DContentLibBase;
-using GemsEngine.Particles;
 #endregion
 
 namespace MM25D

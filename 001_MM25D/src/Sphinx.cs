@@ -7,11 +7,8 @@ using Microsoft.Xna.Framework.Media;
 using BEPUphysics;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.Constraints;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25DContentLibBase;
-using LuaManager;
 
 namespace MM25D
 {

@@ -5,13 +5,9 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.Constraints;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25DContentLibBase;
-using LuaManager;
 
 namespace MM25D
 {

@@ -6,7 +6,6 @@ using MM25DContentLibBase;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using MM25D.Menus;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
 

@@ -4,25 +4,16 @@ using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities;
 using Microsoft.Xna.Framework.Graphics;
-using Nuclex.Input;
 using BEPUphysics;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using MM25DContentLibBase;
-using ContentLib.Media;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUphysics.CollisionTests.Manifolds;
 using BEPUphysics.CollisionRuleManagement;
 using System.Xml.Serialization;
-using BEPUphysics.Settings;
-using BEPUphysics.CollisionShapes;
-using ContentLib.Serializer;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints.SingleEntity;
 using BEPUphysics.PositionUpdating;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.BroadPhaseSystems;
 
 namespace MM25D
 {

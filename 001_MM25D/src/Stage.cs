@@ -13,7 +13,6 @@ using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.CollisionTests.CollisionAlgorithms;
 
 
 namespace MM25D

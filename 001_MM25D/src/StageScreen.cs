@@ -9,9 +9,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using MM25DContentLibBase;
 using BEPUphysics;
-using MM25D.StageElements;
-using MM25D.Splitscreen;
-using MM25D.Skins;
 #endregion
 namespace MM25D
 {

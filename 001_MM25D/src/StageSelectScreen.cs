@@ -11,7 +11,6 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Collidables;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.BroadPhaseEntries;
-using MM25DContentLib;
 using System.IO;
 namespace MM25D
 {

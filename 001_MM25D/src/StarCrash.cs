@@ -4,7 +4,6 @@ using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
-using BEPUphysics.EntityStateManagement;
 
 namespace MM25D
 {

@@ -10,21 +10,10 @@ using BEPUphysics.DataStructures;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Entities;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
-using BEPUphysics.BroadPhaseSystems;
-using BEPUphysics.Paths;
-using BEPUphysics.Paths.PathFollowing;
-using BEPUphysics.Settings;
 using BEPUphysics.UpdateableSystems;
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.Character;
-using BEPUphysics.Constraints;
-using BEPUphysics.Constraints.SingleEntity;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints.TwoEntity.Motors;
-using BEPUphysics.Constraints.TwoEntity.Handlers;
 using MM25DContentLibBase;
 
 

@@ -12,12 +12,9 @@ using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.NarrowPhaseSystems;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.DataStructures;
-using BEPUphysics.Paths;
-using BEPUphysics.Paths.PathFollowing;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 
 namespace MM25D

@@ -9,7 +9,6 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Entities;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.Collidables;
-using BEPUphysics.Constraints.TwoEntity.Friction;
 
 
 

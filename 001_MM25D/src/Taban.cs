@@ -1,13 +1,11 @@
 using System;
 
-using Nuclex.Input;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.Constraints;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.BroadPhaseEntries;

@@ -8,14 +8,10 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 
 using MM25DContentLibBase;
-using Nuclex.Input;
-using MM25DModelDefinition;
 
 using BEPUphysics;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.Constraints;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Entities.Prefabs;

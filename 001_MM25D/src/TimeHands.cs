@@ -5,14 +5,10 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using MM25DContentLibBase;
-using Nuclex.Input;
-using MM25DModelDefinition;
 
 using BEPUphysics;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.Constraints;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Entities.Prefabs;

@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Entities;
 using BEPUphysics.UpdateableSystems;
 using BEPUphysics;
@@ -15,7 +14,6 @@ using MM25D;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
 
 namespace MM25D
 {

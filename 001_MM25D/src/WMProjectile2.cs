@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.CollisionTests.CollisionAlgorithms;
 
 namespace MM25D
 {

@@ -2,7 +2,6 @@ using System;
 using MM25DContentLibBase;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -12,7 +11,6 @@ using BEPUphysics.MathExtensions;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables;
 using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.EntityStateManagement;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 
 namespace MM25D

@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using BEPUphysics;
-using BEPUphysics.BroadPhaseEntries.MobileCollidables;
 using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.CollisionShapes;
 using BEPUphysics.Entities;
 using BEPUphysics.PositionUpdating;
 using BEPUphysics.CollisionRuleManagement;
 using MM25DContentLibBase;
 using BEPUphysics.Collidables.MobileCollidables;
-using Nuclex.Input;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.DataStructures;
 using BEPUphysics.Materials;
-using BEPUphysics.Vehicle;
 
 namespace MM25D
 {

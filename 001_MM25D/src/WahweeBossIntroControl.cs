@@ -1,6 +1,5 @@
 using MM25DContentLibBase;
 using Microsoft.Xna.Framework;
-using Nuclex.Input;
 namespace MM25D
 {
     /// <summary>

@@ -6,12 +6,10 @@ using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.PositionUpdating;
-using ContentLib;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.CollisionRuleManagement;
 using Microsoft.Xna.Framework.Audio;
 using BEPUphysics.MathExtensions;
-using BEPUphysics.Constraints;
 
 namespace MM25D
 {

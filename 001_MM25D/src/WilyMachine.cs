@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BEPUphysics;
-using Nuclex.Input;
 using Microsoft.Xna;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

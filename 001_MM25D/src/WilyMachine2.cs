@@ -7,7 +7,6 @@ using BEPUphysics.MathExtensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -19,7 +18,6 @@ using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
-using ContentLib;
 using MM25DContentLibBase;
 #endregion
 namespace MM25D

@@ -1,21 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MM25D.Stages;
-using BEPUutilities;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.Collidables;
-using BEPUphysics.CollisionShapes;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.Entities;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.CollisionRuleManagement;
 using MM25DContentLibBase;
-using MM25D.StatusEffects;    
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionTests;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
 using Microsoft.Xna.Framework.Graphics;
-using MM25D.StatusEffects;
 using MM25D.StageObjects;
-using MM25D.Stages;
 using MM25D;
 
 namespace MM25D.StageObjects

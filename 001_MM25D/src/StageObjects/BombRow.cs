@@ -10,9 +10,7 @@ using MM25DContentLibBase;
 using BEPUphysics.Collidables;
 using BEPUphysics.Entities.Prefabs;
 using System.Reflection.Emit;
-using BEPUphysics.Paths.PathFollowing;
 using BEPUphysics;
-using BEPUphysics.Constraints.TwoEntity.Motors;
 
 namespace MM25D.StageObjects
 {

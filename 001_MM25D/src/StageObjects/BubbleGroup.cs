@@ -6,10 +6,7 @@ using MM25DContentLibBase;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using BEPUphysics.Constraints.TwoEntity;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using BEPUutilities;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
@@ -18,9 +15,6 @@ using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.CollisionTests;
 using Microsoft.Xna.Framework.Graphics;
 using MM25D.StageObjects;
-using MM25D.Stages;
-using MM25D.StatusEffects;    
-using MM25D.Settings;    
 
 namespace MM25D.StageObjects
 {

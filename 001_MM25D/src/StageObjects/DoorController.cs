@@ -5,7 +5,6 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.UpdateableSystems;
 using Microsoft.Xna.Framework;
 
-using Nuclex.Input;
 
 
 namespace MM25D.StageObjects

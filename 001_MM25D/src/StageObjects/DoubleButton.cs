@@ -9,7 +9,6 @@ using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables.Events;
 using BEPUphysics.CollisionTests;
-using BEPUphysics.UpdateableSystems.ForceFields;
 
 namespace MM25D.StageObjects
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.Events;
 using BEPUphysics.Collidables.MobileCollidables;
@@ -13,7 +12,6 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.UpdateableSystems;
 using Microsoft.Xna.Framework;
 using MM25DContentLibBase;
-using Nuclex.Input;
 
 namespace MM25D.StageObjects
 {

@@ -1,5 +1,4 @@
 using System;
-using BEPUphysics.BroadPhaseSystems;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.Entities.Prefabs;

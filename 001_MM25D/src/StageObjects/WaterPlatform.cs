@@ -8,7 +8,6 @@ using BEPUphysics.UpdateableSystems;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using BEPUphysics.Entities.Prefabs;
-using ContentLib;
 using MM25DContentLibBase;
 
 namespace MM25D.StageObjects
