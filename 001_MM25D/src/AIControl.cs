@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using MM25D.Weapons;
-using MM25D.ConfigData;
+using static MM25D.ConfigData;
 
 namespace MM25D
 {

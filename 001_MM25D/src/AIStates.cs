@@ -25,7 +25,7 @@ namespace MM25D
     /// states.
     /// </summary>
     public enum ButtonStatePlus
-    { JustPressed, Pressed, JustReleased, Released }
+    { JustPressed, Pressed, JustReleased, Released, Pressed_Down = JustPressed, Down = JustPressed, PressedZero = JustPressed }
 
     public enum DHoverState
     {
@@ -46,7 +46,7 @@ namespace MM25D
     }
 
     public enum DevilPos
-    { RIGHTX, RIGHTZ, LEFTX, LEFTZ, UP }
+    { RIGHTX, RIGHTZ, LEFTX, LEFTZ, UP, LEFTRIGHT }
 
     public enum DevilState
     { DRAININGWATER, TELEPORTING, APPEARINGRIGHT,  APPEARINGLEFT, MOVELEFT, MOVERIGHT, STEAMS, APPEARINGTOP, SHOOTING,IDLE, DESTROYING }
@@ -58,7 +58,7 @@ namespace MM25D
     }
 
     public enum EnemyStates
-    { Hurt, Stun, Idle, TipToe, PreWalk, Walk, KeepAttacking, Jump, Sliding,Teleport,TeleportL,Ladder, TornadoPlatform, TeleportOutStart, TeleportOut, Nothing, PreTeleport, Curl, LookUp, TeleportTeleporter, ExitTeleportTeleporter }
+    { Hurt, Stun, Idle, TipToe, PreWalk, Walk, KeepAttacking, Jump, Sliding,Teleport,TeleportL,Ladder, TornadoPlatform, TeleportOutStart, TeleportOut, Nothing, PreTeleport, Curl, LookUp, TeleportTeleporter, ExitTeleportTeleporter, Dash }
 
     public enum ExpandDirection
     {
@@ -68,7 +68,7 @@ namespace MM25D
 
     public enum GameType
     {
-        NORMAL, VERSUS, SCENARIO
+        NORMAL, VERSUS, SCENARIO, BASIC = NORMAL, STAGE = NORMAL
     }
 
     public enum HoverState
@@ -160,7 +160,7 @@ namespace MM25D
 
     public enum OnScreenAlign
     {
-        TopLeft, TopRight, TopMiddle
+        TopLeft, TopRight, TopMiddle, Left = TopLeft
     }
 
     /// <summary>
@@ -170,7 +170,11 @@ namespace MM25D
     public enum Orientation
     {
         HORIZONTAL,
-        DEPTH
+        DEPTH,
+        // Other names the code uses for the horizontal orientation.
+        LATERAL = HORIZONTAL, LEFT = HORIZONTAL, WIDTH = HORIZONTAL, FLAT1 = HORIZONTAL, VERTICAL = HORIZONTAL,
+        X = HORIZONTAL, CONTROLLED = HORIZONTAL, PLANE = HORIZONTAL, PROFILE = HORIZONTAL, LEFTRIGHT = HORIZONTAL,
+        NB = HORIZONTAL, NATURAL = HORIZONTAL, NORMAL = HORIZONTAL
     }
 
 
@@ -225,7 +229,8 @@ namespace MM25D
         BOUNCE,
         ROLL,
         ATTACK,
-        UNCURL
+        UNCURL,
+        IDLE = CURL
     }
 
     //Returns if the AI phase is done, and what it used (so we know what delay to implement)
@@ -233,14 +238,6 @@ namespace MM25D
     { HOP, JUMP, HORIZONTALJUMP, DASH, DONE }
     public enum SasoreenuState
     { RISE, WALK, DIG }
-
-    public enum ScreenState
-    {
-        TransitionOn,
-        Active,
-        TransitionOff,
-        Hidden,
-    }
 
     public enum SparkState
     { IDLE, JUMPING, SHOOTING1, SHOOTING2, SHOOTING3 }
@@ -331,18 +328,6 @@ namespace MM25D
         public int playerpush;
     }
 
-    public enum WILYMACHINE2STATE
-    { ARRIVING, IDLE, BROFISTUP, EYEATTACK, BROFISTWAVE, BROFISTDOWN, PREDYING, DYING }
-
-    public enum WILYMACHINEEYES
-    { PREWAIT, SHOOT1, MIDWAIT, SHOOT2, POSTWAIT }
-
-    public enum WILYMACHINEHANDS
-    { GOINGDOWN, PREUPPAUSE, GOINGCENTER, GOINGUP, GOINGBACK }
-
-    public enum WILYMACHINESHOCKWAVE
-    { GOINGDOWNLEFT, GOINGUPPAUSELEFT, GOINGUPPAUSERIGHT, GOINGUPLEFT, MIDWAIT, GOINGDOWNRIGHT,GOINGDOWNPAUSE,GOINGUPRIGHT }
-
     public enum WILYMACHINESTATE
     { ARRIVING, PHASE1PATTERN1, PHASE1PATTERN2, PHASE2PATTERN1, PHASE2PATTERN2, PHASE1POSTPROJECTILE, PHASE2POSTPROJECTILE, PREDYING, DYING }
 
@@ -356,7 +341,8 @@ namespace MM25D
         RUNSCARED,
         TINKER,
         LADDER,
-        UP
+        UP,
+        COMINGUP
     }
 
     /// <summary>
@@ -380,6 +366,7 @@ namespace MM25D
         QuickBoomerang = 0x20,
         TornadoBlow = 0x40,
         LaserTrident = 0x80,
+        AllWeaponsAvailable = 0xFF,
     }
     public enum WilyCapsuleState
     {

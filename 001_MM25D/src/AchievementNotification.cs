@@ -16,6 +16,11 @@ namespace MM25D
         private Vector2 _screenPos = Vector2.Zero;
         private static List<int> _pendingNotifications;
 
+        /// <summary>
+        /// Achievement indices: all eight grid bosses beaten with busters only, and in one sitting.
+        /// </summary>
+        public enum Achievements { BUSTERONLY = 11, ONESHOTMAN = 17 }
+
         public Vector2 ScreenPos { get { return _screenPos; } }
 
         /// <summary>
@@ -24,7 +29,7 @@ namespace MM25D
         /// </summary>
         public static void ShowNotification(int i)
         {
-            if(Configuration.Data.Save.Achievements[i] || Globals._TimeAttackSettings.IsTimeAttack != TimeAttack.OFF) {
+            if(Configuration.Data.Save.Achievements[i] || Globals._TimeAttackSettings.IsTimeAttack != 0) {
                 return;
             }
             Configuration.Data.Save.Achievements[i] = true;

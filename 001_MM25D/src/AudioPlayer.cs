@@ -196,7 +196,7 @@ namespace MM25D
             _songQueue.Clear();
             _songQueueLoop.Clear();
         }
-        public static void addSongToQueue(string name, bool loop)
+        public static void addSongToQueue(string name, bool loop = false)
         {
             // Music is loaded through the main Content manager, effects through BaseContent.
             SoundEffect se = MM25DGame.Instance.Content.Load<SoundEffect>(_musicDir + name);
@@ -220,7 +220,7 @@ namespace MM25D
         /// Starts a song right away, cancels any fade and drops the queue; callers queue follow-up
         /// songs after this call.
         /// </summary>
-        public static void Play(string filename, bool loop)
+        public static void Play(string filename, bool loop = false)
         {
            
             StopFadeOut();

@@ -102,6 +102,11 @@ namespace MM25D
         /// The body is added to the physics system before ClosestPlayer() is queried, so that query
         /// assumes at least one player already exists.
         /// </summary>
+        public override void Init(SpawnableParametersBase parameters)
+        {
+            Init(parameters, _rightdir);
+        }
+
         public void Init(SpawnableParametersBase parameters, bool rightdir)
         {
             _rightdir = rightdir;

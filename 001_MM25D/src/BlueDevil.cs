@@ -133,7 +133,7 @@ namespace MM25D
             damageID = damageID.BLUEDEVIL;
             damageVal = 4;
             _state = DevilState.DRAININGWATER;
-            bool mp = MM25DGame.Instance.MultiplayerMode;
+            bool mp = MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER;
             _indexesNormal = new Dictionary<int, Vector2>();
             _indexesNormal[1] = new Vector2(4,3);
             _indexesNormal[2] = new Vector2(4,2);

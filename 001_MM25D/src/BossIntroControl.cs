@@ -121,8 +121,8 @@ namespace MM25D
                     // Health fill starts once, when the boss has landed and its animation reached
                     // its last frame, or for SplashWoman at frame 7 of "Materialize".
                     if((((pps.Robot as ProtoMan).NewBody.isFullyTouchingGround() && (pps.Robot.Sprite.currentFrame == pps.Robot.Sprite.lastFrame))
-                        || (pps.Robot is SplashWoman && (((pps.Robot as SplashWoman).Sprite as BipedSprite).GetAnimSequence().Equals("Materialize")) 
-                        && ((pps.Robot as SplashWoman).Sprite as BipedSprite).currentFrame == 7))
+                        || (pps.Robot is SplashWoman && (((pps.Robot as SplashWoman).Sprite as SpriteObject).GetAnimSequence().Equals("Materialize")) 
+                        && ((pps.Robot as SplashWoman).Sprite as SpriteObject).currentFrame == 7))
                         && !doOnce)
                     {
                         doOnce = true;

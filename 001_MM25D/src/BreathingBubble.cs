@@ -4,7 +4,7 @@ using BEPUphysics.Collidables;
 using MM25DContentLibBase;
 using System;
 using BEPUphysics.CollisionRuleManagement;
-using MM25D.CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables.MobileCollidables;

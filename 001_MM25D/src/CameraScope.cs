@@ -8,15 +8,6 @@ using MM25DContentLibBase;
 namespace MM25D
 {
     /// <summary>
-    /// Trigger objects found by unique name and told when something enters or leaves them.
-    /// </summary>
-    interface IActivatable
-    {
-        void DoActivate(Object sender);
-        void DoDeactivate(Object sender);
-        string UniqueName { get; }
-    }
-    /// <summary>
     /// Holds the method the designer will use later to place camera animations trigger points
     /// </summary>
     public class CameraSwitch : GameComponent, IActivatable

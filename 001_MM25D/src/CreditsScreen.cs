@@ -80,7 +80,7 @@ namespace MM25D
         string robot2;
         float _Elapsed;
 
-        public CreditsScreen(Game game, string prevScreen, string robot1, string robot2)
+        public CreditsScreen(Game game, string prevScreen, string robot1 = null, string robot2 = null)
             : base()
         {
             // targettime is added to the scroll timer every update, and every 32 units the text

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics.CollisionRuleManagement;
 using Microsoft.Xna.Framework.Content;
 using MM25DContentLibBase;

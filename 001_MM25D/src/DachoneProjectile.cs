@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Content;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.Entities;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 
 namespace MM25D
 {

@@ -32,7 +32,7 @@ namespace MM25D
         {
             ExplosionA, ExplosionB, ExplosionC, ExplosionPlayer, ExplosionRobot, ExplosionDust, 
             ExplosionSplash, ExplosionAsteroid, RobotHurt, RobotHurtSmall, SasoreenuDust, HoverDust,
-            PipiEggShell, Wahwee5Explosion
+            PipiEggShell, Wahwee5Explosion, LARGE = ExplosionRobot
         };
 
         public List<SpriteObject> GetSprites()

@@ -154,7 +154,7 @@ namespace MM25D
 				}
 			    // A death. Robots that are still alive are removed, but the Player objects stay so
 			    // the stage can restart.
-			    if (_use == USE.USER)
+			    if (_use == USE.DEATH)
 			    {
 				    // remove all players
 				    for (int k = 0; k < MM25DGame.Instance.Players.Count; k++)

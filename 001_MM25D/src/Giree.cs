@@ -125,7 +125,7 @@ namespace MM25D
             MM25DGame.Instance.PhysicsSystem.Add(popjZ);
             if (parameters.XAxisBounded)
             {
-                SetAxis(Globals.Orientation.DEPTH);
+                SetAxis(Orientation.DEPTH);
             }
             if (UniqueName.Equals("block_a_0003372"))
             {

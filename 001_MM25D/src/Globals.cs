@@ -64,6 +64,11 @@ namespace MM25D
         public static bool Equalizer = false;
         public static bool[] KhatCheats = new bool[7];
         /// <summary>
+        /// Indices into KhatCheats: Supermode is title code 4.
+        /// </summary>
+        public enum CheatCodes { Supermode = 4 }
+        public static bool[] DaltalixCheats = new bool[1];
+        /// <summary>
         /// Returns true only if all 8 busteronly flags are set. One unset flag makes it false.
         /// </summary>
         public static bool BusterOnly() {

@@ -87,7 +87,7 @@ namespace MM25D
 
             if (parameters.XAxisBounded)
             {
-                SetAxis(Globals.Orientation.DEPTH);
+                SetAxis(Orientation.DEPTH);
             }
             if (p.mirrored)
             {

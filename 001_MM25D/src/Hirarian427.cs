@@ -89,7 +89,7 @@ namespace MM25D
 
             if (parameters.XAxisBounded)
             {
-                SetAxis(Globals.Orientation.DEPTH);
+                SetAxis(Orientation.DEPTH);
             }
         }
 
@@ -153,7 +153,7 @@ namespace MM25D
                 // check player's position
                 if (!firstfall)
                 {
-                    if (GetOrientation() == Globals.Orientation.HORIZONTAL)
+                    if (GetOrientation() == Orientation.HORIZONTAL)
                     {
                         if (MM25DGame.Instance.Players[0].Robot.Sprite.Body.Position.X > _body.Position.X)
                         {
@@ -332,20 +332,20 @@ namespace MM25D
 
             if (water)
             {
-                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up), 100);
-                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up+MM25DGame.Instance.Camera.Right(this)), 100);
-                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up-MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up+MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -10, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, (Vector3.Up-MM25DGame.Instance.Camera.Right(this)), 100);
             }
             // shoot 2
-            else if ((!dir && GetOrientation() == Globals.Orientation.HORIZONTAL) || (dir && GetOrientation() == Globals.Orientation.DEPTH))
+            else if ((!dir && GetOrientation() == Orientation.HORIZONTAL) || (dir && GetOrientation() == Orientation.DEPTH))
             {
-                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, (MM25DGame.Instance.Camera.Right(this)), 100);
-                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, ((Vector3.Up*0.66f) + MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, (MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, ((Vector3.Up*0.66f) + MM25DGame.Instance.Camera.Right(this)), 100);
             }
             else
             {
-                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, (-MM25DGame.Instance.Camera.Right(this)), 100);
-                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Globals.Orientation.DEPTH, this).Shoot(_body.Position, ((Vector3.Up*0.66f) - MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, (-MM25DGame.Instance.Camera.Right(this)), 100);
+                new HirarianShrapnel(_body.Position + new Vector3(0, -5/2f, 0), 0f, GetOrientation() == Orientation.DEPTH, this).Shoot(_body.Position, ((Vector3.Up*0.66f) - MM25DGame.Instance.Camera.Right(this)), 100);
 
             }
 

@@ -100,7 +100,7 @@ namespace MM25D
         {
             base.Update(gameTime);
 
-            bool isVisible = MM25DGame.Instance.Camera.BoundingFrustum.Contains(_sprite.Body.Position);
+            bool isVisible = MM25DGame.Instance.Camera.BoundingFrustum.Contains(_sprite.Body.Position) != ContainmentType.Disjoint;
             
 
             if (turnofflights)

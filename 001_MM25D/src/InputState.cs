@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using ConfigData;
+using static MM25D.ConfigData;
 
 namespace MM25D
 {

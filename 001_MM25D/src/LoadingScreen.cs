@@ -90,7 +90,7 @@ namespace MM25D
                 }
                 else
                 {
-                    if (MM25DGame.Instance.Gametype == MM25DGame.GameType.STORY)
+                    if (MM25DGame.Instance.Gametype == GameType.NORMAL)
                     {
                         loadImage = MM25DGame.Instance.Content.Load<Texture2D>("Content/LoadingScreens/boss_selected");
                         loadImage2 = MM25DGame.Instance.Content.Load<Texture2D>("Content/LoadingScreens/boss_selected1");

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Audio;
 using MM25DContentLibBase;
 using BEPUphysics.Entities;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using MM25D;
 
 

@@ -12,7 +12,7 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Collidables;
 using BEPUphysics.MathExtensions;
 using MM25DContentLibBase;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using Microsoft.Xna.Framework.Input;
 
 namespace MM25D

@@ -110,12 +110,12 @@ namespace MM25D
                             {
                                 Player player1 = new Player();
                                 player1.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp1];
-                                player1.PlayerIndex = PlayerIndex.One;
+                                player1.PlayerIndex = (int)PlayerIndex.One;
                                 MM25DGame.Instance.Players.Add(player1);
                                 if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER)
                                 {
                                     Player player2 = new Player();
-                                    player2.PlayerIndex = PlayerIndex.Two;
+                                    player2.PlayerIndex = (int)PlayerIndex.Two;
                                     player2.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp2];
                                     MM25DGame.Instance.Players.Add(player2);
                                 }
@@ -168,12 +168,12 @@ namespace MM25D
                                 
                                 Player player1 = new Player();
                                 player1.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp1];
-                                player1.PlayerIndex = PlayerIndex.One;
+                                player1.PlayerIndex = (int)PlayerIndex.One;
                                 MM25DGame.Instance.Players.Add(player1);
                                 if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER)
                                 {
                                     Player player2 = new Player();
-                                    player2.PlayerIndex = PlayerIndex.Two;
+                                    player2.PlayerIndex = (int)PlayerIndex.Two;
                                     player2.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp2];
                                     MM25DGame.Instance.Players.Add(player2);
                                 }
@@ -182,13 +182,13 @@ namespace MM25D
                             else
                             {
                                 Player player1 = new Player();
-                                player1.PlayerIndex = PlayerIndex.One;
+                                player1.PlayerIndex = (int)PlayerIndex.One;
                                 player1.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp1];
                                 MM25DGame.Instance.Players.Add(player1);
                                 if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER)
                                 {
                                     Player player2 = new Player();
-                                    player2.PlayerIndex = PlayerIndex.Two;
+                                    player2.PlayerIndex = (int)PlayerIndex.Two;
                                     player2.RobotName = Configuration.Data.Save.availableRobots[Globals.robotp2];
                                     MM25DGame.Instance.Players.Add(player2);
                                 }

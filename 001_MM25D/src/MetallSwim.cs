@@ -11,7 +11,7 @@ using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.MathExtensions;
 using MM25DContentLibBase;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Collidables;
 using MM25D;

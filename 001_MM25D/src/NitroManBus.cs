@@ -6,7 +6,7 @@ using MM25DContentLibBase;
 using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using MM25D;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables.MobileCollidables;

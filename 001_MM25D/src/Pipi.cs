@@ -5,7 +5,7 @@ using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.BroadPhaseEntries;
 using MM25D;
-using MM25D.CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Constraints.TwoEntity.Joints;

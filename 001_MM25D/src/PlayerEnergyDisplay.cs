@@ -109,7 +109,7 @@ namespace MM25D
         }
         protected override void LoadContent()
         {
-            DefaultContent content = MM25DGame.Instance.BaseContent;
+            ContentManager content = MM25DGame.Instance.BaseContent;
             spriteFont = content.Load<SpriteFont>("Content/Fonts2/Megaman1Font");
         }
         /// <summary>
@@ -119,7 +119,7 @@ namespace MM25D
         /// </summary>
         public static void Init()
         {
-            DefaultContent content = MM25DGame.Instance.BaseContent;
+            ContentManager content = MM25DGame.Instance.BaseContent;
 
             if (MM25DGame.Instance.Gametype == GameType.VERSUS && MM25DGame.Vsoptions.GameMode == 1)
                 _texEnergyBarFrame = content.Load<Texture2D>("Content/Overlays/EnergyBarFrameVS");

@@ -9,6 +9,10 @@ namespace MM25D
   /// </summary>
   public class PlayerInput
   {
+    /// <summary>
+    /// NUMINPUTS is the number of Configuration.inputButtons.
+    /// </summary>
+    public enum PI { NUMINPUTS = (int)Configuration.inputButtons.ETANK + 1 }
 
     public ButtonStatePlus Get(int i)
     {
@@ -16,16 +20,16 @@ namespace MM25D
       // numeric values.
       switch ((Configuration.inputButtons)i)
       {
-        case Configuration.inputButtons.Up: return Up;
-        case Configuration.inputButtons.Down: return Down;
-        case Configuration.inputButtons.Left: return Left;
-        case Configuration.inputButtons.Right: return Right;
-        case Configuration.inputButtons.Jump: return Jump;
-        case Configuration.inputButtons.Shoot: return Shoot;
-        case Configuration.inputButtons.Quickmenu: return Quickmenu;
-        case Configuration.inputButtons.NextWeapon: return NextWeapon;
-        case Configuration.inputButtons.PreviousWeapon: return PrevWeapon;
-        case Configuration.inputButtons.ETank: return ETank;
+        case Configuration.inputButtons.UP: return Up;
+        case Configuration.inputButtons.DOWN: return Down;
+        case Configuration.inputButtons.LEFT: return Left;
+        case Configuration.inputButtons.RIGHT: return Right;
+        case Configuration.inputButtons.JUMP: return Jump;
+        case Configuration.inputButtons.SHOOT: return Shoot;
+        case Configuration.inputButtons.QUICKMENU: return Quickmenu;
+        case Configuration.inputButtons.NEXTWPN: return NextWeapon;
+        case Configuration.inputButtons.PREVWPN: return PrevWeapon;
+        case Configuration.inputButtons.ETANK: return ETank;
         // Any value outside the ten listed actions falls back to Up rather than throwing, so a bad
         // index silently reads Up's state.
         default: { return Up; }
@@ -37,16 +41,16 @@ namespace MM25D
       // Unlisted values match no case and the call is ignored; nothing is stored.
       switch ((Configuration.inputButtons)i)
       {
-        case Configuration.inputButtons.Up: Up = bsp; break;
-        case Configuration.inputButtons.Down: Down = bsp; break;
-        case Configuration.inputButtons.Left: Left = bsp; break;
-        case Configuration.inputButtons.Right: Right = bsp; break;
-        case Configuration.inputButtons.Jump: Jump = bsp; break;
-        case Configuration.inputButtons.Shoot: Shoot = bsp; break;
-        case Configuration.inputButtons.Quickmenu: Quickmenu = bsp; break;
-        case Configuration.inputButtons.NextWeapon: NextWeapon = bsp; break;
-        case Configuration.inputButtons.PreviousWeapon: PrevWeapon = bsp; break;
-        case Configuration.inputButtons.ETank: ETank = bsp; break;
+        case Configuration.inputButtons.UP: Up = bsp; break;
+        case Configuration.inputButtons.DOWN: Down = bsp; break;
+        case Configuration.inputButtons.LEFT: Left = bsp; break;
+        case Configuration.inputButtons.RIGHT: Right = bsp; break;
+        case Configuration.inputButtons.JUMP: Jump = bsp; break;
+        case Configuration.inputButtons.SHOOT: Shoot = bsp; break;
+        case Configuration.inputButtons.QUICKMENU: Quickmenu = bsp; break;
+        case Configuration.inputButtons.NEXTWPN: NextWeapon = bsp; break;
+        case Configuration.inputButtons.PREVWPN: PrevWeapon = bsp; break;
+        case Configuration.inputButtons.ETANK: ETank = bsp; break;
       }
     }
 

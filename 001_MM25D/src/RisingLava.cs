@@ -14,7 +14,7 @@ using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using Microsoft.Xna.Framework.Graphics.PackedVector;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.MathExtensions;

@@ -22,7 +22,7 @@ namespace MM25D
 {
     public abstract class Robot : GameComponent, ISpawnable, IDamageable, IActivatable, IControllable
     {
-        protected non_XNA.damageID damageID;
+        protected damageID damageID;
         protected float damageVal;
 
         public List<Weapon> _weapons = new List<Weapon>();
@@ -118,7 +118,7 @@ namespace MM25D
         virtual public void StartTimeSlow() { }
         virtual public void StopTimeSlow() { }
 
-        protected Dictionary<non_XNA.damageID, float> damageChart = new Dictionary<non_XNA.damageID, float>();
+        protected Dictionary<damageID, float> damageChart = new Dictionary<damageID, float>();
          
         //Damages a player touching this robot.
         public bool MakeDamage()
@@ -155,7 +155,7 @@ namespace MM25D
         }
 
         //Damages a player touching the given entity.
-        public bool MakeDamage(Entity ent, non_XNA.damageID dam, float damage)
+        public bool MakeDamage(Entity ent, damageID dam, float damage)
         {
             foreach (CollidablePairHandler pair in ((Collidable)ent.CollisionInformation).Pairs)
             {
@@ -638,7 +638,7 @@ namespace MM25D
 
         }
 
-        public virtual float TakeDamage(non_XNA.damageID did, float damage, object o)
+        public virtual float TakeDamage(damageID did, float damage, object o)
         {
             // Damage types missing from damageChart use a multiplier of 1.
             float multiplier = damageChart.ContainsKey(did) ? damageChart[did] : 1;
@@ -652,7 +652,7 @@ namespace MM25D
             }
             return _life;
         }
-        public virtual float TakeDamage(non_XNA.damageID did, float damage)
+        public virtual float TakeDamage(damageID did, float damage)
         {
             // Int32.MaxValue damage is lowered by 100 before scaling, so this path never applies
             // exactly Int32.MaxValue as a hit; the result is still huge and only the clamp to zero
@@ -783,7 +783,7 @@ namespace MM25D
 
         #region IDamageable Members
 
-        public void DoDamage(non_XNA.damageID did, float damage)
+        public void DoDamage(damageID did, float damage)
         {
             TakeDamage(did, damage);
         }

@@ -240,7 +240,7 @@ namespace MM25D
 		/// <summary>
 		/// Adds a new screen to the screen manager.
 		/// </summary>
-		public void AddScreen(GameScreen screen, PlayerIndex? controllingPlayer)
+		public void AddScreen(GameScreen screen, PlayerIndex? controllingPlayer = null)
 		{
 			screen.ControllingPlayer = controllingPlayer;
 			screen.ScreenManager = this;

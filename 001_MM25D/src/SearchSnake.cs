@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Media;
 using BEPUphysics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.CollisionRuleManagement;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics.MathExtensions;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.BroadPhaseEntries;

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Media;
 using BEPUphysics;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.CollisionRuleManagement;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics.BroadPhaseEntries;
 
 namespace MM25D

@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using BEPUphysics.Entities.Prefabs;
 using BEPUphysics.Entities;
 using BEPUphysics.Collidables;
-using MM25D.CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using BEPUphysics.Constraints.TwoEntity.Joints;
 using BEPUphysics.MathExtensions;
 

@@ -515,7 +515,7 @@ namespace MM25D
 			}
 		}
 
-		public void setAnimationSequence(string animSeq, bool overwrite, int startframe = 0, float _totalElapsed = 0f, int _lastFrame = -1, bool loop = true)
+		public void setAnimationSequence(string animSeq, bool overwrite = false, int startframe = 0, float _totalElapsed = 0f, int _lastFrame = -1, bool loop = true)
 		{
 			// Asking for the sequence already playing does nothing unless overwrite is set, so
 			// repeated calls each tick do not restart it.

@@ -726,7 +726,7 @@ namespace MM25D
         {
             #region give Robot weapons
             {
-                if (Globals._TimeAttackSettings.IsTimeAttack != Globals.TimeAttackState.INACTIVE)
+                if (Globals._TimeAttackSettings.IsTimeAttack != 0)
                 {
                     if (Configuration.Data.Save.defeatedStages[0] || (Globals._TimeAttackSettings.ShadowBladeEnabled))
                     {
@@ -1715,7 +1715,7 @@ namespace MM25D
             triggers = new List<TriggerObject>();
             for (int i = 0; i < _stageParams.TriggerObjects.Count; i++)
             {
-                TriggerParameters tp = _stageParams.TriggerObjects[i];
+                TriggerObjectParameters tp = _stageParams.TriggerObjects[i];
                 if (MM25DGame.Instance.ShouldBeIncluded(tp.Name))
                 {
                     TriggerObject t = new TriggerObject(tp);

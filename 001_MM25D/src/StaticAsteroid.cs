@@ -9,7 +9,7 @@ using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionRuleManagement;
-using MM25D.CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 
 namespace MM25D
 {

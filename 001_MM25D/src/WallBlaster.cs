@@ -5,7 +5,7 @@ using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.Entities;
 using MM25DContentLibBase;
 using BEPUphysics;
-using MM25D.CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 
 namespace MM25D
 {

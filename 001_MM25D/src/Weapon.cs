@@ -50,7 +50,7 @@ namespace MM25D
         public Texture2D GetEnergyElement() { return _energyElement; }
         public Texture2D GetEnergyElementQM() { return _energyElementQM; }
         public abstract Texture2D GetIcon();
-        public abstract Texture2D GetOverlay();
+        public virtual Texture2D GetOverlay() { return null; }
         public int SpriteSetID { get { return _spriteSetID; } }
 
         public Robot Parent

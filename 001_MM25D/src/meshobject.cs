@@ -9,7 +9,7 @@ using BEPUphysics.Entities;
 using BEPUphysics.UpdateableSystems;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.MathExtensions;
-using CollisionDefinitions;
+using static MM25D.CollisionDefinitions;
 using MM25DContentLibBase;
 
 namespace MM25D

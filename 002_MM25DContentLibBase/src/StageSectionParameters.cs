@@ -342,7 +342,22 @@ namespace MM25DContentLibBase
 		FollowPlayer = 3,
 		AutomaticScroll = 4,
 		AutomaticScrollDynamic = 5,
-		FollowMesh = 6
+		FollowMesh = 6,
+		// The names the game's code uses for these modes.
+		Scope = FollowPlayer,
+		PLAYER = FollowPlayer,
+		Automatic = AutomaticScroll,
+		AUTOMATIC = AutomaticScroll,
+		SPACESHIP = AutomaticScroll,
+		SCROLLRIGHTTUTORIAL = AutomaticScroll,
+		UPWARD = AutomaticScroll,
+		DOWNWARD = AutomaticScroll,
+		Halting = AutomaticScrollDynamic,
+		CINEMATIC_FOLLOW_PLAYER_FIXEDHEIGHT = AutomaticScrollDynamic,
+		LOCK_MESH = FollowMesh,
+		CINEMATIC_FOLLOW_MESH = FollowMesh,
+		LOCKED = Manual,
+		EDGE = 7
 	};
 
 	public class CameraScopeParameters

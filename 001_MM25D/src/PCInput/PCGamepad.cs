@@ -7,7 +7,7 @@ using Nuclex.Input.Devices;
 using MM25D;
 using Nuclex.Input;
 using Nuclex.Input.Devices;
-using MM25D.ConfigData;
+using static MM25D.ConfigData;
 
  
  
