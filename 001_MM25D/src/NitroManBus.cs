@@ -10,6 +10,7 @@ using static MM25D.CollisionDefinitions;
 using MM25D;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.Collidables.MobileCollidables;
+using BEPUphysics.Collidables;
 
 
 namespace MM25D

@@ -3,6 +3,7 @@ using BEPUphysics.Entities;
 using BEPUphysics.Entities.Prefabs;
 using Microsoft.Xna.Framework;
 using BEPUphysics.BroadPhaseEntries;
+using BEPUphysics.Constraints.TwoEntity.Joints;
 using MM25D;
 using static MM25D.CollisionDefinitions;
 using Microsoft.Xna.Framework.Graphics;

@@ -9,6 +9,8 @@ using Microsoft.Xna.Framework.Media;
 using MM25DContentLibBase;
 using BEPUphysics;
 using BEPUphysics.BroadPhaseEntries;
+using BEPUphysics.Collidables;
+using BEPUphysics.Collidables.MobileCollidables;
 #endregion
 
 namespace MM25D

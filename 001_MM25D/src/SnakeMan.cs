@@ -18,6 +18,7 @@ using Microsoft.Xna.Framework.Graphics.PackedVector;
 using System.Xml.Serialization;
 using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.CollisionRuleManagement;
+using BEPUphysics.Collidables.MobileCollidables;
 #endregion
 
 namespace MM25D

@@ -14,6 +14,7 @@ using MM25D;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUphysics.CollisionTests;
+using BEPUphysics.Collidables;
 
 namespace MM25D
 {

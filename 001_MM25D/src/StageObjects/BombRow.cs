@@ -11,6 +11,8 @@ using BEPUphysics.Collidables;
 using BEPUphysics.Entities.Prefabs;
 using System.Reflection.Emit;
 using BEPUphysics;
+using BEPUphysics.Collidables.MobileCollidables;
+using BEPUphysics.NarrowPhaseSystems.Pairs;
 
 namespace MM25D.StageObjects
 {
