@@ -1,4 +1,5 @@
 // Stand-in for BEPUphysics v1, written from the game's callers (see README).
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using BEPUphysics.BroadPhaseEntries;
@@ -33,6 +34,11 @@ namespace BEPUphysics.CollisionTests
         public Vector3 Position;
         public Vector3 Normal;
         public float PenetrationDepth;
+
+        /// <summary>
+        /// Distance still between the shapes of a contact found within the margin (depth 0).
+        /// </summary>
+        internal float Gap;
     }
 
     public struct ContactData
@@ -210,17 +216,18 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
                 Contact kept = _contacts.List[0];
                 kept.Position = position;
                 kept.Normal = normal;
-                kept.PenetrationDepth = depth;
+                kept.PenetrationDepth = Math.Max(depth, 0);
+                kept.Gap = Math.Max(-depth, 0);
             }
             else
             {
                 bool initial = _contacts.Count == 0;
                 _contacts.List.Clear();
-                Contact contact = new Contact { Position = position, Normal = normal, PenetrationDepth = depth };
+                Contact contact = new Contact { Position = position, Normal = normal, PenetrationDepth = Math.Max(depth, 0), Gap = Math.Max(-depth, 0) };
                 _contacts.List.Add(contact);
                 _a.Events.OnCreatingContact(_b, this, contact);
                 _b.Events.OnCreatingContact(_a, this, contact);
-                ContactData data = new ContactData { Position = position, Normal = normal, PenetrationDepth = depth };
+                ContactData data = new ContactData { Position = position, Normal = normal, PenetrationDepth = contact.PenetrationDepth };
                 Defer(delegate
                 {
                     _a.Events.OnContactCreated(_b, this, data);
