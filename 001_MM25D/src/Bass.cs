@@ -348,7 +348,7 @@ namespace MM25D
             // Arm offsets are authored for the mirrored facing; for the other side X and Z are
             // negated.
             if (!(InvertMovement() ? !_sprite.MirrorHz : _sprite.MirrorHz)) armPosition = new Vector3(armPosition.X * -1, armPosition.Y, armPosition.Z * -1);
-            if (InvertMovement() ? !_sprite.MirrorHz : (_sprite.MirrorHz || this.dir == Direction.Left || right))
+            if (InvertMovement() ? !_sprite.MirrorHz : (_sprite.MirrorHz || this.dir == (int)DIR.LEFT || right))
                 dir = MM25DGame.Instance.Camera.Right(this);
             else
                 dir = -MM25DGame.Instance.Camera.Right(this);

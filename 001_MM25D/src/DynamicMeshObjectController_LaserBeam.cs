@@ -37,6 +37,7 @@ namespace MM25D
 
 
         private bool activated = false;
+        private bool IsActive = false;
         private MeshObject _mo;
         
         #endregion

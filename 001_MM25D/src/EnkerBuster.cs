@@ -430,6 +430,30 @@ namespace MM25D
 
         int level;
 
+        /// <summary>
+        /// Enker's discharge: level 0, 1 or 2 gives the small, medium or big shot.
+        /// </summary>
+        public EnkerBuster(Vector3 position, float init, bool player, bool ZAxis, Robot owner, int level)
+            : base(new Sphere(position, level == 2 ? 5.75f : (level == 1 ? 4.25f : 2.4f)), damageID.ENKERSHOTS, ZAxis, owner)
+        {
+            this.level = level;
+            Body.CollisionInformation.CollisionRules.Group = player ? CollisionDefinitions.CollisionGroups.Weapons : CollisionDefinitions.CollisionGroups.EWeapons;
+            _maxLifeTime = 1.5f;
+            startpos = position;
+            _player = player;
+            TextureResizeFactor = 0.3f;
+            CenterOffsetY = -15;
+            AnimationSet = Globals.AnimationSets["Pharaoh Shot"];
+            setAnimationSequence(level == 2 ? "Big" : (level == 1 ? "Medium" : "Small"));
+            Damage = level + 1;
+            _did = level == 2 ? damageID.ENKERSHOTL : (level == 1 ? damageID.ENKERSHOTM : damageID.ENKERSHOTS);
+            DoNotDestroyIfKills = level == 2;
+            speed = 190;
+            EntityTag tag = new EntityTag();
+            tag.Owner = this;
+            Body.Tag = tag;
+        }
+
         public override void Shoot(Vector3 Position, Vector3 Direction)
         {
             _flyDirection = Direction;

@@ -7,6 +7,7 @@ using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.Collidables;
 using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.Entities.Prefabs;
+using MM25DContentLibBase;
 
 namespace MM25D
 {

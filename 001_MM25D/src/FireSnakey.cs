@@ -121,6 +121,39 @@ namespace MM25D
             StageScreen.Instance.stage.SetActivatable(this, parameters.UniqueName);
         }
 
+        /// <summary>
+        /// Builds one action pattern per Patterns entry of the parameters; the first one runs
+        /// first.
+        /// </summary>
+        private void SetupPatterns()
+        {
+            foreach (MM25DContentLibBase.SpawnableParameters_FireSnakey.Pattern pattern in _parameters.Patterns)
+            {
+                FireSnakeyPattern actions = new FireSnakeyPattern(this, pattern.Duration);
+                foreach (MM25DContentLibBase.SpawnableParameters_FireSnakey.Action action in pattern.Actions)
+                {
+                    if (action is MM25DContentLibBase.SpawnableParameters_FireSnakey.Move)
+                    {
+                        MM25DContentLibBase.SpawnableParameters_FireSnakey.Move moveAct = (MM25DContentLibBase.SpawnableParameters_FireSnakey.Move)action;
+                        FireSnakeyActionBase.Move m = new FireSnakeyActionBase.Move(moveAct.Position);
+                        if (!moveAct.RotateHead)
+                            m.DisableHeadRotation();
+                        actions.AddAction(m);
+                    }
+                    else if (action is MM25DContentLibBase.SpawnableParameters_FireSnakey.Teleport)
+                        actions.AddAction(new FireSnakeyActionBase.Teleport(((MM25DContentLibBase.SpawnableParameters_FireSnakey.Teleport)action).Position));
+                    else if (action is MM25DContentLibBase.SpawnableParameters_FireSnakey.Wait)
+                        actions.AddAction(new FireSnakeyActionBase.Wait(((MM25DContentLibBase.SpawnableParameters_FireSnakey.Wait)action).Duration));
+                    else if (action is MM25DContentLibBase.SpawnableParameters_FireSnakey.Roar)
+                        actions.AddAction(new FireSnakeyActionBase.Roar());
+                    else if (action is MM25DContentLibBase.SpawnableParameters_FireSnakey.Spit)
+                        actions.AddAction(new FireSnakeyActionBase.Spit());
+                }
+                _actionPatterns.Add(actions);
+            }
+            _actionPattern = _actionPatterns[0];
+        }
+
         private void SetupPhysics()
         {
             damageChart.Add(damageID.QUICKBOOMERANG, 0.33f);

@@ -76,7 +76,7 @@ namespace MM25D
             SetAxis(MM25D.Orientation.HORIZONTAL);
 
 
-            _newbody.AffectedByTimeMan = false;
+            _newbody.AffectedByTimeStop = false;
 
             this.State = EnemyStates.PreTeleport;
             _sprite.toDraw = false;

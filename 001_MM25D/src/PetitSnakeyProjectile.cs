@@ -20,7 +20,7 @@ namespace MM25D
 
 
 
-        public PetitSnakeyProjectile(Vector3 position, float init, bool ZAxis, Robot owner, float _SPEED) : base(new Sphere(position, 2f), damageID.PETITSNAKEY, ZAxis, owner)
+        public PetitSnakeyProjectile(Vector3 position, float init, bool ZAxis, Robot owner, float _SPEED = 0) : base(new Sphere(position, 2f), damageID.PETITSNAKEY, ZAxis, owner)
         {
             this.Damage = 2f;
             this._body.IsAffectedByGravity = true;

@@ -360,7 +360,7 @@ namespace MM25D
             // The body is added to the physics system before the damage chart and sprite are set
             // up. Init is expected to run only once per instance, since repeated damageChart.Add
             // calls with the same key would throw.
-            _newbody = new CharacterController(pos, 15, 8f, 4.5f,1, 40, MM25D.Collisions.CollisionDefinitions.CollisionGroups.NCEnemies, this);
+            _newbody = new CharacterController(pos, 15, 8f, 4.5f,1, 40, CollisionDefinitions.CollisionGroups.NCEnemies, this);
 
 
             _newbody.JumpSpeed = this.JumpSpeed;
@@ -390,7 +390,7 @@ namespace MM25D
 
 
             _newbody.Body.Tag = t;
-            _newbody.Body.CollisionInformation.CollisionRules.Group = MM25D.Collisions.CollisionDefinitions.CollisionGroups.NCEnemies;
+            _newbody.Body.CollisionInformation.CollisionRules.Group = CollisionDefinitions.CollisionGroups.NCEnemies;
             _newbody.Body.Position = pos;
             _sprite.AnimationSet = Globals.AnimationSets[_className];
 

@@ -456,7 +456,7 @@ namespace MM25D
             // fired when one of those is still present.
             if (leaf0 != null || leaf1 != null || leaf2 != null || leaf3 != null)
             {
-                if (input.Shoot == WeaponInput.SHOOT)
+                if (input.Shoot == ButtonStatePlus.JustPressed)
                 {
                     if (_player)
                     {

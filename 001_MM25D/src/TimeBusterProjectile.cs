@@ -77,7 +77,7 @@ namespace MM25D
             {
                 if ((((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner is MegaBusterProjectile))
                 {
-                    ((((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as MegaBusterProjectile).hitInvincible());
+                    (((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as MegaBusterProjectile).hitInvincible();
                 }
             }
         }

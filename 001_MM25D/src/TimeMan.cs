@@ -57,7 +57,7 @@ namespace MM25D
             colorMap.Add(new Color(255, 0, 0), new Color(145, 6, 137));
             colorMap.Add(new Color(255, 255, 255), new Color(255, 255, 255));
             // Red pixels of the health bar element are recoloured, and white is mapped to itself.
-            _HealthBarElement = MM25DContentLibBase.SpriteObject.PalleteSwap(_HealthBarElement, colorMap);
+            _HealthBarElement = SpriteObject.PalleteSwap(_HealthBarElement, colorMap);
         }
 
         bool SlowingTime=false;
@@ -405,7 +405,7 @@ namespace MM25D
             if (parameters is SpawnableParameters_Player)
                 _position = (parameters as SpawnableParameters_Player).Position;
             _newbody = new CharacterController(_position, 15, 8, 4.5f, 1, 40, CollisionDefinitions.CollisionGroups.NCEnemies,
-                robot: this);
+                this);
             _newbody.JumpSpeed = JumpSpeed;
 
             MM25DGame.Instance.PhysicsSystem.Add(_newbody);

@@ -241,6 +241,7 @@ namespace MM25D
         private float _lifetime;
         private float LIFETIME = 3000;
         private bool physics;
+        private bool NoClipOppose;
         private TornadoBlow parent;
         /// <summary>
         /// Last hit time per robot, so a robot touching the blow is damaged at most once every

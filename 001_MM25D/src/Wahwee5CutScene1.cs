@@ -381,7 +381,7 @@ namespace MM25D
 
             // beam1.ShouldBeVisible is cleared inside this branch, so the branch runs only once
             // even though the stand's health stays at or below zero.
-            if (((wahweeStand.Body.Tag as EntityTag).extra <= 0) && _state == State.SHOOTINGMACHINE && beam1.ShouldBeVisible)
+            if (((float)(wahweeStand.Body.Tag as EntityTag).extra <= 0) && _state == State.SHOOTINGMACHINE && beam1.ShouldBeVisible)
             {
                 beam1.Visible = false;
                 beam1.ShouldBeVisible = false;

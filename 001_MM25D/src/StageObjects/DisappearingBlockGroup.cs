@@ -216,7 +216,7 @@ namespace MM25D.StageObjects
                     _blocks[i].Body.CollisionInformation.CollisionRules.Personal = BEPUphysics.CollisionRuleManagement.CollisionRule.Defer;
 
                     // Play appearing animation when not playing
-                    if (_blocks[i].Animations[0].CurrentState != BonesAnimation.AnimationState.PLAYING)
+                    if (_blocks[i].Animations[0].CurrentState != MeshObjectAnimation.State.Playing)
                     {
                         _blocks[i].Animations[0].Seek(0);
                         _blocks[i].Animations[0].Loop(false);
