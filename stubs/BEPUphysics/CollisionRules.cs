@@ -1,4 +1,5 @@
 // Stand-in for BEPUphysics v1, written from the game's callers (see README).
+using System;
 using System.Collections.Generic;
 using BEPUphysics.BroadPhaseEntries;
 
@@ -28,7 +29,7 @@ namespace BEPUphysics.CollisionRuleManagement
     /// <summary>
     /// An unordered pair of groups.
     /// </summary>
-    public struct CollisionGroupPair
+    public struct CollisionGroupPair : IEquatable<CollisionGroupPair>
     {
         private readonly CollisionGroup _a;
         private readonly CollisionGroup _b;
@@ -39,14 +40,14 @@ namespace BEPUphysics.CollisionRuleManagement
             _b = b;
         }
 
+        public bool Equals(CollisionGroupPair other)
+        {
+            return (_a == other._a && _b == other._b) || (_a == other._b && _b == other._a);
+        }
+
         public override bool Equals(object obj)
         {
-            if (!(obj is CollisionGroupPair))
-            {
-                return false;
-            }
-            CollisionGroupPair other = (CollisionGroupPair)obj;
-            return (_a == other._a && _b == other._b) || (_a == other._b && _b == other._a);
+            return obj is CollisionGroupPair && Equals((CollisionGroupPair)obj);
         }
 
         public override int GetHashCode()
@@ -98,8 +99,8 @@ namespace BEPUphysics.CollisionRuleManagement
         internal static CollisionRule Resolve(CollisionRules ra, CollisionRules rb)
         {
             CollisionRule rule;
-            CollisionRule specificA = ra._specific.TryGetValue(rb, out rule) ? rule : CollisionRule.Defer;
-            CollisionRule specificB = rb._specific.TryGetValue(ra, out rule) ? rule : CollisionRule.Defer;
+            CollisionRule specificA = ra._specific.Count > 0 && ra._specific.TryGetValue(rb, out rule) ? rule : CollisionRule.Defer;
+            CollisionRule specificB = rb._specific.Count > 0 && rb._specific.TryGetValue(ra, out rule) ? rule : CollisionRule.Defer;
             CollisionRule result = Max(specificA, specificB);
             if (result == CollisionRule.Defer)
             {

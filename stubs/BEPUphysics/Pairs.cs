@@ -126,7 +126,7 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
     /// </summary>
     public class CollidablePairHandler : NarrowPhasePair
     {
-        private const float DefaultFriction = 0.5f;
+        private const float DefaultFriction = 0.3f;
         private readonly ContactCollection _contacts = new ContactCollection();
         private readonly EntityCollidable _a;
         private readonly EntityCollidable _b;
@@ -169,6 +169,11 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
         }
 
         internal Space OwnerSpace { get; set; }
+
+        /// <summary>
+        /// The last step in which the broad phase still saw this pair.
+        /// </summary>
+        internal int LastSeenStep { get; set; }
 
         internal float Friction { get; private set; }
 
@@ -243,7 +248,10 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
             {
                 RaiseBoth(PairEvent.PairTouching);
             }
-            Defer(() => RaiseBoth(PairEvent.PairUpdated));
+            if (_a.Events.HasTouchingHandlers || _b.Events.HasTouchingHandlers)
+            {
+                Defer(() => RaiseBoth(PairEvent.PairUpdated));
+            }
         }
 
         /// <summary>

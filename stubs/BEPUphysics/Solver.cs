@@ -21,7 +21,7 @@ namespace BEPUphysics
         private const int VelocityIterations = 8;
         private const int PositionIterations = 4;
         private const float AllowedPenetration = 0.01f;
-        private const float CorrectionFactor = 0.5f;
+        private const float CorrectionFactor = 0.8f;
         private const float MaximumCorrectionSpeed = 200f;
 
         private readonly List<Row> _rows = new List<Row>();

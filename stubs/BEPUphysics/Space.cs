@@ -123,6 +123,7 @@ namespace BEPUphysics
         private readonly Solver _solver = new Solver();
         private float _accumulatedTime;
         private bool _isStepping;
+        private int _stepNumber;
 
         public Space()
         {
@@ -419,21 +420,23 @@ namespace BEPUphysics
         /// </summary>
         private void UpdateBroadPhase()
         {
-            Entity[] sorted = _entities.ToArray();
-            Array.Sort(sorted, (x, y) => x.CollisionInformation.BoundingBox.Min.X.CompareTo(y.CollisionInformation.BoundingBox.Min.X));
-            HashSet<long> alive = new HashSet<long>();
+            _stepNumber++;
+            EntityCollidable[] sorted = new EntityCollidable[_entities.Count];
+            float[] keys = new float[sorted.Length];
             for (int i = 0; i < sorted.Length; i++)
             {
-                EntityCollidable a = sorted[i].CollisionInformation;
+                sorted[i] = _entities[i].CollisionInformation;
+                keys[i] = sorted[i].BoundingBox.Min.X;
+            }
+            Array.Sort(keys, sorted);
+            for (int i = 0; i < sorted.Length; i++)
+            {
+                EntityCollidable a = sorted[i];
                 BoundingBox boxA = a.BoundingBox;
-                for (int j = i + 1; j < sorted.Length; j++)
+                for (int j = i + 1; j < sorted.Length && keys[j] <= boxA.Max.X; j++)
                 {
-                    EntityCollidable b = sorted[j].CollisionInformation;
+                    EntityCollidable b = sorted[j];
                     BoundingBox boxB = b.BoundingBox;
-                    if (boxB.Min.X > boxA.Max.X)
-                    {
-                        break;
-                    }
                     if (boxB.Min.Y > boxA.Max.Y || boxB.Max.Y < boxA.Min.Y || boxB.Min.Z > boxA.Max.Z || boxB.Max.Z < boxA.Min.Z)
                     {
                         continue;
@@ -444,17 +447,18 @@ namespace BEPUphysics
                         continue;
                     }
                     long key = PairKey(a, b);
-                    alive.Add(key);
-                    if (!_pairs.ContainsKey(key))
+                    CollidablePairHandler pair;
+                    if (!_pairs.TryGetValue(key, out pair))
                     {
-                        CreatePair(key, a, b, rule);
+                        pair = CreatePair(key, a, b, rule);
                     }
+                    pair.LastSeenStep = _stepNumber;
                 }
             }
             List<long> stale = new List<long>();
             foreach (KeyValuePair<long, CollidablePairHandler> entry in _pairs)
             {
-                if (!alive.Contains(entry.Key))
+                if (entry.Value.LastSeenStep != _stepNumber)
                 {
                     stale.Add(entry.Key);
                 }
@@ -485,7 +489,7 @@ namespace BEPUphysics
             return (high << 32) | low;
         }
 
-        private void CreatePair(long key, EntityCollidable a, EntityCollidable b, CollisionRule rule)
+        private CollidablePairHandler CreatePair(long key, EntityCollidable a, EntityCollidable b, CollisionRule rule)
         {
             if (a.Id > b.Id)
             {
@@ -498,6 +502,7 @@ namespace BEPUphysics
             a.PairList.Add(pair);
             b.PairList.Add(pair);
             pair.OnCreated();
+            return pair;
         }
 
         private void RemovePair(long key)
