@@ -39,6 +39,11 @@ namespace BEPUphysics.CollisionTests
         /// Distance still between the shapes of a contact found within the margin (depth 0).
         /// </summary>
         internal float Gap;
+
+        /// <summary>
+        /// The normal as the narrow phase found it, before any handler edited Normal.
+        /// </summary>
+        internal Vector3 FoundNormal;
     }
 
     public struct ContactData
@@ -216,19 +221,16 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
             {
                 RemoveContacts();
             }
-            else if (_contacts.Count == 1 && Vector3.Dot(_contacts.List[0].Normal, normal) > 0.8f)
+            else if (_contacts.Count == 1 && Vector3.Dot(_contacts.List[0].FoundNormal, normal) > 0.8f)
             {
-                Contact kept = _contacts.List[0];
-                kept.Position = position;
-                kept.Normal = normal;
-                kept.PenetrationDepth = Math.Max(depth, 0);
-                kept.Gap = Math.Max(-depth, 0);
+                Fill(_contacts.List[0], normal, depth, position);
             }
             else
             {
                 bool initial = _contacts.Count == 0;
                 _contacts.List.Clear();
-                Contact contact = new Contact { Position = position, Normal = normal, PenetrationDepth = Math.Max(depth, 0), Gap = Math.Max(-depth, 0) };
+                Contact contact = new Contact();
+                Fill(contact, normal, depth, position);
                 _contacts.List.Add(contact);
                 _a.Events.OnCreatingContact(_b, this, contact);
                 _b.Events.OnCreatingContact(_a, this, contact);
@@ -252,6 +254,15 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
             {
                 Defer(() => RaiseBoth(PairEvent.PairUpdated));
             }
+        }
+
+        private static void Fill(Contact contact, Vector3 normal, float depth, Vector3 position)
+        {
+            contact.Position = position;
+            contact.Normal = normal;
+            contact.FoundNormal = normal;
+            contact.PenetrationDepth = Math.Max(depth, 0);
+            contact.Gap = Math.Max(-depth, 0);
         }
 
         /// <summary>

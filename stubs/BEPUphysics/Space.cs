@@ -298,10 +298,14 @@ namespace BEPUphysics
         }
 
         /// <summary>
-        /// During a step, additions and removals wait until the step has ended.
+        /// During a step, additions and removals wait until the step has ended. Null is ignored.
         /// </summary>
         private bool IsBuffered(bool add, ISpaceObject spaceObject)
         {
+            if (spaceObject == null)
+            {
+                return true;
+            }
             if (_isStepping)
             {
                 _pending.Add(new KeyValuePair<bool, ISpaceObject>(add, spaceObject));
