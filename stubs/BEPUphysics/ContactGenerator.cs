@@ -83,36 +83,49 @@ namespace BEPUphysics
         /// </summary>
         private const float VerticalPreference = 0.1f;
 
-        public static bool Test(EntityCollidable a, EntityCollidable b, out Vector3 normal, out float depth, out Vector3 position)
+        /// <summary>
+        /// Finds the contact positions (at most two) of a touching pair; returns how many.
+        /// A cylinder touching something sideways gets one contact at each end of the vertical
+        /// overlap, so that the lower and the upper half of a character both see a tall wall;
+        /// everything else gets one contact in the middle of the overlap.
+        /// </summary>
+        public static int Test(EntityCollidable a, EntityCollidable b, Vector3[] positions, out Vector3 normal, out float depth)
         {
             PosedShape shapeA = new PosedShape(a);
             PosedShape shapeB = new PosedShape(b);
-            float overlap;
             bool touching;
             if (shapeB.Shape is SphereShape)
             {
-                touching = TestSphere(shapeA, shapeB, out normal, out overlap);
+                touching = TestSphere(shapeA, shapeB, out normal, out depth);
             }
             else if (shapeA.Shape is SphereShape)
             {
-                touching = TestSphere(shapeB, shapeA, out normal, out overlap);
+                touching = TestSphere(shapeB, shapeA, out normal, out depth);
                 normal = -normal;
             }
             else
             {
-                touching = TestAxes(shapeA, shapeB, out normal, out overlap);
+                touching = TestAxes(shapeA, shapeB, out normal, out depth);
             }
-            depth = overlap;
-            position = Vector3.Zero;
             if (!touching)
             {
-                return false;
+                return 0;
             }
             normal = Snap(normal);
             BoundingBox boundsA = shapeA.Bounds;
             BoundingBox boundsB = shapeB.Bounds;
-            position = (Vector3.Max(boundsA.Min, boundsB.Min) + Vector3.Min(boundsA.Max, boundsB.Max)) * 0.5f;
-            return true;
+            Vector3 low = Vector3.Max(boundsA.Min, boundsB.Min);
+            Vector3 high = Vector3.Min(boundsA.Max, boundsB.Max);
+            positions[0] = (low + high) * 0.5f;
+            float height = high.Y - low.Y;
+            if ((shapeA.Shape is CylinderShape || shapeB.Shape is CylinderShape) && Math.Abs(normal.Y) < 0.7f && height > 1)
+            {
+                float inset = Math.Min(height * 0.1f, 0.5f);
+                positions[1] = new Vector3(positions[0].X, high.Y - inset, positions[0].Z);
+                positions[0].Y = low.Y + inset;
+                return 2;
+            }
+            return 1;
         }
 
         /// <summary>

@@ -133,6 +133,7 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
     {
         private const float DefaultFriction = 0.3f;
         private readonly ContactCollection _contacts = new ContactCollection();
+        private readonly Vector3[] _positions = new Vector3[2];
         private readonly EntityCollidable _a;
         private readonly EntityCollidable _b;
         private int _versionA = -1;
@@ -212,41 +213,45 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
         public void UpdateCollision(float dt)
         {
             Vector3 normal;
-            Vector3 position;
             float depth;
-            bool touching = ContactGenerator.Test(_a, _b, out normal, out depth, out position);
+            int count = ContactGenerator.Test(_a, _b, _positions, out normal, out depth);
             _versionA = _a.Entity.PoseVersion;
             _versionB = _b.Entity.PoseVersion;
-            if (!touching)
+            List<Contact> contacts = _contacts.List;
+            bool initial = contacts.Count == 0;
+            if (count == 0)
             {
                 RemoveContacts();
             }
-            else if (_contacts.Count == 1 && Vector3.Dot(_contacts.List[0].FoundNormal, normal) > 0.8f)
+            else if (!initial && Vector3.Dot(contacts[0].FoundNormal, normal) <= 0.8f)
             {
-                Fill(_contacts.List[0], normal, depth, position);
+                // The bodies now touch on another side: these are new contacts.
+                contacts.Clear();
             }
-            else
+            if (contacts.Count > count)
             {
-                bool initial = _contacts.Count == 0;
-                _contacts.List.Clear();
-                Contact contact = new Contact();
-                Fill(contact, normal, depth, position);
-                _contacts.List.Add(contact);
-                _a.Events.OnCreatingContact(_b, this, contact);
-                _b.Events.OnCreatingContact(_a, this, contact);
-                ContactData data = new ContactData { Position = position, Normal = normal, PenetrationDepth = contact.PenetrationDepth };
-                Defer(delegate
+                contacts.RemoveRange(count, contacts.Count - count);
+            }
+            for (int i = 0; i < count; i++)
+            {
+                if (i < contacts.Count)
                 {
-                    _a.Events.OnContactCreated(_b, this, data);
-                    _b.Events.OnContactCreated(_a, this, data);
-                });
-                if (initial)
+                    Fill(contacts[i], normal, depth, _positions[i]);
+                }
+                else
                 {
-                    RaiseBoth(PairEvent.DetectingInitialCollision);
-                    Defer(() => RaiseBoth(PairEvent.InitialCollisionDetected));
+                    Contact contact = new Contact();
+                    Fill(contact, normal, depth, _positions[i]);
+                    contacts.Add(contact);
+                    OnContactAdded(contact);
                 }
             }
-            if (_contacts.Count > 0)
+            if (initial && count > 0)
+            {
+                RaiseBoth(PairEvent.DetectingInitialCollision);
+                Defer(() => RaiseBoth(PairEvent.InitialCollisionDetected));
+            }
+            if (contacts.Count > 0)
             {
                 RaiseBoth(PairEvent.PairTouching);
             }
@@ -254,6 +259,22 @@ namespace BEPUphysics.NarrowPhaseSystems.Pairs
             {
                 Defer(() => RaiseBoth(PairEvent.PairUpdated));
             }
+        }
+
+        /// <summary>
+        /// A new contact: creating-contact handlers run now and may edit it; contact-created
+        /// handlers run after the step with a copy.
+        /// </summary>
+        private void OnContactAdded(Contact contact)
+        {
+            _a.Events.OnCreatingContact(_b, this, contact);
+            _b.Events.OnCreatingContact(_a, this, contact);
+            ContactData data = new ContactData { Position = contact.Position, Normal = contact.Normal, PenetrationDepth = contact.PenetrationDepth };
+            Defer(delegate
+            {
+                _a.Events.OnContactCreated(_b, this, data);
+                _b.Events.OnContactCreated(_a, this, data);
+            });
         }
 
         private static void Fill(Contact contact, Vector3 normal, float depth, Vector3 position)
