@@ -179,11 +179,11 @@ namespace BEPUphysics.CollisionShapes.ConvexShapes
             Length = length;
         }
 
-        public float Width { get; set; }
+        internal float Width { get; set; }
 
-        public float Height { get; set; }
+        internal float Height { get; set; }
 
-        public float Length { get; set; }
+        internal float Length { get; set; }
 
         internal Vector3 HalfExtents
         {
@@ -204,7 +204,7 @@ namespace BEPUphysics.CollisionShapes.ConvexShapes
             Radius = radius;
         }
 
-        public float Radius { get; set; }
+        internal float Radius { get; set; }
 
         internal override Vector3 LocalSupport(Vector3 d)
         {
@@ -224,7 +224,7 @@ namespace BEPUphysics.CollisionShapes.ConvexShapes
             Radius = radius;
         }
 
-        public float Height { get; set; }
+        internal float Height { get; set; }
 
         public float Radius { get; set; }
 

@@ -64,8 +64,8 @@ namespace BEPUphysics.MathExtensions
     /// </summary>
     public struct RigidTransform
     {
-        public Vector3 Position;
-        public Quaternion Orientation;
+        internal Vector3 Position;
+        internal Quaternion Orientation;
 
         public RigidTransform(Vector3 position)
         {
