@@ -27,6 +27,12 @@ namespace MM25D.ContentPipeline
 
         public override NodeContent Import(string filename, ContentImporterContext context)
         {
+            _positions.Clear();
+            _texCoords.Clear();
+            _normals.Clear();
+            _textureFiles.Clear();
+            _parts.Clear();
+            _material = "default";
             _identity = new ContentIdentity(filename, nameof(ObjImporter));
             _root = new NodeContent { Name = Path.GetFileNameWithoutExtension(filename), Identity = _identity };
             _meshName = _root.Name;
