@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
+using MM25D;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MM25D.Tests
+{
+    /// <summary>
+    /// Starts the game as Program does, in its own working directory, and drives it frame by
+    /// frame; keys reach it through MonoGame's keyboard state, as a player's do.
+    /// </summary>
+    public sealed class GameHarness : IDisposable
+    {
+        private static readonly MethodInfo SetKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+
+        public readonly MM25DGame Game;
+        public readonly string Folder;
+
+        public GameHarness(string folder = null)
+        {
+            Folder = folder ?? Directory.CreateTempSubdirectory("mm25d").FullName;
+            Directory.SetCurrentDirectory(Folder);
+            Game = new MM25DGame();
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                Game.RunOneFrame();
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds; fails after maxFrames.
+        /// </summary>
+        public void Until(Func<bool> condition, int maxFrames = 1200)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+                Game.RunOneFrame();
+            Assert.True(condition(), "the game did not get there in " + maxFrames + " frames");
+        }
+
+        /// <summary>
+        /// Holds the key for a few frames, then lets it go.
+        /// </summary>
+        public void Press(Keys key)
+        {
+            SetKeys.Invoke(null, new object[] { new List<Keys> { key } });
+            Frames(3);
+            SetKeys.Invoke(null, new object[] { new List<Keys>() });
+            Frames(3);
+        }
+
+        public T Top<T>() where T : GameScreen
+        {
+            GameScreen[] screens = MM25DGame.ScreenManager.GetScreens();
+            return screens.Length == 0 ? null : screens[screens.Length - 1] as T;
+        }
+
+        /// <summary>
+        /// From the start to the title screen's main menu, skipping the intro video with a key.
+        /// </summary>
+        public void ToTitleMenu()
+        {
+            Until(() => Top<IntroVideoScreen>() != null || Top<TitleScreen>() != null);
+            Press(Keys.Enter);
+            Until(() => Top<TitleScreen>() != null && Menu_Main._menu.CurrentState == Menu.State.ready);
+        }
+
+        public void Dispose()
+        {
+            Game.Dispose();
+        }
+    }
+}
