@@ -146,5 +146,15 @@ namespace MM25D
         }
 
 
+
+        /// <summary>
+        /// As in XNA, a disposed component leaves the game's components.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Game.Components.Remove(this);
+            base.Dispose(disposing);
+        }
     }
 }

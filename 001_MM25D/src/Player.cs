@@ -658,5 +658,15 @@ namespace MM25D
             //Save/Update previous input
             prevPlayerInput = _pInput;
         }
+
+        /// <summary>
+        /// As in XNA, a disposed component leaves the game's components.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Game.Components.Remove(this);
+            base.Dispose(disposing);
+        }
     }
 }

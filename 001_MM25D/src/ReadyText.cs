@@ -5,7 +5,7 @@ namespace MM25D
 {
     /// <summary>
     /// The blinking READY shown at every stage start and restart; it adds itself to the game's
-    /// components and removes itself when its time is up.
+    /// components and, when its time is up, beams the players in and removes itself.
     /// </summary>
     public class ReadyText : DrawableGameComponent
     {
@@ -29,8 +29,19 @@ namespace MM25D
         public override void Update(GameTime gameTime)
         {
             _elapsed += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-            if (_elapsed >= DURATION)
-                MM25DGame.Instance.Components.Remove(this);
+            if (_elapsed < DURATION)
+                return;
+            // The players' robots wait hidden in PreTeleport until READY has gone.
+            foreach (Player player in MM25DGame.Instance.Players)
+            {
+                ProtoMan robot = player.Robot as ProtoMan;
+                if (player.PlayerIndex < 2 && robot != null && robot.State == EnemyStates.PreTeleport)
+                {
+                    robot.State = EnemyStates.Teleport;
+                    robot.Sprite.toDraw = true;
+                }
+            }
+            MM25DGame.Instance.Components.Remove(this);
         }
 
         public override void Draw(GameTime gameTime)

@@ -805,5 +805,15 @@ namespace MM25D
         #endregion
 
 
+
+        /// <summary>
+        /// As in XNA, a disposed component leaves the game's components.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Game.Components.Remove(this);
+            base.Dispose(disposing);
+        }
     }
 }

@@ -1113,5 +1113,15 @@ namespace MM25D
 			currentanimSeq = "";
 			MM25DGame.Instance.Components.Remove(this);
 		}
+
+		/// <summary>
+		/// As in XNA, a disposed component leaves the game's components.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				Game.Components.Remove(this);
+			base.Dispose(disposing);
+		}
 	}
 }

@@ -146,7 +146,7 @@ namespace MM25D
             // carries over between those stages.
             if (!StageParameters.ModelAsset.ToLower().Contains("wily2") && !StageParameters.ModelAsset.ToLower().Contains("wily3") && !StageParameters.ModelAsset.ToLower().Contains("wily4") && !StageParameters.ModelAsset.ToLower().Contains("wily5"))
             {
-                for (int i = 0; i < MM25DGame.Instance.Players[0].Robot._weapons.Count; i++)
+                for (int i = 0; i < MM25DGame.Instance.Players[0].TempEnergy.Length; i++)
                 {
                     // TempEnergy is indexed in step with the robot's weapon list. SetupPlayers
                     // copies it back into each weapon's Ammo by index.
@@ -154,7 +154,7 @@ namespace MM25D
                 }
                 if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER)
                 {
-                    for (int i = 0; i < MM25DGame.Instance.Players[1].Robot._weapons.Count; i++)
+                    for (int i = 0; i < MM25DGame.Instance.Players[1].TempEnergy.Length; i++)
                     {
                         MM25DGame.Instance.Players[1].TempEnergy[i] = 28;
                     }

@@ -12,7 +12,8 @@ namespace MM25D
 {
     /// <summary>
     /// Sorts the contacts of a character's body into supports under the feet, side contacts and
-    /// head contacts, each normal pointing from the character towards the obstacle, and keeps the
+    /// head contacts, each normal pointing from the character towards the obstacle (so moving away
+    /// from a support has a negative speed along its normal), and keeps the
     /// ladder the body is at. Only solid pairs (rule Normal or lower) give contacts; ladders are
     /// found from every pair, since Ladder against Player is NoSolver.
     /// </summary>
@@ -151,7 +152,7 @@ namespace MM25D
                         supports.Add(support);
                         MM25D.SupportData data = new MM25D.SupportData();
                         data.Position = contact.Position;
-                        data.Normal = -contact.Normal;
+                        data.Normal = contact.Normal;
                         data.HasTraction = support.HasTraction;
                         data.Depth = contact.PenetrationDepth;
                         data.SupportObject = other;

@@ -626,5 +626,15 @@ namespace MM25D
         private bool visible = true;
         Vector4 lightson = new Vector4(1, 1, 1, 1);
         Vector3 rot = new Vector3(0, -1, -1);
+
+        /// <summary>
+        /// As in XNA, a disposed component leaves the game's components.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                Game.Components.Remove(this);
+            base.Dispose(disposing);
+        }
     }
 }
