@@ -49,10 +49,48 @@ namespace MM25D.Tests
         /// </summary>
         public void Press(Keys key)
         {
-            SetKeys.Invoke(null, new object[] { new List<Keys> { key } });
+            Hold(key);
             Frames(3);
-            SetKeys.Invoke(null, new object[] { new List<Keys>() });
+            Hold();
             Frames(3);
+        }
+
+        /// <summary>
+        /// From now on these keys are down, and no others.
+        /// </summary>
+        public void Hold(params Keys[] keys)
+        {
+            SetKeys.Invoke(null, new object[] { new List<Keys>(keys) });
+        }
+
+        public ProtoMan Player1
+        {
+            get { return MM25DGame.Instance.Players[0].Robot as ProtoMan; }
+        }
+
+        /// <summary>
+        /// From the title: Single Player › New game › Normal, then the stage-select cell (column,
+        /// row; the cursor starts at the centre, 1, 1), then the first robot, until the player
+        /// stands in the stage.
+        /// </summary>
+        public void ToStoryStage(int column, int row)
+        {
+            ToTitleMenu();
+            for (int i = 0; i < 3; i++)
+            {
+                Press(Keys.Enter);
+                Frames(100);
+            }
+            Until(() => Top<StageSelectScreen>() != null);
+            Frames(200);
+            for (int x = 1; x != column; x += column > 1 ? 1 : -1)
+                Press(column > 1 ? Keys.Right : Keys.Left);
+            for (int y = 1; y != row; y += row > 1 ? 1 : -1)
+                Press(row > 1 ? Keys.Down : Keys.Up);
+            Press(Keys.Enter);
+            Frames(150);
+            Press(Keys.Enter);
+            Until(() => Top<StageScreen>() != null && Player1 != null && Player1.State == EnemyStates.Idle, 2400);
         }
 
         public T Top<T>() where T : GameScreen
