@@ -75,6 +75,12 @@ namespace MM25D.Tests
         /// </summary>
         public void ToStoryStage(int column, int row)
         {
+            ToStoryStageSelect();
+            ChooseStage(column, row);
+        }
+
+        public void ToStoryStageSelect()
+        {
             ToTitleMenu();
             for (int i = 0; i < 3; i++)
             {
@@ -83,6 +89,13 @@ namespace MM25D.Tests
             }
             Until(() => Top<StageSelectScreen>() != null);
             Frames(200);
+        }
+
+        /// <summary>
+        /// On stage select: the cell, then the first robot, until the player stands in the stage.
+        /// </summary>
+        public void ChooseStage(int column, int row)
+        {
             for (int x = 1; x != column; x += column > 1 ? 1 : -1)
                 Press(column > 1 ? Keys.Right : Keys.Left);
             for (int y = 1; y != row; y += row > 1 ? 1 : -1)
