@@ -142,6 +142,7 @@ namespace MM25D
 		/// </summary>
 		public override void Update(GameTime gameTime)
 		{
+			PCGamepadManager.getInputManager().Update();
 			input1.Update();
 			input2.Update();
 
