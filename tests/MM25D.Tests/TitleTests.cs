@@ -42,7 +42,7 @@ namespace MM25D.Tests
                 game.Frames(30);
                 Assert.Equal(Menu.State.hidden, Menu_Main._menu.CurrentState);
                 game.Press(Keys.B);
-                game.Until(() => Menu_Main._menu.CurrentState == Menu.State.ready, 120);
+                game.Until(() => Menu_Main._menu.CurrentState == Menu.State.ready, 60);
             }
         }
 
