@@ -1,0 +1,61 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace MM25D.Tests
+{
+    /// <summary>
+    /// The rules a boss fight rests on: a robot's damage chart scales the damage of the weapon
+    /// that hits it, and a beaten stage's weapon is the player's at the next stage start.
+    /// </summary>
+    public class BossWeaponRulesTests
+    {
+        [Fact]
+        public void QuickMansDamageChartScalesEachBusterHit()
+        {
+            Isolated.Run(DamageChart);
+        }
+
+        private static void DamageChart()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                game.ToStoryStage(2, 0);
+                // From the hallway before the boss door the player walks into QuickMan's room.
+                game.Player1.NewBody.Body.Position = new Vector3(1400, 10, 0);
+                game.Hold(Keys.Right);
+                game.Until(() => MM25DGame.Instance.Players.Count == 2 && MM25DGame.Instance.Players[1].Control is AIControl);
+                game.Hold();
+                Robot boss = MM25DGame.Instance.Players[1].Robot;
+                Assert.IsType<QuickMan>(boss);
+                Assert.Equal(28, boss.Life);
+                // Buster shots (1 damage each) until one reaches him: QuickMan's chart has the
+                // buster at 2.5, rounded up to 3.
+                for (int i = 0; i < 50 && boss.Life == 28; i++)
+                    game.Press(Keys.Z);
+                Assert.Equal(25, boss.Life);
+            }
+        }
+
+        [Fact]
+        public void ABeatenStagesWeaponIsThePlayersAtTheNextStageStart()
+        {
+            Isolated.Run(WeaponGrant);
+        }
+
+        private static void WeaponGrant()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                game.ToStoryStageSelect();
+                // QuickMan's stage (index 6) is beaten.
+                Configuration.Data.Save.defeatedStages[6] = true;
+                game.ChooseStage(1, 2);
+                Assert.Contains(game.Player1.Weapons, w => w is QuickBoomerangBuster);
+                Assert.DoesNotContain(game.Player1.Weapons, w => w is StarCrashBuster);
+                game.Press(Keys.C);
+                Assert.IsType<QuickBoomerangBuster>(game.Player1.Weapon);
+            }
+        }
+    }
+}
