@@ -355,7 +355,7 @@ namespace MM25D
 
             // Starts in Teleport, which makes it immune to damage and ignore input until it has
             // materialised.
-            state = EnemyStates.Teleport;
+            State = EnemyStates.Teleport;
 
            
 
