@@ -6,7 +6,8 @@ namespace MM25D.Tests
 {
     /// <summary>
     /// The rules a boss fight rests on: a robot's damage chart scales the damage of the weapon
-    /// that hits it, and a beaten stage's weapon is the player's at the next stage start.
+    /// that hits it, and a beaten stage's weapon is the player's at the next stage start (in time
+    /// attack also a weapon switched on in its settings).
     /// </summary>
     public class BossWeaponRulesTests
     {
@@ -55,6 +56,42 @@ namespace MM25D.Tests
                 Assert.DoesNotContain(game.Player1.Weapons, w => w is StarCrashBuster);
                 game.Press(Keys.C);
                 Assert.IsType<QuickBoomerangBuster>(game.Player1.Weapon);
+            }
+        }
+        [Fact]
+        public void TimeAttackGivesAWeaponSwitchedOnInItsSettingsThoughItsStageIsUnbeaten()
+        {
+            Isolated.Run(TimeAttackWeapon);
+        }
+
+        private static void TimeAttackWeapon()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                Configuration.Data.Save.Achievements[8] = true;
+                game.ToTitleMenu();
+                game.Press(Keys.Down);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<TimeAttackScreen>() != null);
+                game.Frames(30);
+                // Practice; stage row: StarMan (7th); weapons row: Star Crash (5th) switched on; OK.
+                for (int i = 0; i < 3; i++)
+                    game.Press(Keys.Down);
+                for (int i = 0; i < 6; i++)
+                    game.Press(Keys.Right);
+                game.Press(Keys.Down);
+                game.Press(Keys.Down);
+                for (int i = 0; i < 4; i++)
+                    game.Press(Keys.Right);
+                game.Press(Keys.Enter);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<StageScreen>() != null && game.Player1 != null && game.Player1.State == EnemyStates.Idle, 2400);
+                Assert.Equal("StarMan_singleplayer", StageScreen.Instance.GetStageName());
+                Assert.False(Configuration.Data.Save.defeatedStages[5]);
+                Assert.Contains(game.Player1.Weapons, w => w is StarCrashBuster);
+                Assert.DoesNotContain(game.Player1.Weapons, w => w is QuickBoomerangBuster);
             }
         }
     }
