@@ -339,19 +339,34 @@ namespace MM25D
             {
                     PCInput.PCGamepadManager.Update();
                     // Components, including the camera and screen manager, update only inside
-                    // base.Update, so skipping it freezes the game.
-                    base.Update(gameTime);
+                    // UpdateComponents, so skipping it freezes the game.
+                    UpdateComponents(gameTime);
                     AudioPlayer.Update(gameTime);
             }
             else if(!framebyframe)
             {
                 PCInput.PCGamepadManager.Update();
-                base.Update(gameTime);
+                UpdateComponents(gameTime);
                 AudioPlayer.Update(gameTime);
             }
             // Stored after both branches so edge detection works whether or not the frame stepped.
             _oldKbState = kbState;
             #endregion
+        }
+
+        /// <summary>
+        /// Updates the components as XNA's Game.Update does: a snapshot in UpdateOrder, each
+        /// updated only if still enabled, so one removed (disabled) earlier in the same frame is
+        /// skipped. MonoGame's base.Update would still update it.
+        /// </summary>
+        private void UpdateComponents(GameTime gameTime)
+        {
+            List<IUpdateable> updateables = Components.OfType<IUpdateable>().OrderBy(u => u.UpdateOrder).ToList();
+            foreach (IUpdateable updateable in updateables)
+            {
+                if (updateable.Enabled)
+                    updateable.Update(gameTime);
+            }
         }
     #endregion
     #region Draw
