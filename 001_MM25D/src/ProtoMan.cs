@@ -927,8 +927,6 @@ namespace MM25D
         /// </summary>
         public override void Update(GameTime gameTime)
         {
-            // As in XNA, a robot removed (disabled) earlier in the same frame is not updated.
-            if (!Enabled) return;
             if (MM25DGame.Instance.PhysicsSystem == null) return;
 
             if (Globals.paused)
