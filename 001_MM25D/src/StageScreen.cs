@@ -158,6 +158,7 @@ namespace MM25D
                 MM25DGame.Instance.Components.Add(_timeC);
                 // The very large draw order makes the counter draw after the other components.
                 _timeC.DrawOrder = 999999999;
+                _timeC.Start();
             }
         }
 

@@ -1,0 +1,85 @@
+using System.Linq;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace MM25D.Tests
+{
+    /// <summary>
+    /// Jobs in a stage: weapons, the quick menu and the E-tank; time attack with its timer.
+    /// </summary>
+    public class InStageTests
+    {
+        [Fact]
+        public void WeaponsCycleTheQuickMenuFreezesTheStageAndAnETankRefillsLife()
+        {
+            Isolated.Run(WeaponsAndETank);
+        }
+
+        private static void WeaponsAndETank()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                game.ToStoryStageSelect();
+                // ShadowMan beaten, one E-tank: the stage starts with the buster, Shadow Blade and the tank.
+                Configuration.Data.Save.defeatedStages[0] = true;
+                Configuration.Data.Save.etank1 = 1;
+                game.ChooseStage(0, 1);
+                Robot robot = game.Player1;
+                Assert.IsType<ShadowBladeBuster>(robot.Weapons[1]);
+                game.Press(Keys.C);
+                Assert.Same(robot.Weapons[1], robot.Weapon);
+                // Next skips the E-tank and wraps to the buster.
+                game.Press(Keys.C);
+                Assert.Same(robot.Weapons[0], robot.Weapon);
+
+                game.Press(Keys.LeftControl);
+                game.Frames(10);
+                Assert.True(StageScreen.Instance.Paused());
+                game.Press(Keys.LeftControl);
+                game.Frames(10);
+                Assert.False(StageScreen.Instance.Paused());
+
+                robot.Life = 10;
+                game.Press(Keys.Space);
+                game.Frames(10);
+                Assert.Equal(28, robot.Life);
+                Assert.Equal(0, Configuration.Data.Save.etank1);
+            }
+        }
+
+        [Fact]
+        public void PracticeTimeAttackRunsTheTimerInTheStageAndReturnsToItsScreen()
+        {
+            Isolated.Run(PracticeTimeAttack);
+        }
+
+        private static void PracticeTimeAttack()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                // Time Attack is on the main menu once the final boss has been beaten.
+                Configuration.Data.Save.Achievements[8] = true;
+                game.ToTitleMenu();
+                game.Press(Keys.Down);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<TimeAttackScreen>() != null);
+                game.Frames(30);
+                // Mode, type (practice), E-tanks, stage (ShadowMan), player 1, weapons, OK.
+                for (int i = 0; i < 6; i++)
+                    game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<StageScreen>() != null && game.Player1 != null && game.Player1.State == EnemyStates.Idle, 2400);
+                float time = Globals.timeInStage;
+                game.Frames(30);
+                Assert.True(Globals.timeInStage > time);
+
+                game.Press(Keys.Escape);
+                game.Frames(60);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<TimeAttackScreen>() != null);
+            }
+        }
+    }
+}
