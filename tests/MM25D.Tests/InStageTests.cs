@@ -48,6 +48,36 @@ namespace MM25D.Tests
         }
 
         [Fact]
+        public void PickUpsRefillLifeAndTheFourLettersAreSavedWithTheirAchievement()
+        {
+            Isolated.Run(PickUps);
+        }
+
+        private static void PickUps()
+        {
+            using (GameHarness game = new GameHarness())
+            {
+                // TimeMan's stage has a small life energy on the floor just ahead of the start.
+                game.ToStoryStage(0, 2);
+                game.Player1.Life = 20;
+                game.Hold(Keys.Right);
+                game.Frames(60);
+                game.Hold();
+                Assert.True(game.Player1.Life > 20);
+
+                // The letters B, O, N, D, dropped where the player stands, as enemies drop pick-ups.
+                foreach (PowerUpType letter in new[] { PowerUpType.Special1, PowerUpType.Special2, PowerUpType.Special3, PowerUpType.Special4 })
+                {
+                    new PowerUp(game.Player1.NewBody.Position) { PowerUpType = letter };
+                    game.Frames(30);
+                }
+                string config = System.IO.File.ReadAllText("MM25DConfig.xml");
+                Assert.Contains("<Secrets><boolean>true</boolean><boolean>true</boolean><boolean>true</boolean><boolean>true</boolean>", config.Replace("\n", "").Replace(" ", ""));
+                Assert.True(Configuration.Data.Save.Achievements[4]);
+            }
+        }
+
+        [Fact]
         public void PracticeTimeAttackRunsTheTimerInTheStageAndReturnsToItsScreen()
         {
             Isolated.Run(PracticeTimeAttack);
