@@ -79,11 +79,17 @@ namespace MM25D.Tests
             ChooseStage(column, row);
         }
 
-        public void ToStoryStageSelect()
+        /// <summary>
+        /// From the title: Single Player › New game › Normal, or the difficulty the key moves the
+        /// cursor to from Normal (Up: Easy, Down: Hard), until stage select.
+        /// </summary>
+        public void ToStoryStageSelect(Keys difficulty = Keys.None)
         {
             ToTitleMenu();
             for (int i = 0; i < 3; i++)
             {
+                if (i == 2 && difficulty != Keys.None)
+                    Press(difficulty);
                 Press(Keys.Enter);
                 Frames(100);
             }
