@@ -125,7 +125,7 @@ namespace MM25D
                 EntityCollidable otherEntity = other as EntityCollidable;
                 if (other.CollisionRules.Group == CollisionDefinitions.CollisionGroups.Ladder)
                     FindLadder(other.BoundingBox, position, bottom);
-                if (pair.CollisionRule > CollisionRule.Normal)
+                if (pair.CollisionRule > CollisionRule.Normal && other.CollisionRules.Group != CollisionDefinitions.CollisionGroups.Bubble)
                     continue;
                 foreach (ContactInformation information in pair.Contacts)
                 {
@@ -168,6 +168,8 @@ namespace MM25D
                             _tractionData = data;
                         }
                     }
+                    else if (pair.CollisionRule > CollisionRule.Normal)
+                        continue;
                     else if (-down > VERTICALCOSINE)
                         headContacts.Add(otherContact);
                     else
