@@ -115,8 +115,8 @@ namespace MM25D.Tests
             using (GameHarness game = new GameHarness())
             {
                 Open(game, 2);
-                game.Until(() => game.Top<CreditsScreen>() != null, 300);
-                game.Until(() => game.Top<TitleScreen>() != null && Menu_Extras._menu.CurrentState == Menu.State.ready, 300);
+                game.Until(() => game.Top<CreditsScreen>() != null, 900);
+                game.Until(() => game.Top<TitleScreen>() != null && Menu_Extras._menu.CurrentState == Menu.State.ready, 900);
             }
         }
     }

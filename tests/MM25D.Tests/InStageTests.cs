@@ -61,7 +61,7 @@ namespace MM25D.Tests
                 game.ToStoryStage(0, 2);
                 game.Player1.Life = 20;
                 game.Hold(Keys.Right);
-                game.Frames(60);
+                game.Frames(45);
                 game.Hold();
                 Assert.True(game.Player1.Life > 20);
 
