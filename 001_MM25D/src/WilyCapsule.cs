@@ -518,6 +518,7 @@ namespace MM25D
                         wahwee.Init(defaultparameter);
                         // Launches the spawned Wahwee upward at the start of the cutscene.
                         wahwee.Sprite.Body.LinearVelocity += Vector3.Up * 100;
+                        wahwee.State = WahweeState.COMINGUP;
                         new Wahwee5CutScene2(wahwee);
                         Remove();
                     }
