@@ -363,7 +363,8 @@ namespace MM25D
 
             if (other.CollisionRules.Group == CollisionDefinitions.CollisionGroups.Player && other is EntityCollidable)
             {
-                foreach (Player player in MM25DGame.Instance.Players)
+                // A copy: the refight started below adds the boss to Players.
+                foreach (Player player in MM25DGame.Instance.Players.ToArray())
                 {
                     if (player.Robot.Sprite.Body.Equals(((EntityCollidable)other).Entity))
                     {
