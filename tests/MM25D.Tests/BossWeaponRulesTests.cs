@@ -59,7 +59,7 @@ namespace MM25D.Tests
             }
         }
         [Fact]
-        public void TimeAttackGivesAWeaponSwitchedOnInItsSettingsThoughItsStageIsUnbeaten()
+        public void PracticeTimeAttackGivesItsChosenWeaponAndRunsTheTimer()
         {
             Isolated.Run(TimeAttackWeapon);
         }
@@ -92,6 +92,16 @@ namespace MM25D.Tests
                 Assert.False(Configuration.Data.Save.defeatedStages[5]);
                 Assert.Contains(game.Player1.Weapons, w => w is StarCrashBuster);
                 Assert.DoesNotContain(game.Player1.Weapons, w => w is QuickBoomerangBuster);
+
+                // The run's timer counts in the stage, and the pause menu leads back to time attack.
+                float time = Globals.timeInStage;
+                game.Frames(30);
+                Assert.True(Globals.timeInStage > time);
+                game.Press(Keys.Escape);
+                game.Frames(60);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<TimeAttackScreen>() != null);
             }
         }
     }

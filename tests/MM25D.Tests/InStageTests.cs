@@ -5,7 +5,7 @@ using Xunit;
 namespace MM25D.Tests
 {
     /// <summary>
-    /// Jobs in a stage: weapons, the quick menu and the E-tank; time attack with its timer.
+    /// Jobs in a stage: weapons, the quick menu and the E-tank; pick-ups and the letters.
     /// </summary>
     public class InStageTests
     {
@@ -74,41 +74,6 @@ namespace MM25D.Tests
                 string config = System.IO.File.ReadAllText("MM25DConfig.xml");
                 Assert.Contains("<Secrets><boolean>true</boolean><boolean>true</boolean><boolean>true</boolean><boolean>true</boolean>", config.Replace("\n", "").Replace(" ", ""));
                 Assert.True(Configuration.Data.Save.Achievements[4]);
-            }
-        }
-
-        [Fact]
-        public void PracticeTimeAttackRunsTheTimerInTheStageAndReturnsToItsScreen()
-        {
-            Isolated.Run(PracticeTimeAttack);
-        }
-
-        private static void PracticeTimeAttack()
-        {
-            using (GameHarness game = new GameHarness())
-            {
-                // Time Attack is on the main menu once the final boss has been beaten.
-                Configuration.Data.Save.Achievements[8] = true;
-                game.ToTitleMenu();
-                game.Press(Keys.Down);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
-                game.Until(() => game.Top<TimeAttackScreen>() != null);
-                game.Frames(30);
-                // Mode, type (practice), E-tanks, stage (ShadowMan), player 1, weapons, OK.
-                for (int i = 0; i < 6; i++)
-                    game.Press(Keys.Down);
-                game.Press(Keys.Enter);
-                game.Until(() => game.Top<StageScreen>() != null && game.Player1 != null && game.Player1.State == EnemyStates.Idle, 2400);
-                float time = Globals.timeInStage;
-                game.Frames(30);
-                Assert.True(Globals.timeInStage > time);
-
-                game.Press(Keys.Escape);
-                game.Frames(60);
-                game.Press(Keys.Down);
-                game.Press(Keys.Enter);
-                game.Until(() => game.Top<TimeAttackScreen>() != null);
             }
         }
     }
