@@ -24,7 +24,8 @@ namespace MM25D.Tests
         /// <summary>
         /// With the eight stages marked beaten, the centre cell plays the Rush hand-over, which two
         /// presses skip, then the castle video and Wily1; Wily1's end (the players teleporting out,
-        /// as after a boss) fades through FadeToBlackPopUp to the next video and Wily2.
+        /// as after a boss) fades through FadeToBlackPopUp to the next video and Wily2, with the
+        /// weapon energy Wily1 left; leaving Wily2 for stage select is confirmed first.
         /// </summary>
         private static void CentreCellToWily2()
         {
@@ -38,11 +39,25 @@ namespace MM25D.Tests
                 StandIn(game, "Wily1_singleplayer");
                 Assert.Contains(game.Player1.Weapons, w => w is RushCoilBuster);
                 Assert.Contains(game.Player1.Weapons, w => w is RushJetBuster);
+                game.Player1._weapons[1].Ammo = 10f;
 
                 EndStage(game);
                 game.Until(() => game.Top<FadeToBlackPopUp>() != null, 600);
                 game.Until(() => game.Top<WahweeCutsceneScreen>() != null, 600);
                 StandIn(game, "Wily2_singleplayer");
+                Assert.Equal(10f, game.Player1._weapons[1].Ammo);
+
+                // Return to Stage Select asks first on a Wily stage; Yes leaves the fortress.
+                game.Press(Keys.Escape);
+                game.Until(() => game.Top<PausePopUp>() != null);
+                game.Frames(60);
+                game.Press(Keys.Down);
+                game.Press(Keys.Enter);
+                game.Frames(60);
+                Assert.Equal(Menu.State.ready, Menu_ConfirmBackToStageSelect.GetMenu().CurrentState);
+                game.Press(Keys.Right);
+                game.Press(Keys.Enter);
+                game.Until(() => game.Top<StageSelectScreen>() != null);
             }
         }
 
