@@ -356,7 +356,7 @@ namespace MM25DContentLibBase
 		CINEMATIC_FOLLOW_PLAYER_FIXEDHEIGHT = AutomaticScrollDynamic,
 		LOCK_MESH = FollowMesh,
 		CINEMATIC_FOLLOW_MESH = FollowMesh,
-		LOCKED = Manual,
+		LOCKED = 8,
 		EDGE = 7
 	};
 
