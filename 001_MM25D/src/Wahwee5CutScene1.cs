@@ -513,6 +513,12 @@ namespace MM25D
                     }
                     break;
                 case State.SAVINGLIGHT:
+                    // Wahwee begs until the silent third line, then tinkers again; the alarm and
+                    // his escape below wait for TINKER.
+                    if (text.TextRendered == 2 && w.State == WahweeState.BEG)
+                    {
+                        w.State = WahweeState.TINKER;
+                    }
                     if (text.TextRendered == 2 && w.State == WahweeState.TINKER && text.Elapsed >= 1000)
                     {
                         if (_alert == null)
