@@ -62,7 +62,8 @@ namespace MM25D.Tests
         }
 
         /// <summary>
-        /// From Wily1 each stage's end leads on to Wily5; there the player stands in WilyCapsule's
+        /// From Wily1 each stage's end leads on to Wily5; there Door1 plays the rescue scene to its
+        /// end, then the player stands in WilyCapsule's
         /// arena, hits it until it falls, and the win is in MM25DConfig.xml (MegaMan's ending,
         /// achievement 8); Wahwee's escape scene then sends the player out to the ending.
         /// </summary>
@@ -79,6 +80,11 @@ namespace MM25D.Tests
                     EndStage(game);
                     StandIn(game, "Wily" + n + "_singleplayer");
                 }
+
+                // Door1's trigger starts the rescue scene, which gives control back at its end.
+                game.Player1.NewBody.Body.Position = new Vector3(1080, 140, 0);
+                game.Until(() => MM25DGame.Instance.Players[0].Control is Wahwee5CutScene1, 120);
+                game.Until(() => MM25DGame.Instance.Players[0].Control == null, 6000);
 
                 game.Player1.NewBody.Body.Position = new Vector3(1750, 1110, 0);
                 game.Until(() => game.Game.Components.OfType<WilyCapsule>().Any(c => c.Sprite != null && c.Sprite.Body.CollisionInformation.CollisionRules.Group == CollisionDefinitions.CollisionGroups.NABSEnemies), 1200);
