@@ -63,9 +63,9 @@ namespace MM25D.Tests
 
         /// <summary>
         /// From Wily1 each stage's end leads on to Wily5; there Door1 plays the rescue scene to its
-        /// end, then the player stands in WilyCapsule's
-        /// arena, hits it until it falls, and the win is in MM25DConfig.xml (MegaMan's ending,
-        /// achievement 8); Wahwee's escape scene then sends the player out to the ending.
+        /// end, then the player stands in WilyCapsule's arena, hits it until it falls, and the win
+        /// is in MM25DConfig.xml (MegaMan's ending, achievement 8); Wahwee's escape scene then
+        /// sends the player out to the ending.
         /// </summary>
         private static void FinalBossDefeated()
         {
