@@ -357,14 +357,15 @@ namespace MM25D
         /// <summary>
         /// Updates the components as XNA's Game.Update does: a snapshot in UpdateOrder, each
         /// updated only if still enabled, so one removed (disabled) earlier in the same frame is
-        /// skipped. MonoGame's base.Update would still update it.
+        /// skipped. MonoGame's base.Update would still update it. One taken out of Components
+        /// earlier in the frame (a shot when the stage unloads and clears Players) is skipped too.
         /// </summary>
         private void UpdateComponents(GameTime gameTime)
         {
             List<IUpdateable> updateables = Components.OfType<IUpdateable>().OrderBy(u => u.UpdateOrder).ToList();
             foreach (IUpdateable updateable in updateables)
             {
-                if (updateable.Enabled)
+                if (updateable.Enabled && Components.Contains((IGameComponent)updateable))
                     updateable.Update(gameTime);
             }
         }

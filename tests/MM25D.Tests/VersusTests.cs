@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -55,15 +56,29 @@ namespace MM25D.Tests
             {
                 ToGutsManArena(game, 0);
                 Assert.Equal(5, Configuration.Data.Save.lives2);
-                // Player 2 keeps walking right into the pit by the wall: six falls use up five lives.
-                game.Hold(Keys.D);
-                game.Until(() => game.Top<VSResultsScreen>() != null, 4000);
+                // Player 2 keeps walking right into the pit by the wall: six falls use up five lives,
+                // while both keep firing, so shots are in flight when the match ends.
+                FireUntilResults(game, 4000, Keys.D);
                 Assert.Equal("MegaMan", game.Top<VSResultsScreen>()._winner);
                 game.Hold();
                 game.Frames(90);
                 game.Press(Keys.Enter);
                 game.Until(() => game.Top<StageSelectScreen>() != null);
             }
+        }
+
+        /// <summary>
+        /// Holds the keys and taps both players' Shoot every few frames until VSResultsScreen.
+        /// </summary>
+        private static void FireUntilResults(GameHarness game, int maxFrames, params Keys[] keys)
+        {
+            Keys[] firing = keys.Concat(new[] { Keys.Z, Keys.F }).ToArray();
+            for (int i = 0; i < maxFrames && game.Top<VSResultsScreen>() == null; i++)
+            {
+                game.Hold(i % 6 < 3 ? firing : keys);
+                game.Frames(1);
+            }
+            Assert.NotNull(game.Top<VSResultsScreen>());
         }
 
         private static void TimeLimit()
@@ -73,7 +88,7 @@ namespace MM25D.Tests
                 // TIME LIMIT (row 2) one step right: one minute.
                 ToGutsManArena(game, 2);
                 Assert.Equal(1, MM25DGame.Vsoptions.TimeLimit);
-                game.Until(() => game.Top<VSResultsScreen>() != null, 4500);
+                FireUntilResults(game, 4500);
                 Assert.Equal("Draw", game.Top<VSResultsScreen>()._winner);
             }
         }
