@@ -5,6 +5,7 @@ using BEPUphysics.Collidables.MobileCollidables;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionTests;
 using BEPUphysics.DataStructures;
+using BEPUphysics.Entities;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using Microsoft.Xna.Framework;
 
@@ -117,14 +118,13 @@ namespace MM25D
             _onLadder = _onTopLadder = false;
             Vector3 position = _character.Body.Position;
             float bottom = position.Y - _character.Body.Height / 2;
-            float deepestSupport = float.MinValue, deepestTraction = float.MinValue;
 
             foreach (CollidablePairHandler pair in _character.Body.CollisionInformation.Pairs)
             {
                 Collidable other = pair.CollidableA == _character.Body.CollisionInformation ? pair.CollidableB : pair.CollidableA;
                 EntityCollidable otherEntity = other as EntityCollidable;
                 if (other.CollisionRules.Group == CollisionDefinitions.CollisionGroups.Ladder)
-                    FindLadder(other.BoundingBox, position, bottom);
+                    FindLadder(other, position, bottom);
                 if (pair.CollisionRule > CollisionRule.Normal && other.CollisionRules.Group != CollisionDefinitions.CollisionGroups.Bubble)
                     continue;
                 foreach (ContactInformation information in pair.Contacts)
@@ -143,31 +143,7 @@ namespace MM25D
 
                     float down = -contact.Normal.Y;
                     if (down > VERTICALCOSINE)
-                    {
-                        SupportContact support = new SupportContact();
-                        support.Contact = contact;
-                        support.Support = other;
-                        support.HasTraction = down > TRACTIONCOSINE;
-                        support.Entity = otherContact.Entity;
-                        supports.Add(support);
-                        MM25D.SupportData data = new MM25D.SupportData();
-                        data.Position = contact.Position;
-                        data.Normal = contact.Normal;
-                        data.HasTraction = support.HasTraction;
-                        data.Depth = contact.PenetrationDepth;
-                        data.SupportObject = other;
-                        data.Entity = support.Entity;
-                        if (data.Depth > deepestSupport)
-                        {
-                            deepestSupport = data.Depth;
-                            _supportData = data;
-                        }
-                        if (data.HasTraction && data.Depth > deepestTraction)
-                        {
-                            deepestTraction = data.Depth;
-                            _tractionData = data;
-                        }
-                    }
+                        AddSupport(contact, other, otherContact.Entity);
                     else if (pair.CollisionRule > CollisionRule.Normal)
                         continue;
                     else if (-down > VERTICALCOSINE)
@@ -183,11 +159,36 @@ namespace MM25D
         }
 
         /// <summary>
-        /// A ladder counts when the body overlaps it sideways and the feet are between its
-        /// bottom and just above its top.
+        /// The deepest support gives the support data, the deepest with traction the traction data.
         /// </summary>
-        private void FindLadder(BoundingBox ladder, Vector3 position, float bottom)
+        private void AddSupport(ContactData contact, Collidable other, Entity entity)
         {
+            SupportContact support = new SupportContact();
+            support.Contact = contact;
+            support.Support = other;
+            support.HasTraction = -contact.Normal.Y > TRACTIONCOSINE;
+            support.Entity = entity;
+            supports.Add(support);
+            MM25D.SupportData data = new MM25D.SupportData();
+            data.Position = contact.Position;
+            data.Normal = contact.Normal;
+            data.HasTraction = support.HasTraction;
+            data.Depth = contact.PenetrationDepth;
+            data.SupportObject = other;
+            data.Entity = entity;
+            if (!_supportData.HasValue || data.Depth > _supportData.Value.Depth)
+                _supportData = data;
+            if (data.HasTraction && (!_tractionData.HasValue || data.Depth > _tractionData.Value.Depth))
+                _tractionData = data;
+        }
+
+        /// <summary>
+        /// A ladder counts when the body overlaps it sideways and the feet are between its
+        /// bottom and just above its top. Feet at its top stand on it, on a support at its top.
+        /// </summary>
+        private void FindLadder(Collidable other, Vector3 position, float bottom)
+        {
+            BoundingBox ladder = other.BoundingBox;
             float radius = _character.Body.Radius;
             if (position.X + radius < ladder.Min.X || position.X - radius > ladder.Max.X
                 || position.Z + radius < ladder.Min.Z || position.Z - radius > ladder.Max.Z
@@ -195,7 +196,14 @@ namespace MM25D
                 return;
             _lastLadder = ladder;
             if (Math.Abs(bottom - ladder.Max.Y) <= LADDERTOPTOLERANCE)
+            {
                 _onTopLadder = true;
+                ContactData top = new ContactData();
+                top.Position = new Vector3(position.X, ladder.Max.Y, position.Z);
+                top.Normal = Vector3.Down;
+                top.PenetrationDepth = ladder.Max.Y - bottom;
+                AddSupport(top, other, other is EntityCollidable ? ((EntityCollidable)other).Entity : null);
+            }
             else
                 _onLadder = true;
         }
