@@ -420,7 +420,9 @@ namespace MM25D
             }
             else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.RIGHT, out inputPlayerUses)
                 || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out inputPlayerUses)
-                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out inputPlayerUses))
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out inputPlayerUses)
+                // Delete reaches the item's handler too; the controls menu clears a binding on it.
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Delete, null, out inputPlayerUses))
             {
                 if (Locked)
                     return;

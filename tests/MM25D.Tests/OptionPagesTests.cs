@@ -78,6 +78,11 @@ namespace MM25D.Tests
                 PressPadButton(game, VirtualPad());
                 Assert.Equal(Keys.A, (Keys)Configuration.Data.Controls.Mapping[0][4]);
                 Assert.Contains("<ButtonID>0</ButtonID>", Settings(game));
+                // Delete alone on the row below (Quick menu, Left Ctrl) clears it, shown and saved.
+                game.Press(Keys.Down);
+                game.Press(Keys.Delete);
+                Assert.Equal("N/A", ((MenuItemList)player.MenuPoints[6]).List[0]);
+                Assert.DoesNotContain("LeftControl", Settings(game));
                 // The pad button backs out (Jump), the key confirms Player 1 again (Shoot).
                 PressPadButton(game, VirtualPad());
                 game.Until(() => player.CurrentState == Menu.State.hidden, 120);
