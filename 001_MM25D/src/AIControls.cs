@@ -83,8 +83,14 @@ namespace MM25D
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
                     // A large life-energy pickup is created where the boss fell.
-                    PowerUp p = new PowerUp(Boss.Sprite.Body.Position);
-                    p.PowerUpType = PowerUpType.LifeEnergyBig;
+                    if (Boss != null)
+                    {
+                        PowerUp p = new PowerUp(Boss.Sprite.Body.Position);
+                        p.PowerUpType = PowerUpType.LifeEnergyBig;
+                    }
+                    foreach (Box b in new Box[] { BoxUp, BoxDown, BoxLeft, BoxRight })
+                        if (MM25DGame.Instance.PhysicsSystem.Entities.Contains(b))
+                            MM25DGame.Instance.PhysicsSystem.Remove(b);
                     MM25DGame.Instance.Components.Remove(this);
                     MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Remove();
                     MM25DGame.Instance.Players.RemoveAt(MM25DGame.Instance.Players.Count - 1);
@@ -534,13 +540,13 @@ namespace MM25D
                         shot = true;
                         break;
                 }
-                // This uses the same nine-button cycle as the other bosses: Released, then
+                // This uses the same nine-button cycle as the other bosses: JustPressed, then
                 // Pressed, then JustReleased, then Released. States outside that cycle are kept as
                 // they are.
                 for (int index = 0; index < 9; ++index)
                 {
                     ButtonStatePlus buttonState = this.pi.Get(index);
-                    if (buttonState == ButtonStatePlus.Released)
+                    if (buttonState == ButtonStatePlus.JustPressed)
                         buttonState = ButtonStatePlus.Pressed;
                     else if (buttonState == ButtonStatePlus.Pressed)
                         buttonState = ButtonStatePlus.JustReleased;
@@ -582,12 +588,12 @@ namespace MM25D
             base.Update(gameTime);
             if (this.Boss != null && this.Boss.Life > 0f)
             {
-                // This uses the same nine-button cycle: Released, then Pressed, then JustReleased,
-                // then Released.
+                // This uses the same nine-button cycle: JustPressed, then Pressed, then
+                // JustReleased, then Released.
                 for (int index = 0; index < 9; ++index)
                 {
                     ButtonStatePlus buttonState = this.pi.Get(index);
-                    if (buttonState == ButtonStatePlus.Released)
+                    if (buttonState == ButtonStatePlus.JustPressed)
                         buttonState = ButtonStatePlus.Pressed;
                     else if (buttonState == ButtonStatePlus.Pressed)
                         buttonState = ButtonStatePlus.JustReleased;
@@ -598,8 +604,11 @@ namespace MM25D
             }
             else if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
             {
-                PowerUp powerUp = new PowerUp(this.Boss.Sprite.Body.Position);
-                powerUp.PowerUpType = PowerUpType.LifeEnergyBig;
+                if (this.Boss != null)
+                {
+                    PowerUp powerUp = new PowerUp(this.Boss.Sprite.Body.Position);
+                    powerUp.PowerUpType = PowerUpType.LifeEnergyBig;
+                }
                 MM25DGame.Instance.Components.Remove(this);
                 MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Remove();
                 MM25DGame.Instance.Players.RemoveAt(MM25DGame.Instance.Players.Count - 1);
