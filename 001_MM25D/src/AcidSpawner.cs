@@ -354,7 +354,7 @@ namespace MM25D
                     reachfloor = true;
                     // Snaps the drop onto the top of the overlapped block by placing its centre
                     // half a height above the block's max Y.
-                    Body.Body.Position = new Vector3(Body.Body.Position.X, pair.BroadPhaseOverlap.EntryA.BoundingBox.Max.Y + _body.HalfHeight, Body.Body.Position.Z);
+                    Body.Body.Position = new Vector3(Body.Body.Position.X, (pair.BroadPhaseOverlap.EntryA.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock ? pair.BroadPhaseOverlap.EntryA : pair.BroadPhaseOverlap.EntryB).BoundingBox.Max.Y + _body.HalfHeight, Body.Body.Position.Z);
                 }
 
                 Collidable other = ((pair.BroadPhaseOverlap.EntryA == Sprite.Body.CollisionInformation ? pair.BroadPhaseOverlap.EntryB : pair.BroadPhaseOverlap.EntryA) as Collidable);
