@@ -229,7 +229,7 @@ namespace MM25D
 			// life.
 			_life = MathHelper.Clamp( _life - newDam, 0 , _life );
 			
-			if ( _life <= 0)
+			if ( _life <= 0 && lifeOriginal > 0)
 			{
 				// The achievement fires only when a single SEARCHSNAKE hit takes the boss from
 				// full life (35) to zero. The chart multiplier of 35 makes any hit of at least 1
@@ -255,7 +255,7 @@ namespace MM25D
 			float multiplier = ( damageChart.ContainsKey( did ) ? damageChart[ did ] : 1 );
 			_life = MathHelper.Clamp( _life - damage * multiplier, 0 , _life );
 			
-			if ( _life <= 0)
+			if ( _life <= 0 && lifeOriginal > 0)
 			{
 				if ( did == damageID.SEARCHSNAKE && lifeOriginal == 35 )
 				{
