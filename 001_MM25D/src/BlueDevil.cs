@@ -1916,8 +1916,8 @@ namespace MM25D
             Ray rayZ = new Ray(player.Sprite.Body.Position, Vector3.Down);
             Ray rayX = new Ray(player.Sprite.Body.Position, Vector3.Right);
             Ray rayY = new Ray(player.Sprite.Body.Position, Vector3.Left);
-            // Both vertical distances are measured with the downward ray.
-            float? TopIntersect = rayZ.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
+            // The top distance uses the upward ray and the bottom distance the downward ray.
+            float? TopIntersect = rayA.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
             float? BottomIntersect = rayZ.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Bottom);
             float? RightIntersect = rayX.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
             float? LeftIntersect = rayY.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
