@@ -89,9 +89,9 @@ namespace MM25D
             EntityTag TAG = new EntityTag();
             TAG.Owner = this;
             _body.Tag = TAG;
-            // Null entities pin the body to a plane through its spawn point with a normal of
-            // UnitZ, which keeps it on the 2.5D layer.
-            popjZ = new BEPUphysics.Constraints.TwoEntity.Joints.PointOnPlaneJoint(null, null, Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.UnitZ, _body.Position);
+            // The joint pins the body to a plane through its spawn point with a normal of UnitZ,
+            // which keeps it on the 2.5D layer.
+            popjZ = new BEPUphysics.Constraints.TwoEntity.Joints.PointOnPlaneJoint(_body, null, _body.Position, Microsoft.Xna.Framework.Vector3.UnitZ, _body.Position);
             MM25DGame.Instance.PhysicsSystem.Add(popjZ);
 
             // A zero inverse inertia tensor means the box never rotates, however collisions hit
@@ -271,17 +271,17 @@ namespace MM25D
             {
                 Vector3 playerPosition = ClosestPlayer().Robot.Sprite.Body.Position;
                 // atY is true when the player is above. That makes the vertical speed negative,
-                // before dir may flip its sign.
+                // before its sign is flipped.
                 bool atY = playerPosition.Y > Body.Body.Position.Y;
                 bool atZ;
                 if (CurrentIgnoredAxisISZ())
                     atZ = (Sprite.Body.Position.X - ClosestPlayer().Robot.Sprite.Body.Position.X) > 0 ? false : true;
                 else
                     atZ = (Sprite.Body.Position.Z - ClosestPlayer().Robot.Sprite.Body.Position.Z) > 0 ? false : true;
-                // X holds the speed along the play axis and Y the vertical speed. Both are negated
-                // together when dir is false.
+                // X holds the speed along the play axis and Y the vertical speed. Y is negated, and
+                // X too unless the inverted velocity below flips it back.
                 Vector2 tempSpeed = new Vector2(SPEED, atY ? -SPEED : SPEED);
-                tempSpeed *= dir ? 1 : -1;
+                tempSpeed *= new Vector2(InvertMovement() ? 1 : -1, -1);
                 // Vertical motion stops within 2 units of the player's height. The test compares
                 // absolute Y values, so positions of opposite sign that mirror each other also
                 // count as level.
