@@ -22,10 +22,13 @@ namespace MM25D {
                 // last player slot is removed and teleporter 20 replaces 19.
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
-                    // Reads Boss.Sprite, so this branch relies on Boss being non-null even though
-                    // the check above also accepts null.
-                    PowerUp power = new PowerUp(Boss.Sprite.Body.Position);
-                    power.PowerUpType = PowerUpType.LifeEnergyBig;
+                    // Reads Boss.Sprite, so the power-up is only dropped when Boss is non-null,
+                    // since the check above also accepts null.
+                    if (Boss != null)
+                    {
+                        PowerUp power = new PowerUp(Boss.Sprite.Body.Position);
+                        power.PowerUpType = PowerUpType.LifeEnergyBig;
+                    }
                     MM25DGame.Instance.Components.Remove(this);
                     MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Remove();
                     MM25DGame.Instance.Players.RemoveAt(MM25DGame.Instance.Players.Count - 1);
