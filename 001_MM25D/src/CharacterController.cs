@@ -457,8 +457,8 @@ namespace MM25D
 
         public bool rayCastWallNoPlayer(int distance, Vector3 dir)
         {
-            return rayCast(Body.Position + new Vector3(0, Body.Height / 2 - 3, 0), dir, distance, false) ||
-                   rayCast(Body.Position - new Vector3(0, Body.Height / 2 - 3, 0), dir, distance, false);
+            return rayCastNoPlayer(Body.Position + new Vector3(0, Body.Height / 2 - 3, 0), dir, distance, false) ||
+                   rayCastNoPlayer(Body.Position - new Vector3(0, Body.Height / 2 - 3, 0), dir, distance, false);
         }
 
         public bool rayCastLowerWall(int distance, Vector3 dir, bool pushableBlocks = false)
