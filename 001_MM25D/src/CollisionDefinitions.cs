@@ -389,6 +389,7 @@ namespace MM25D
             addCollitionRule(CollisionGroups.NABSEnemies, CollisionGroups.NABSEnemies, CollisionRule.NoNarrowPhasePair);
             addCollitionRule(CollisionGroups.NCEnemies, CollisionGroups.NCEnemies, CollisionRule.NoNarrowPhasePair);
             addCollitionRule(CollisionGroups.Springers, CollisionGroups.NCEnemies, CollisionRule.NoNarrowPhasePair);
+            addCollitionRule(CollisionGroups.Springers, CollisionGroups.Springers, CollisionRule.NoNarrowPhasePair);
             addCollitionRule(CollisionGroups.LavaBlock, CollisionGroups.NABSEnemies, CollisionRule.NoBroadPhase);
 
             addCollitionRule(CollisionGroups.Player, CollisionGroups.Bubble, CollisionRule.NoSolver);
