@@ -28,7 +28,7 @@ namespace MM25D
         {
             base.Initialize();
 
-            this.basicEffect = new BasicEffect(null);
+            this.basicEffect = new BasicEffect(this.GraphicsDevice);
         }
 
         public override void Draw(GameTime gameTime)
@@ -46,6 +46,7 @@ namespace MM25D
 
             foreach (EffectPass pass in this.basicEffect.CurrentTechnique.Passes)
             {
+                pass.Apply();
                 // All shapes are drawn as one line strip, so N vertices produce N - 1 segments.
                 base.GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineStrip, this.vertexData.ToArray(), 0, this.vertexData.Count - 1);
             }
