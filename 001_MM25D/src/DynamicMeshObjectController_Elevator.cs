@@ -156,8 +156,10 @@ namespace MM25D
                 MM25DGame.Instance.Camera.UpdateView();
             }
 
-            // This assumes at least one player with a robot, unlike the guarded check in Update.
-            if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+            // Orientation is read with the same guard as the check in Update.
+            bool depth = MM25DGame.Instance.Players.Count > 0 && MM25DGame.Instance.Players[0].Robot != null && MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH;
+
+            if (depth)
             {
                 buttonLeft.Body.Position = _body.Position + new Vector3(-5, 19, -30);
 
@@ -183,8 +185,7 @@ namespace MM25D
             {
                 _body.LinearVelocity *= 0.99f;
 
-                // The rest of the slow-down, including the snap to the final height, only happens
-                // when a Trigger name is set.
+                // The trigger is only activated when a Trigger name is set.
                 if (_param.Trigger != null && !_param.Trigger.Equals(""))
                 {
 
@@ -199,6 +200,7 @@ namespace MM25D
                                 ac.DoActivate(this);
                         }
                     }
+                }
 
                     // The 0.99 damping would otherwise let upward speed die out short of the goal,
                     // so it is held at a minimum of 1 upward.
@@ -215,7 +217,6 @@ namespace MM25D
 
                         MM25DGame.Instance.Camera.Mode = CameraMode.PLAYER;
                     }
-                }
             }
             else if (_elapsed >= _param.Delay * 1000 && v1.Y < v2.Y - 10)
                 _body.LinearVelocity = new Vector3(_body.LinearVelocity.X * 0.99f, _param.Direction.Y * _param.Speed * Globals.speedPlayer, _body.LinearVelocity.Z  * 0.99f);
@@ -269,7 +270,7 @@ namespace MM25D
                             {
                                 // Both branches do the same thing, so orientation has no effect on
                                 // the sound.
-                                if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+                                if (depth)
                                 {
                                     if (a.TextureName != null && a.TextureName.Contains("002"))
                                     {
@@ -309,7 +310,7 @@ namespace MM25D
                             //v Make the button make a noise.
                             foreach (MeshObjectAnimation a in din.Animations)
                             {
-                                if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+                                if (depth)
                                 {
                                     if (a.TextureName != null && a.TextureName.Contains("003"))
                                     {
@@ -358,7 +359,7 @@ namespace MM25D
 
             Ray leftRay;
 
-            if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+            if (depth)
             {
                 rightRay = new Ray(_body.Position, -Vector3.UnitZ);
 
@@ -389,7 +390,7 @@ namespace MM25D
             {
                 if (result.HitObject.CollisionRules.Group == CollisionDefinitions.CollisionGroups.ElevatorStop)
                 {
-                    if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+                    if (depth)
                     {
                         if (_body.LinearVelocity.Z < 0)
                             _body.LinearVelocity *= new Vector3(1, 1, 0);
@@ -406,7 +407,7 @@ namespace MM25D
             {
                 if (result.HitObject.CollisionRules.Group == CollisionDefinitions.CollisionGroups.ElevatorStop)
                 {
-                    if (MM25DGame.Instance.Players[0].Robot.GetOrientation() == Orientation.DEPTH)
+                    if (depth)
                     {
                         if (_body.LinearVelocity.Z > 0)
                             _body.LinearVelocity *= new Vector3(1, 1, 0);
