@@ -108,8 +108,8 @@ namespace MM25D
 
                    
                     
-                    // Clearing the flag here also stops the crush damage in Events_PairTouching
-                    // after this point.
+                    // Clearing the flag here ends the delay; crush damage in Events_PairTouching
+                    // continues while the dynamic body is falling.
                     falling = false;
                 }
             }
@@ -152,7 +152,7 @@ namespace MM25D
                   // lethal to any IDamageable.
                   if (et.Owner is IDamageable && ((Entity)other2).CollisionInformation.CollisionRules.Group != CollisionDefinitions.CollisionGroups.Player)
                   {
-                      if (falling == true)
+                      if (falling == true || (_body.IsDynamic && _body.LinearVelocity.Y < -10f))
                       {
                           (et.Owner as IDamageable).DoDamage(damageID.EXPLOSION, int.MaxValue);
                       }
