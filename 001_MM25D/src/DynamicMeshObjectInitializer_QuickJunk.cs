@@ -30,6 +30,7 @@ namespace MM25D
 
 
         bool player1;
+        bool onJunk;
         float sinkingspeed = 5.0f;
         /// <summary>
         /// Same player-selection rule as quicksand: true for Players[0], false for Players[1] with
@@ -97,7 +98,7 @@ namespace MM25D
             // Junk sinks at most 40 units, e.g. an origin Y of 300 bottoms out at 260.
             float yf = meshObject.OriginalPosition.Y - 40;
             
-			if (robot != null && robot.NewBody != null && robot.NewBody.Body.LinearVelocity.Y >= 0)
+			if (onJunk && robot != null && robot.NewBody != null && robot.NewBody.Body.LinearVelocity.Y >= 0)
 			{
 				//do stuff only while player is rising (jump acts on quicksand)
 				float ytop = robot.NewBody.Body.Position.Y - (robot.NewBody.Body.Height / 2.0f) - 5; //top of player, slightly lowered
@@ -115,16 +116,18 @@ namespace MM25D
                 _body.LocalInertiaTensorInverse = new BEPUphysics.MathExtensions.Matrix3X3();
             base.Update(gameTime);
 
-                if (robot != null)
+                if (robot != null && robot.NewBody != null)
                 {
 					if (robot.NewBody.SupportFinder.SupportData.HasValue)
 					{
+						onJunk = false;
 						if (robot.NewBody.SupportFinder.SupportData.Value.Entity != null)
 						{
 							// Requires the supporting entity to carry an EntityTag; otherwise this
 							// line throws.
 							if ((robot.NewBody.SupportFinder.SupportData.Value.Entity.Tag as EntityTag).Owner.Equals(meshObject))
 							{
+								onJunk = true;
 								_body.LinearVelocity = new Vector3(0, -sinkingspeed, 0);
 							}
 						}
