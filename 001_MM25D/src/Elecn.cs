@@ -116,9 +116,9 @@ namespace MM25D
             if (_phase == phase.MOVE)
             {
                 currentUpDownSpeed += gameTime.ElapsedGameTime.Milliseconds;
-                // Forward motion is set each frame along the camera's left; Y is then overwritten
-                // by the bob.
-                _body.LinearVelocity = -MM25DGame.Instance.Camera.Right(this) * MOVESPEED * Globals.speedPlayer;
+                // Forward motion is set each frame along the camera's left, or its right when speed
+                // was flipped toward the player; Y is then overwritten by the bob.
+                _body.LinearVelocity = -MM25DGame.Instance.Camera.Right(this) * MOVESPEED * Math.Sign(speed) * Globals.speedPlayer;
 
                 float newY;
                 if (goingUp)
