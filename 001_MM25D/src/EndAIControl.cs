@@ -32,7 +32,7 @@ namespace MM25D
             if(p.Robot != null && (p.Robot.Weapon != null)) {
                 p.Robot.Weapon.DeleteAllProjectiles();
             }
-            if((p.Robot as ProtoMan).Stunned) {
+            if(p.Robot is ProtoMan && (p.Robot as ProtoMan).Stunned) {
                 (p.Robot as ProtoMan).Stunned = false;
             }
 
@@ -40,11 +40,11 @@ namespace MM25D
 
             // Copies current ammo into TempEnergy; when multiplayer, player 2 is copied as well,
             // whichever player p is.
-            for (int i = 0; i < p.Robot._weapons.Count; i++)
+            for (int i = 0; p.Robot != null && i < p.Robot._weapons.Count; i++)
             {
                 p.TempEnergy[i] = p.Robot._weapons[i].Ammo;
             }
-            if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER)
+            if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER && MM25DGame.Instance.Players[1].Robot != null)
             {
                 for (int i = 0; i < MM25DGame.Instance.Players[1].Robot._weapons.Count; i++)
                 {
@@ -57,7 +57,7 @@ namespace MM25D
             {
                 // Achievement 10 requires full life (1f) for player 1, or for player 2 when
                 // present.
-                if (MM25DGame.Instance.Players[0].Robot.Life == 1f)
+                if (MM25DGame.Instance.Players[0].Robot != null && MM25DGame.Instance.Players[0].Robot.Life == 1f)
                 {
                     AchievementNotification.ShowNotification(10);
                 }
@@ -74,7 +74,7 @@ namespace MM25D
                 AchievementNotification.ShowNotification(15);
             }
             // A player on a ladder is held on Up so the robot climbs off before the exit sequence.
-            if ((p.Robot as ProtoMan).State == EnemyStates.Ladder)
+            if (p.Robot is ProtoMan && (p.Robot as ProtoMan).State == EnemyStates.Ladder)
             {
                 return new PlayerInput() { Up = ButtonStatePlus.Pressed };
             }
