@@ -434,13 +434,13 @@ namespace MM25D
             {
                 rayX = new Microsoft.Xna.Framework.Ray(this._body.Position + new Vector3(0, _body.HalfHeight, 0), -MM25DGame.Instance.Camera.Right(r));
                 rayX3 = new Microsoft.Xna.Framework.Ray(this._body.Position + new Vector3(0, 0, 0), -MM25DGame.Instance.Camera.Right(r));
-                rayX2 = new Microsoft.Xna.Framework.Ray(this._body.Position - new Vector3(0, -_body.HalfHeight, 0), -MM25DGame.Instance.Camera.Right(r));
+                rayX2 = new Microsoft.Xna.Framework.Ray(this._body.Position - new Vector3(0, _body.HalfHeight, 0), -MM25DGame.Instance.Camera.Right(r));
             }
             else
             {
                 rayX = new Microsoft.Xna.Framework.Ray(this._body.Position + new Vector3(0, _body.HalfHeight, 0), MM25DGame.Instance.Camera.Right(r));
                 rayX3 = new Microsoft.Xna.Framework.Ray(this._body.Position + new Vector3(0, 0, 0), MM25DGame.Instance.Camera.Right(r));
-                rayX2 = new Microsoft.Xna.Framework.Ray(this._body.Position - new Vector3(0, -_body.HalfHeight, 0), MM25DGame.Instance.Camera.Right(r));
+                rayX2 = new Microsoft.Xna.Framework.Ray(this._body.Position - new Vector3(0, _body.HalfHeight, 0), MM25DGame.Instance.Camera.Right(r));
             }
 
             List<RayCastResult> rayResultsX = new List<RayCastResult>();
@@ -1034,7 +1034,7 @@ namespace MM25D
                 {
                     BEPUphysics.Collidables.MobileCollidables.EntityCollidable col = otherCollidable as BEPUphysics.Collidables.MobileCollidables.EntityCollidable;
 
-                    if (col.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
+                    if (col != null && col.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
                         if (col.Entity.Tag as EntityTag != null &&
                         (col.Entity.Tag as EntityTag).Type == EntityTag.EntityType.StageBlock)
                         {
@@ -1056,7 +1056,7 @@ namespace MM25D
                     // Teleporters are matched by the enum member's name, so renaming the
                     // Teleporter member changes this result without a compile error.
                     BEPUphysics.Collidables.MobileCollidables.ConvexCollidable c = r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.ConvexCollidable;
-                    if (c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
+                    if (c != null && c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
                         if (c != null)
                             if (c.Entity.Tag as EntityTag != null &&
                                (c.Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter"))
@@ -1071,7 +1071,7 @@ namespace MM25D
                 if (r_c.HitObject.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock)
                 {
                     BEPUphysics.Collidables.MobileCollidables.ConvexCollidable c = r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.ConvexCollidable;
-                    if (c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
+                    if (c != null && c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
                         if (c != null)
                             if (c.Entity.Tag as EntityTag != null &&
                                (c.Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter"))
@@ -1085,7 +1085,7 @@ namespace MM25D
                 if (r_c.HitObject.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock)
                 {
                     BEPUphysics.Collidables.MobileCollidables.ConvexCollidable c = r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.ConvexCollidable;
-                    if (c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
+                    if (c != null && c.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
                         if (c != null)
                             if (c.Entity.Tag as EntityTag != null &&
                                (c.Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter"))
@@ -1173,7 +1173,7 @@ namespace MM25D
                     // Spikes already overlapping in the broad phase win over the ray tests. The
                     // first spike whose top would lift the body by less than 3 units snaps it and
                     // returns at once, so no rays are cast.
-                    if (col.Entity.Tag as EntityTag != null &&
+                    if (col != null && col.Entity.Tag as EntityTag != null &&
                         (col.Entity.Tag as EntityTag).Type == EntityTag.EntityType.Spike
                         && col.BoundingBox.Max.Y + _body.HalfHeight - _body.Position.Y < 3)
                     {
@@ -1249,11 +1249,11 @@ namespace MM25D
                 // StageBlock hits above.
                 if (r_c.HitObject as StaticGroup != null)
                 {
-                    if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                    if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh != null &&
                         (((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh).Name.Contains("specialblock_waterplane")) { }
                     else
-                        if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                        if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter")) { }
                         else
                             if (r_c.HitObject.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
@@ -1289,11 +1289,11 @@ namespace MM25D
                 }
                 if (r_c.HitObject as StaticGroup != null)
                 {
-                    if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                    if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh != null &&
                         (((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh).Name.Contains("specialblock_waterplane")) { }
                     else
-                        if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                        if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter")) { }
                         else
                             if (r_c.HitObject.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
@@ -1330,11 +1330,11 @@ namespace MM25D
                 }
                 if (r_c.HitObject as StaticGroup != null)
                 {
-                    if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                    if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh != null &&
                         (((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner as ModelMesh).Name.Contains("specialblock_waterplane")) { }
                     else
-                        if (r as RushCoil != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
+                        if (r as RushCoil != null && r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable != null && (r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null &&
                         ((r_c.HitObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Type.ToString().Equals("Teleporter")) { }
                         else
                             if (r_c.HitObject.CollisionRules.Personal != BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase)
