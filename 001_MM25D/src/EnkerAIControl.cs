@@ -119,12 +119,12 @@ namespace MM25D
                 justReachedEdge = true;
             }
 
-            // Steps every button one phase per frame: Released to Pressed to JustReleased to
+            // Steps every button one phase per frame: JustPressed to Pressed to JustReleased to
             // Released, so a JustPressed set in Control becomes plain Pressed on the next frame.
             for (int i = 0; i < 9; i++)
             {
                 ButtonStatePlus bs = pi.Get(i);
-                if (bs == ButtonStatePlus.Released)
+                if (bs == ButtonStatePlus.JustPressed)
                 {
                     bs = ButtonStatePlus.Pressed;
                 }
