@@ -64,7 +64,7 @@ namespace MM25D
                 if (_actionPattern[i].GetType() == typeof(FireSnakeyActionBase.Move))
                 {
                     FireSnakeyActionBase.Move tm = (FireSnakeyActionBase.Move)_actionPattern[i];
-                    tm.Init(speednormal, _duration / (travel / tm.GetMoveTo.Length()));
+                    tm.Init(speedmod, (_duration * _speedFactor) / (travel / tm.GetMoveTo.Length()));
                 }
             }
 
