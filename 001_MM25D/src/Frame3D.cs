@@ -74,6 +74,11 @@ namespace MM25D
             MM25DGame.Instance._defaultEffect.Parameters["xProjection"].SetValue(camera.Projection);
             MM25DGame.Instance._defaultEffect.Parameters["xWorld"].SetValue(worldMatrix);
             MM25DGame.Instance._defaultEffect.Parameters["xTextureAnimationOffset"].SetValue(0);
+            foreach (EffectPass pass in MM25DGame.Instance._defaultEffect.CurrentTechnique.Passes)
+            {
+                pass.Apply();
+                GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList, _vertices, 0, _vertices.Length, _indices, 0, _indices.Length / 3);
+            }
             base.Draw(gameTime);
         }
     }
