@@ -36,6 +36,7 @@ namespace MM25D
 
         public bool DrawHelp { get; set; }
         TimeSpan elapsedTime = TimeSpan.Zero;
+        KeyboardState previousKeyState;
 
 
         /// <summary>
@@ -119,14 +120,15 @@ namespace MM25D
             }
 
 
-            // H is tested once per Update call, so the flag is read again on every frame while the
-            // key is held.
+            // H toggles the flag only on the frame the key goes down, so holding it changes
+            // nothing further.
             KeyboardState keyState = Keyboard.GetState();
-            if (!DrawHelp && keyState.IsKeyDown(Keys.H))
+            if (!DrawHelp && keyState.IsKeyDown(Keys.H) && previousKeyState.IsKeyUp(Keys.H))
                 DrawHelp = true;
             else
-                if(DrawHelp && keyState.IsKeyDown(Keys.H))
+                if(DrawHelp && keyState.IsKeyDown(Keys.H) && previousKeyState.IsKeyUp(Keys.H))
                     DrawHelp = false;
+            previousKeyState = keyState;
 
         }
 
