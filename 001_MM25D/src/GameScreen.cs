@@ -347,7 +347,7 @@ namespace MM25D
                 AudioPlayer.Play(MenuScreen.BGMusic[0], false);
                 if (MenuScreen.BGMusic.Count > 1)
                     AudioPlayer.Play(MenuScreen.BGMusic[0], false);
-                for (int i = 1; i < MenuScreen.BGMusic.Count - 2; i++)
+                for (int i = 1; i < MenuScreen.BGMusic.Count - 1; i++)
                     AudioPlayer.addSongToQueue(MenuScreen.BGMusic[i]);
                 AudioPlayer.addSongToQueue(MenuScreen.BGMusic[MenuScreen.BGMusic.Count - 1], true);
             }
@@ -356,7 +356,7 @@ namespace MM25D
                 AudioPlayer.Play(MenuScreen.BGMusicRemix[0], false);
                 if (MenuScreen.BGMusicRemix.Count > 1)
                     AudioPlayer.Play(MenuScreen.BGMusicRemix[0], false);
-                for (int i = 1; i < MenuScreen.BGMusicRemix.Count - 2; i++)
+                for (int i = 1; i < MenuScreen.BGMusicRemix.Count - 1; i++)
                     AudioPlayer.addSongToQueue(MenuScreen.BGMusicRemix[i]);
                 AudioPlayer.addSongToQueue(MenuScreen.BGMusicRemix[MenuScreen.BGMusicRemix.Count - 1], true);
             }
