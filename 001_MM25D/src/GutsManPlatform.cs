@@ -118,7 +118,7 @@ namespace MM25D
                     // Only players whose support entity is this box are launched. The vertical
                     // velocity is cleared first so the added SPEED is not stacked on their current
                     // fall or rise.
-                    if (P.NewBody.SupportFinder.HasSupport && P.NewBody.SupportFinder.SupportData.Value.Entity.Equals(Body.Body))
+                    if (P.NewBody.SupportFinder.HasSupport && Body.Body.Equals(P.NewBody.SupportFinder.SupportData.Value.Entity))
                     {
                         (p.Robot as ProtoMan).NewBody.Body.LinearVelocity *= new Vector3(1, 0, 1);
                         (p.Robot as ProtoMan).NewBody.Body.LinearVelocity += new Vector3(1, SPEED, 1);
@@ -131,7 +131,7 @@ namespace MM25D
                 foreach (Player p in MM25DGame.Instance.Players)
                 {
                     ProtoMan P = p.Robot as ProtoMan;
-                    if (P.NewBody.SupportFinder.HasSupport && P.NewBody.SupportFinder.SupportData.Value.Entity.Equals(Body.Body))
+                    if (P.NewBody.SupportFinder.HasSupport && Body.Body.Equals(P.NewBody.SupportFinder.SupportData.Value.Entity))
                     {
                         (p.Robot as ProtoMan).NewBody.Body.LinearVelocity *= new Vector3(1, 0, 1);
                         (p.Robot as ProtoMan).NewBody.Body.LinearVelocity += new Vector3(1, -SPEED, 1);
