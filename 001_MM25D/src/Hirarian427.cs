@@ -420,7 +420,7 @@ namespace MM25D
         {
             origin = Position;
             this.direction = direction;
-            direction.Normalize();
+            this.direction.Normalize();
             SPEED = Speed;
 
         }
