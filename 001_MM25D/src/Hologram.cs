@@ -123,9 +123,10 @@ namespace MM25D
             {
                 if (sps!=null)
                     sps.Visible = false;
-                // Leaving the screen restarts the activation countdown, and everything below,
+                // Leaving the screen before activation restarts the activation countdown, and everything below,
                 // including damage and the death check, is skipped while off screen.
-                timeElapsed = timeToActivate;
+                if (timeElapsed > -10000)
+                    timeElapsed = timeToActivate;
                 return;
             }
 
