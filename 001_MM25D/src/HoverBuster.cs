@@ -43,8 +43,7 @@ namespace MM25D
             // owner's sprite axis.
             HoverProjectile _projectile = new HoverProjectile(Position + _posToAdd, 1.0f, true, _parent.Sprite.RotateZ, _parent);
             _projectile.Shoot(Position, Direction);
-            // Sets a reload delay, but nothing shown counts it down, so only base CanShoot is ever
-            // affected by it.
+            // Sets a reload delay, counted down in UpdateByOwner.
             timeNeededToShootAgain = timeToReload;
             _projectiles.Add(_projectile);
             return true;
@@ -56,6 +55,8 @@ namespace MM25D
         public override void UpdateByOwner(Robot parent, GameTime gameTime)
         {
             _parent = parent;
+            if (timeNeededToShootAgain > 0)
+                timeNeededToShootAgain -= gameTime.ElapsedGameTime.Milliseconds;
         }
 #endregion
     }
