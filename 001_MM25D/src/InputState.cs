@@ -52,6 +52,7 @@ namespace MM25D
 
     public void Update()
     {
+      buttonPressed = false;
       // While the game window is inactive no state is copied or polled, so last and current stay
       // frozen and no edge is seen on return.
       if (!MM25DGame.Instance.IsActive)
@@ -129,7 +130,7 @@ namespace MM25D
 
 
     /// <summary>
-    /// The flag is set in Update and never cleared in this class, so once true it stays true.
+    /// The flag is cleared at the start of each Update and set there when input is seen that frame.
     /// </summary>
     public bool WasSomethingPressed()
     {
