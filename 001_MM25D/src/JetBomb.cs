@@ -57,8 +57,8 @@ namespace MM25D
             MakeDamage();
 
             
-            // The loop does not break after Remove(), so touching a stage block and a player in
-            // the same frame spawns the burst once per matching pair.
+            // The loop breaks after Remove(), so touching a stage block and a player in the same
+            // frame spawns the burst only once.
             foreach (BEPUphysics.NarrowPhaseSystems.Pairs.CollidablePairHandler pair in _body.CollisionInformation.Pairs)
             {
                 
@@ -84,6 +84,7 @@ namespace MM25D
                         AudioPlayer.PlaySfx("damage_enemy");
                     }
                     Remove();
+                    break;
                 }
                 // Pairs where neither entry is in the Player group are skipped; any player contact
                 // falls through to the burst below.
@@ -111,6 +112,7 @@ namespace MM25D
                         AudioPlayer.PlaySfx("damage_enemy");
                     }
                     Remove();
+                    break;
                 }
                 
             }
