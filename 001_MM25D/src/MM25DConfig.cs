@@ -42,11 +42,12 @@ namespace MM25D
         /// <returns>SaveFile object loaded or null in case of any failure</returns>
         public static SaveFile LoadFileSingle(int which)
         {
+            FileStream file = null;
             try
             {
                 // Single-player slots are stored as "saveS" plus the slot number, with no
                 // extension, in the working directory.
-                FileStream file = new FileStream("saveS" + which, FileMode.Open);
+                file = new FileStream("saveS" + which, FileMode.Open);
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveFile));
                 SaveFile saveFile = (SaveFile)serializer.Deserialize(file);
                 file.Close();
@@ -54,6 +55,10 @@ namespace MM25D
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 return null;
             }
         }
@@ -66,11 +71,12 @@ namespace MM25D
         /// <returns>SaveFile object loaded or null in case of any failure</returns>
         public static SaveFile LoadFileMulti(int which)
         {
+            FileStream file = null;
             try
             {
                 // Multiplayer slots use the "saveM" prefix, so slot numbers are shared between
                 // modes without colliding.
-                FileStream file = new FileStream("saveM" + which, FileMode.Open);
+                file = new FileStream("saveM" + which, FileMode.Open);
                 XmlSerializer serializer = new XmlSerializer(typeof(SaveFile));
                 SaveFile saveFile = (SaveFile)serializer.Deserialize(file);
                 file.Close();
@@ -78,6 +84,10 @@ namespace MM25D
             }
             catch
             {
+                if (file != null)
+                {
+                    file.Close();
+                }
                 return null;
             }
         }
@@ -90,9 +100,10 @@ namespace MM25D
             // Cleared first so that Data is never left holding the previous configuration when
             // loading fails partway.
             Data = null;
+            FileStream file = null;
             try
             {
-                FileStream file = new FileStream(_filename, FileMode.Open);
+                file = new FileStream(_filename, FileMode.Open);
                 XmlSerializer serializer = new XmlSerializer(typeof(ConfigData));
                 Data = (ConfigData)serializer.Deserialize(file);
 
@@ -148,6 +159,10 @@ namespace MM25D
             {
                 // Any failure, including a missing file, unreadable XML or a file lacking a
                 // section, discards everything loaded so far and writes fresh defaults to disk.
+                if (file != null)
+                {
+                    file.Close();
+                }
                 Data = new ConfigData();
                 // Init reads Configuration.Data, so Data must be assigned before this call.
                 Data.Init();
