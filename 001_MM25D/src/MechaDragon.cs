@@ -1580,9 +1580,8 @@ namespace MM25D
             Ray rayDown = new Ray(player.Sprite.Body.Position, Vector3.Down);
             Ray rayRight = new Ray(player.Sprite.Body.Position, Vector3.Right);
             Ray rayLeft = new Ray(player.Sprite.Body.Position, Vector3.Left);
-            // Both vertical distances use the down ray, so the Top distance is only found when
-            // that plane lies below the player.
-            float? dist = rayDown.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
+            // The Top distance uses the up ray and the Bottom distance the down ray.
+            float? dist = rayUp.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
             float? dist1 = rayDown.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Bottom);
             float? dist2 = rayRight.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
             float? dist3 = rayLeft.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
