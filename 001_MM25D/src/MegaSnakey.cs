@@ -257,7 +257,7 @@ namespace MM25D
                 }
 
                 _actionPatterns.Add(actions);
-                // Only the first pattern is ever made the running one. _currentPattern only counts
+                // The first pattern is made the running one at the start. _currentPattern only counts
                 // how many patterns have finished.
                 _actionPattern = _actionPatterns[0];
             }
@@ -343,6 +343,12 @@ namespace MM25D
                         if (_currentPattern >= _actionPatterns.Count)
                         {
                             Remove();
+                        }
+                        else
+                        {
+                            _actionPattern = _actionPatterns[a];
+                            _actionPattern.Done = false;
+                            _actionPattern.Start(_speedFactor);
                         }
                     }
                 }
