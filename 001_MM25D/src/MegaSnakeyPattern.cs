@@ -99,6 +99,11 @@ namespace MM25D
 
        public void Update(GameTime gametime)
        {
+           if (_done && !_running)
+           {
+               return;
+           }
+
            if (_action != null)
            {
                _action.Update(gametime);
