@@ -476,12 +476,12 @@ namespace MM25D
             if (cursorChange)
                 CursorChanged();
             // Start, cancel, shoot, jump, Enter and Escape all confirm the selected item. Enter
-            // and Escape use IsKeyPressed, not IsNewKeyPress.
+            // and Escape use IsNewKeyPress, like the others.
             if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.START, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.CANCEL, out inputPlayerUses))
                 _menuPoints[_selectedMenuPointIndex].KeyDown();
             else if (MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.START, out inputPlayerUses) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.CANCEL, out inputPlayerUses))
                 _menuPoints[_selectedMenuPointIndex].KeyDown();
-            else if (MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Enter, null, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Escape, null, out inputPlayerUses))
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Enter, null, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Escape, null, out inputPlayerUses))
                 _menuPoints[_selectedMenuPointIndex].KeyDown();
             else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.SHOOT, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.JUMP, out inputPlayerUses))
                 _menuPoints[_selectedMenuPointIndex].KeyDown();
