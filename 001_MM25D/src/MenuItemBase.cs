@@ -88,7 +88,7 @@ namespace MM25D
             Vector2 drawPos = Position;
             // The middle piece and the caption area start just right of the left cap.
             Vector2 borderDrawPos = Position + new Vector2( _txtMenuPointLeft.Width, 0 );
-            Vector2 rightDrawPos = borderDrawPos + new Vector2( ( 1f / _txtMenuPointMiddle.Width ) * Size.X, 0 );
+            Vector2 rightDrawPos = borderDrawPos + new Vector2( Size.X, 0 );
 
             if ( drawborder )
             {
