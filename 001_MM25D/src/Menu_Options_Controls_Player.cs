@@ -197,7 +197,7 @@ namespace MM25D
                     // Hats only bind on a change from centred (-1) to a direction, and only the
                     // first two hats are read.
                     int value = -1;
-                    for (int p = 0; p < pState.PovCount; p++)
+                    for (int p = 0; p < pState.PovCount && p < 2; p++)
                     {
                         if (p == 0)
                         {
