@@ -104,6 +104,7 @@ namespace MM25D
 
                 if (!_loop && _frame >= _numFrames)
                 {
+                    _frame = _numFrames - 1;
                     _state = State.Finished;
                 }
                 else
