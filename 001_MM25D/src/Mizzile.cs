@@ -88,8 +88,8 @@ namespace MM25D
             if (CurrentIgnoredAxisISZ())
             {
                 // MirrorHz is true when the player is at greater or equal X, or Z on the depth
-                // plane. For the depth plane the next step flips it, so both planes share the
-                // direction table below.
+                // plane. For the depth plane the next step flips it, and the Z velocity set below
+                // takes the opposite sign to match.
                 _sprite.MirrorHz = (_sprite.Body.Position.X - ClosestPlayer().Robot.Sprite.Body.Position.X > 0 ? 0 : 1) == 1;
             }
             else
@@ -121,7 +121,7 @@ namespace MM25D
             }
             else
             {
-                _body.LinearVelocity = new Vector3(0, _body.LinearVelocity.Y, MovementDirection.X);
+                _body.LinearVelocity = new Vector3(0, _body.LinearVelocity.Y, -MovementDirection.X);
             }
         }
         public override void Activate(object sender)
