@@ -133,7 +133,7 @@ namespace MM25D
                             // skipped.
                             if (protoMan.NewBody.SupportFinder.SupportData != null &&
                                 protoMan.NewBody.SupportFinder.SupportData.Value.Entity != null &&
-                                protoMan.NewBody.SupportFinder.SupportData.Value.Entity.Equals(this))
+                                protoMan.NewBody.SupportFinder.SupportData.Value.Entity.Equals(_body))
                             {
                                 continue;
                             }
@@ -150,6 +150,15 @@ namespace MM25D
         {
             PowerUp.BasicRandomDrop(_body.Position, _sprite.RotateZ);
             base.Kill();
+        }
+
+        public override void Remove()
+        {
+            if (MM25DGame.Instance.PhysicsSystem.Entities.Contains(_head))
+            {
+                MM25DGame.Instance.PhysicsSystem.Remove(_head);
+            }
+            base.Remove();
         }
     }
 }
