@@ -208,7 +208,7 @@ namespace MM25D
 
             // Example: 0.63 * 30 = 18.9 horizontal speed when speedPlayer is 1. Vertical velocity
             // is kept so falling and lift still act.
-            _body.Body.LinearVelocity = new Vector3(this._body.MovementDirection.X * 30f, this._body.Body.LinearVelocity.Y, this._body.MovementDirection.Z * 30f) * Globals.speedPlayer;
+            _body.Body.LinearVelocity = new Vector3(this._body.MovementDirection.X * 30f * Globals.speedPlayer, this._body.Body.LinearVelocity.Y, this._body.MovementDirection.Z * 30f * Globals.speedPlayer);
 
             MakeDamage();
         }
