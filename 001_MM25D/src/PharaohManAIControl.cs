@@ -44,7 +44,8 @@ namespace MM25D
                 // to broken and 16 to enabled, instead of the usual destroy handling.
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
-                    new PowerUp(Boss.Sprite.Body.Position) { PowerUpType = PowerUpType.LifeEnergyBig };
+                    if (Boss != null)
+                        new PowerUp(Boss.Sprite.Body.Position) { PowerUpType = PowerUpType.LifeEnergyBig };
                     MM25DGame.Instance.Components.Remove(this);
                     // The player entry is removed before it is taken out of the list, since both
                     // use the same last index.
@@ -242,7 +243,7 @@ namespace MM25D
                 {
                     if (_state == PMAIState.SHOOT || _state == PMAIState.WAIT)
                     {
-                        r.Sprite.MirrorHz = true;
+                        r.Sprite.MirrorHz = false;
                     }
                     if (PM.Sprite.GetAnimSequence().Equals("Jump"))
                     {
