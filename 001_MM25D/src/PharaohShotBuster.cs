@@ -111,6 +111,7 @@ namespace MM25D
             else if (timePressed < 1000f)
             {
                 DeleteSphere();
+                pressed = false;
                 _PosShot += new Vector3(1.3f, -1.7f, 0f);
                 shot = new PharaohShot(Position + offsetMediumProj, 0.0f, _player, _parent.Sprite.RotateZ, _parent, 2);
                 AudioPlayer.PlaySfx("pharaoh_shot_small_and_medium");
@@ -278,8 +279,8 @@ namespace MM25D
                     {
                         _PosShot = (-MM25DGame.Instance.Camera.Right(_parent) * 11);
                         offsetSmallProj = new Vector3(0, 0, 12);
-                        offsetMediumProj = new Vector3(0, 0, -15.5f);
-                        offsetBigProj = new Vector3(0, 0, -15.5f);
+                        offsetMediumProj = new Vector3(0, 0, 15.5f);
+                        offsetBigProj = new Vector3(0, 0, 15.5f);
                     }
                 }
                 // On the ground, the shot origin is raised by 2. Ladder origins are raised by 3
@@ -321,7 +322,7 @@ namespace MM25D
                         _PosShot = (MM25DGame.Instance.Camera.Right(_parent) * 11);
                         offsetSmallProj = new Vector3(0, 0, -12);
                         offsetMediumProj = new Vector3(0, 0, -15.5f);
-                        offsetBigProj = new Vector3(0, 0, 15.5f);
+                        offsetBigProj = new Vector3(0, 0, -15.5f);
                     }
                 }
 
