@@ -160,7 +160,7 @@ namespace MM25D {
             }
 
 
-            // A single pair can match several checks below, so Explode may run more than once in
+            // The first check that bursts the egg ends the update, so Explode runs at most once in
             // one frame.
             foreach(CollidablePairHandler pair in _body.CollisionInformation.Pairs) {
                 //test with player
@@ -202,6 +202,7 @@ namespace MM25D {
                 if((pair.BroadPhaseOverlap.EntryA.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock) ||
                     (pair.BroadPhaseOverlap.EntryB.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock)) {
                     this.Explode();
+                    return;
                 }
 
                 //test with spike blocks envoking selfdestruct
@@ -213,12 +214,13 @@ namespace MM25D {
 
                 }
 
-                // The as-cast gives null when the other entry is not an EntityCollidable, and the
-                // Entity access below assumes it always is one.
+                // The as-cast gives null when the other entry is not an EntityCollidable, and such
+                // entries are skipped.
                 EntityCollidable spike = collPotential as EntityCollidable;
-                if(spike.Entity.Tag is EntityTag &&
+                if(spike != null && spike.Entity.Tag is EntityTag &&
                     ((EntityTag)spike.Entity.Tag).Type == EntityTag.EntityType.Spike) {
                     Explode();
+                    return;
                 }
 
 
