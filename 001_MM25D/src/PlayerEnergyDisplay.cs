@@ -171,7 +171,7 @@ namespace MM25D
         protected override void OnEnabledChanged(object sender, EventArgs args)
         {
             base.OnEnabledChanged(sender, args);
-            if (_se != null)
+            if (_se != null && !_se.IsDisposed)
                 if (_se.State == SoundState.Playing)
                     _se.Stop();
         }
@@ -312,6 +312,8 @@ namespace MM25D
                     _elementsWeapon[i].Alpha = MathHelper.Clamp(_elementsWeapon[i].Alpha + (1f/10f), 0, 1);
                     if (_elementsWeapon[i].Alpha < 1f)
                     {
+                        if ((_se != null && _se.IsDisposed) || (_se2 != null && _se2.IsDisposed))
+                            return;
                         if ((_se2 == null || _se2.State == SoundState.Stopped) && (_se == null || _se.State == SoundState.Stopped))
                             _se2 = AudioPlayer.PlayLoopedSfx("boss_loop");
                         break;
@@ -665,14 +667,14 @@ namespace MM25D
         /// <param name="energy">Set the player's energy to a value from 0 to 28.</param>
         public void SetEnergyHealth(float energy)
         {
-            // This compares with the value saved before the previous call, not the current energy,
-            // so repeating a value is not always skipped.
+            // This compares with the value stored by the previous call, so repeating a value is
+            // skipped.
             if (_energyHealthLast == energy)
                 return;
 
-            _energyHealthLast = _energyHealth;
             // The cast cuts off the fraction, so 13.9 shows as 13 elements.
             _energyHealth = (int)MathHelper.Clamp(energy, 0, 28);
+            _energyHealthLast = _energyHealth;
             for (int i = 0; i < _elementsHealth.Length; i++)
             {
                 if (_energyHealth <= i)
@@ -710,8 +712,8 @@ namespace MM25D
             if (_energyWeaponLast == energy)
                 return;
 
-            _energyWeaponLast = _energyWeapon;
             _energyWeapon = (int)MathHelper.Clamp(energy, 0, 28);
+            _energyWeaponLast = _energyWeapon;
             for (int i = 0; i < _elementsWeapon.Length; i++)
             {
                 if (_energyWeapon <= i)
