@@ -141,16 +141,16 @@ namespace MM25D {
         }
 
         public void FaceClosestPlayer() {
-            // The axis and the target are read through the last player's robot. With no players,
+            // The axis is read through the last player's robot. With no players,
             // the index is -1 and this throws.
             if(MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].
                 Robot.CurrentIgnoredAxisISZ() == true) {
                 //x axis new
-                dir = ((_body.Body.Position.X - MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].
-                  Robot.ClosestPlayer().Robot.Sprite.Body.Position.X > 0) ? false : true);
+                dir = ((_body.Body.Position.X -
+                  ClosestPlayer().Robot.Sprite.Body.Position.X > 0) ? false : true);
             } else {
-                dir = ((_body.Body.Position.Z - MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].
-                    Robot.ClosestPlayer().Robot.Sprite.Body.Position.Z > 0) ? false : true);
+                dir = ((_body.Body.Position.Z -
+                    ClosestPlayer().Robot.Sprite.Body.Position.Z > 0) ? false : true);
             }
 
         }
