@@ -606,10 +606,11 @@ namespace MM25D
         {
 
 
-            // This picks one of 128 values. The first 67 give nothing, so about 52% of defeats
-            // drop nothing.
+            // This picks one of 128 values. The first 67 give nothing, as do values beyond the
+            // summed weights.
             int x = Globals.Random.Next(0, 128);
             if (x < NOTHING) return;
+            if (x >= NOTHING + SMALLENERGYREFILL + BIGENERGYREFILL + SMALLWEAPONREFILL + BIGWEAPONREFILL + EXTRALIFE + ETANK) return;
 
             PowerUp powerup = new PowerUp(position);
             powerup.Sprite.RotateZ = XAxis;
