@@ -141,10 +141,10 @@ namespace MM25D
                 _terminate = true;
             }
 
-            // This casts other to EntityCollidable without checking the type, so any other
-            // collidable kind throws here. Contacts with RushCoil or RushJet are ignored entirely.
-            if ((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity != null
-&& (other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag != null
+            // Contacts with RushCoil or RushJet are ignored entirely.
+            if (other is BEPUphysics.Collidables.MobileCollidables.EntityCollidable
+&& (other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity != null
+&& (other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag is EntityTag
 && ((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner is Robot)
             {
                 if (((other as BEPUphysics.Collidables.MobileCollidables.EntityCollidable).Entity.Tag as EntityTag).Owner is RushCoil
