@@ -194,12 +194,12 @@ namespace MM25D
                                 MeshObject mesh = tag.Owner as MeshObject;
                                 if (mesh.UniqueName.Contains("destination_teleporter") || mesh.UniqueName.Contains("invisiblewall"))
                                 {
-                                    // Clearing the block's specific rules before adding one keeps
-                                    // exactly one entry, the NoBroadPhase rule for this
-                                    // projectile's own rules, so repeated probes do not pile up
+                                    // Removing any earlier entry for this projectile's own rules
+                                    // before adding one keeps exactly one entry for it, the
+                                    // NoBroadPhase rule, so repeated probes do not pile up
                                     // entries and the block stops reaching the broad phase against
                                     // this shot.
-                                    mesh.Body.CollisionInformation.CollisionRules.Specific.Clear();
+                                    mesh.Body.CollisionInformation.CollisionRules.Specific.Remove(_body.CollisionInformation.CollisionRules);
                                     mesh.Body.CollisionInformation.CollisionRules.Specific.Add(_body.CollisionInformation.CollisionRules, BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase);
                                     continue;
                                 }
@@ -241,7 +241,7 @@ namespace MM25D
                                 MeshObject mesh = tag.Owner as MeshObject;
                                 if (mesh.UniqueName.Contains("destination_teleporter") || mesh.UniqueName.Contains("invisiblewall"))
                                 {
-                                    mesh.Body.CollisionInformation.CollisionRules.Specific.Clear();
+                                    mesh.Body.CollisionInformation.CollisionRules.Specific.Remove(_body.CollisionInformation.CollisionRules);
                                     mesh.Body.CollisionInformation.CollisionRules.Specific.Add(_body.CollisionInformation.CollisionRules, BEPUphysics.CollisionRuleManagement.CollisionRule.NoBroadPhase);
                                     continue;
                                 }
@@ -254,6 +254,10 @@ namespace MM25D
                     {
                         return true;
                     }
+                }
+                else if (res.HitObject is BEPUphysics.Collidables.StaticGroup)
+                {
+                    return true;
                 }
             }
             return false;
