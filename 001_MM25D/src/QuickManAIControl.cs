@@ -45,8 +45,11 @@ namespace MM25D
                 // player, breaks teleporter 2 and enables teleporter 11.
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
-                    PowerUp p = new PowerUp(Boss.Sprite.Body.Position);
-                    p.PowerUpType = PowerUpType.LifeEnergyBig;
+                    if (Boss != null)
+                    {
+                        PowerUp p = new PowerUp(Boss.Sprite.Body.Position);
+                        p.PowerUpType = PowerUpType.LifeEnergyBig;
+                    }
 
                     MM25DGame.Instance.Components.Remove(this);
                     MM25DGame.Instance.Components.Remove(MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1]);
