@@ -206,8 +206,8 @@ namespace MM25D
         }
         public bool IsRemoved()
         {
-            // Returns true while the component is still registered, so true means not yet removed.
-            return Game.Components.Contains(this);
+            // Returns true once the component is no longer registered with the game.
+            return !Game.Components.Contains(this);
         }
 
         
