@@ -58,7 +58,7 @@ namespace MM25D
             EntityCollidable entityColB = B as EntityCollidable;
             
             // Non-entity collidables fail the casts and end up null here, so they are ignored.
-            if (A == null || B == null)
+            if (entityColA == null || entityColB == null)
                 return;
             Entity entityA = entityColA.Entity;
             Entity entityB = entityColB.Entity;
