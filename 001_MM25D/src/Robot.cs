@@ -369,10 +369,9 @@ namespace MM25D
                     if (pair.CollidableA.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock ||
                        pair.CollidableB.CollisionRules.Group == CollisionDefinitions.CollisionGroups.StageBlock)
                     {
-                        // The ceiling test is one-sided: it is true for any Y-normal stage contact
-                        // no lower than 0.3 under the feet line, so floor contacts can also pass
-                        // it.
-                        if ((Math.Abs(_sprite.Body.Position.Y - _halfHeight) - contact.Contact.Position.Y < 0.3f) &&
+                        // A ceiling contact must lie within 0.3 of the head line, which is body Y
+                        // plus _halfHeight, and have a nonzero Y normal.
+                        if ((Math.Abs(contact.Contact.Position.Y - (_sprite.Body.Position.Y + _halfHeight)) < 0.3f) &&
                             contact.Contact.Normal.Y != 0)
                         {
                             return true;
