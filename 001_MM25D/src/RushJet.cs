@@ -322,7 +322,7 @@ namespace MM25D
                                 if (pm.NewBody.SupportFinder.SupportData.HasValue)
                                 {
                                     EntityCollidable coll = pm.NewBody.SupportFinder.SupportData.Value.SupportObject as EntityCollidable;
-                                    if (_body.Equals(coll.Entity))
+                                    if (coll != null && _body.Equals(coll.Entity))
                                     {
                                          pm.AditionalLinearSpeed = _body.LinearVelocity;
                                          _state = RJState.FLYING;
