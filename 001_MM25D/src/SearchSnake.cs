@@ -343,7 +343,7 @@ namespace MM25D
                 BoundingBox bb = ecc.LastMesh;
                 // Wall detection compares the mesh seen before and after HitWall, so a wall only
                 // counts when it is a different mesh from the floor under the snake.
-                if (owner.InvertMovement()?(ecc.HitWall(currentDir * (new Vector3(-1, 1, 1)))):(ecc.HitWall(currentDir * (new Vector3(1, 1, -1)))) && ecc.LastMesh != bb && currentDir.Y == 0)
+                if ((owner.InvertMovement()?(ecc.HitWall(currentDir * (new Vector3(-1, 1, 1)))):(ecc.HitWall(currentDir * (new Vector3(1, 1, -1))))) && ecc.LastMesh != bb && currentDir.Y == 0)
                 {
                     if (currentDir.X != 0.0f)
                     {
