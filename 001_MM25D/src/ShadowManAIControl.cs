@@ -55,7 +55,7 @@ namespace MM25D
             // a big life energy pickup, removes the boss player and switches its teleporters over.
             if (Boss == null || Boss.Life <= 0)
             {
-                if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
+                if (Boss != null && StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
 
                     PowerUp pu = new PowerUp(Boss.Sprite.Body.Position);
@@ -99,7 +99,7 @@ namespace MM25D
                     else
                     {
                         pm.CancelSlide();
-                        changeWalkDir(true, false);
+                        changeWalkDir(false, true);
                     }
                 }
 
@@ -146,12 +146,12 @@ namespace MM25D
 
 
 
-            // Cycles the nine buttons Released -> Pressed -> JustReleased -> Released, one step
-            // per frame, so a button set to JustPressed by Control is left alone here.
+            // Advances the nine buttons JustPressed -> Pressed -> JustReleased -> Released, one step
+            // per frame, so a released button stays released until Control presses it.
             for (int i = 0; i < 9; i++)
             {
                 ButtonStatePlus bs = pi.Get(i);
-                if (bs == ButtonStatePlus.Released)
+                if (bs == ButtonStatePlus.JustPressed)
                 {
                     bs = ButtonStatePlus.Pressed;
                 }
