@@ -69,7 +69,7 @@ namespace MM25D
             // is enabled.
             if (Boss == null || Boss.Life <= 0)
             {
-                if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
+                if (Boss != null && StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
                     PowerUp p = new PowerUp(Boss.Sprite.Body.Position);
                     p.PowerUpType = PowerUpType.LifeEnergyBig;
@@ -195,6 +195,7 @@ namespace MM25D
 
                         Attacking = true;
                         shot = false;
+                        Prep2Shoot = false;
 
                         pi.Left = ButtonStatePlus.Released;
                         pi.Right = ButtonStatePlus.Released;
