@@ -285,10 +285,10 @@ namespace MM25D
                         num = r.Sprite.Body.Position.Y - this._body.Position.Y;
                     }
                     // WrapAngle snaps its result to one of four diagonals (±45°, ±135°), so the
-                    // heading only ever moves in fixed diagonal steps. The angle it wraps is the
+                    // heading only ever moves in fixed diagonal steps. The turn is the
                     // diagonal nearest the target minus the current diagonal, so the turn is a
                     // multiple of 90°.
-                    float x = MM25D.SpaceMetall.WrapAngle((float)Math.Atan2((double)num, (double)num2) - this.currentAngle);
+                    float x = MM25D.SpaceMetall.WrapAngle((float)Math.Atan2((double)num, (double)num2)) - this.currentAngle;
                     // ROTATESPEED is 100 radians, well above any wrapped value, so this clamp
                     // never limits the turn; the turn rate comes only from the snapping and from
                     // UPDATETIMER.
@@ -322,7 +322,7 @@ namespace MM25D
                     {
                         num3 = r.Sprite.Body.Position.Y - this._body.Position.Y;
                     }
-                    float x2 = MM25D.SpaceMetall.WrapAngle((float)Math.Atan2((double)num3, (double)num4) - this.currentAngle);
+                    float x2 = MM25D.SpaceMetall.WrapAngle((float)Math.Atan2((double)num3, (double)num4)) - this.currentAngle;
                     x2 = MathHelper.Clamp(x2, -this.ROTATESPEED, this.ROTATESPEED);
                     this.currentAngle = MM25D.SpaceMetall.WrapAngle(this.currentAngle + x2);
                     // Here the sine goes to Y and the cosine to Z, while the old X is kept.
