@@ -225,12 +225,12 @@ namespace MM25D
             if(!CurrentIgnoredAxisISZ())
             _mouthB.Position = _mouth.Body.Position + new Vector3(0, -3,13);
             else
-            _mouthB.Position = _mouth.Body.Position + new Vector3(13,-13, 0);
+            _mouthB.Position = _mouth.Body.Position + new Vector3(InvertMovement() ? 13 : -13,-13, 0);
             
             if(!CurrentIgnoredAxisISZ())
             _mouthInsidesB.Position = _mouth.Body.Position + new Vector3(0,0, 22);
             else
-            _mouthInsidesB.Position = _mouth.Body.Position + new Vector3(22,0, 0);
+            _mouthInsidesB.Position = _mouth.Body.Position + new Vector3(InvertMovement() ? 22 : -22,0, 0);
             
             // The mouth box leaves the broad phase only while the mouth is fully open, which
             // exposes the insides box behind it.
@@ -555,9 +555,10 @@ namespace MM25D
         public override void Update(GameTime gameTime)
         {
         	_body.LocalInertiaTensorInverse = new BEPUphysics.MathExtensions.Matrix3X3();
-            // The `as` cast yields null when the closest player is not a ProtoMan, and NewBody is
-            // then read on that null reference.
+            // The `as` cast yields null when the closest player is not a ProtoMan, and the sprite
+            // body position is used as the target in that case.
             ProtoMan protoman = owner.ClosestPlayer().Robot as ProtoMan;
+            Vector3 targetPos = protoman != null ? protoman.NewBody.Position : owner.ClosestPlayer().Robot.Sprite.Body.Position;
             
             _elapsedTimer += gameTime.ElapsedGameTime.Milliseconds * Globals.speedPlayer;
             _elapsedTime += gameTime.ElapsedGameTime.Milliseconds * Globals.speedPlayer;
@@ -569,8 +570,8 @@ namespace MM25D
                 _elapsedTimer -= UPDATETIMER;
                 if (owner.CurrentIgnoredAxisISZ())
 				{
-					float x = protoman.NewBody.Position.X - _body.Position.X;
-					float rotationTowardsPlayer = WrapAngle((float)Math.Atan2(protoman.NewBody.Position.Y - _body.Position.Y, x) - currentAngle);
+					float x = targetPos.X - _body.Position.X;
+					float rotationTowardsPlayer = WrapAngle((float)Math.Atan2(targetPos.Y - _body.Position.Y, x) - currentAngle);
 			  
 					// The first retarget snaps directly toward the player; later ones turn by at
 					// most ROTATESPEED, 0.15 rad per 50 ms step.
@@ -590,8 +591,8 @@ namespace MM25D
 				}
 				else
 				{
-					float z = protoman.NewBody.Position.Z - _body.Position.Z;
-					float rotationTowardsPlayer = WrapAngle((float)Math.Atan2(protoman.NewBody.Position.Y - _body.Position.Y, z) - currentAngle);
+					float z = targetPos.Z - _body.Position.Z;
+					float rotationTowardsPlayer = WrapAngle((float)Math.Atan2(targetPos.Y - _body.Position.Y, z) - currentAngle);
 			  
 					if (freeRot)
 					{
