@@ -345,14 +345,14 @@ namespace MM25D
                 if (Sprite.MirrorHz && !(HitWall(DISTANCETOWALL)))
                 {
                     _elapsedAcceleratingTime += gameTime.ElapsedGameTime.Milliseconds;
-                    float speed = MathHelper.Lerp(0, (MM25DGame.Instance.Camera.Right(this).X * HORIZONTALSINGINGSPEED), _elapsedAcceleratingTime / ACCELERATINGTIME);
+                    float speed = MathHelper.Lerp(0, (MM25DGame.Instance.Camera.Right(this).X * HORIZONTALSINGINGSPEED), MathHelper.Min(_elapsedAcceleratingTime / ACCELERATINGTIME, 1f));
 
                     _newbody.Body.LinearVelocity = MM25DGame.Instance.Camera.Right(this) * new Vector3(speed, _newbody.Body.LinearVelocity.Y, _newbody.Body.LinearVelocity.Z);
                 }
                 else if (!(HitWall(DISTANCETOWALL)))
                 {
                     _elapsedAcceleratingTime += gameTime.ElapsedGameTime.Milliseconds;
-                    float speed = MathHelper.Lerp(0, (MM25DGame.Instance.Camera.Right(this).X * HORIZONTALSINGINGSPEED), _elapsedAcceleratingTime / ACCELERATINGTIME);
+                    float speed = MathHelper.Lerp(0, (MM25DGame.Instance.Camera.Right(this).X * HORIZONTALSINGINGSPEED), MathHelper.Min(_elapsedAcceleratingTime / ACCELERATINGTIME, 1f));
 
                     _newbody.Body.LinearVelocity = -MM25DGame.Instance.Camera.Right(this) * new Vector3(speed, _newbody.Body.LinearVelocity.Y, _newbody.Body.LinearVelocity.Z);
                 }
