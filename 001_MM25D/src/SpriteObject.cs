@@ -354,9 +354,8 @@ namespace MM25D
 			}
 			set
 			{
-				// This allows a value equal to Count, which would index past the end of the list
-				// when AnimationSet is next read.
-				if (_animationSets.Count >= value)
+				// Only values below Count are accepted, so the index stays within the list.
+				if (_animationSets.Count > value)
 				{
 					currentASet = value;
 				}
@@ -480,9 +479,10 @@ namespace MM25D
 		public void SwitchAnimationSet(AnimationSet set)
 		{
 			// This drops every other set, including palette-swapped and outlined copies, and
-			// currentASet is not reset.
+			// currentASet is reset to the new set.
 			_animationSets.Clear();
 			_animationSets.Add(set);
+			currentASet = 0;
 		}
 
 		public AnimationSequence getAnimationSequence()
