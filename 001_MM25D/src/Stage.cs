@@ -403,6 +403,7 @@ namespace MM25D
                 RemoveRafts(sectionNumber);
                 RemoveDissapearingBlocks(sectionNumber);
                 RemoveSteamGroups(sectionNumber);
+                RemoveWaterPlatformGroups(sectionNumber);
                 RemoveBubbles(sectionNumber);
                 RemoveAsteroids(sectionNumber);
                 RemoveButtons(sectionNumber);
@@ -497,7 +498,7 @@ namespace MM25D
                     {
                         AudioPlayer.Play(BGMusic[0], false);
                     }
-                    for (int i = 1; i < BGMusic.Count - 2; i++)
+                    for (int i = 1; i < BGMusic.Count - 1; i++)
                     {
                         AudioPlayer.addSongToQueue(BGMusic[i], false);
                     }
@@ -512,7 +513,7 @@ namespace MM25D
                     {
                         AudioPlayer.Play(BGMusicRemix[0], false);
                     }
-                    for (int i = 1; i < BGMusicRemix.Count - 2; i++)
+                    for (int i = 1; i < BGMusicRemix.Count - 1; i++)
                     {
                         AudioPlayer.addSongToQueue(BGMusicRemix[i], false);
                     }
@@ -1238,6 +1239,24 @@ namespace MM25D
                 for (int c = 0; c < MM25DGame.Instance.Components.Count; c++)
                 {
                     MM25D.StageObjects.SteamGroup bg = MM25DGame.Instance.Components[c] as MM25D.StageObjects.SteamGroup;
+                    if (bg != null && bg.UniqueName.Equals(p.Name))
+                    {
+                        bg.Remove();
+                        c--;
+                    }
+                }
+            }
+        }
+
+        private void RemoveWaterPlatformGroups(int section)
+        {
+            if (_stageParams.StageSections[section].WaterPlatforms == null)
+                return;
+            foreach (WaterPlatformParameters p in _stageParams.StageSections[section].WaterPlatforms)
+            {
+                for (int c = 0; c < MM25DGame.Instance.Components.Count; c++)
+                {
+                    MM25D.StageObjects.WaterPlatformGroup bg = MM25DGame.Instance.Components[c] as MM25D.StageObjects.WaterPlatformGroup;
                     if (bg != null && bg.UniqueName.Equals(p.Name))
                     {
                         bg.Remove();
