@@ -105,7 +105,7 @@ namespace MM25D.StageObjects
             float layer2 = r.Next((int)Math.Abs(Parameters.MaxPos.Z - Parameters.MinPos.Z));
             Vector3 pos = Vector3.Zero;
             pos.X = layer + Parameters.MinPos.X;
-            pos.Z = layer2 + Parameters.MaxPos.Z;
+            pos.Z = layer2 + Parameters.MinPos.Z;
             pos.Y = Parameters.MaxPos.Y;
             return pos;
         }
