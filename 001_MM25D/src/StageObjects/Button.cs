@@ -150,11 +150,10 @@ namespace MM25D.StageObjects
 
             var offsetTranslation = Vector3.UnitY;
 
-            // Here X is passed as yaw and Y as pitch, the reverse of the order used in Init. The
-            // two agree only when those rotations are equal or both zero.
+            // Here Y is passed as yaw and X as pitch, the same order used in Init.
             var rotationMatrix = Matrix.CreateFromYawPitchRoll(
-                Parameters.TriggerRotation.X,
                 Parameters.TriggerRotation.Y,
+                Parameters.TriggerRotation.X,
                 Parameters.TriggerRotation.Z);
             offsetTranslation = Vector3.Transform(offsetTranslation, rotationMatrix);
 
@@ -349,7 +348,7 @@ namespace MM25D.StageObjects
                 {
                     // Players and other untagged-type bodies need real contacts to count; a
                     // pushable block gets past this check even with none.
-                    if (entityCollidable.Entity.Tag != null && pair.Contacts.Count == 0 && ((EntityTag)entityCollidable.Entity.Tag).Type != EntityTag.EntityType.PushableBlock)
+                    if (entityCollidable.Entity.Tag != null && pair.Contacts.Count == 0 && !(entityCollidable.Entity.Tag is EntityTag && ((EntityTag)entityCollidable.Entity.Tag).Type == EntityTag.EntityType.PushableBlock))
                     {
                         continue;
                     }
@@ -402,13 +401,13 @@ namespace MM25D.StageObjects
                                 normalnew.Z = 1;
 
 
-                            if (entityCollidable.Entity.Tag != null && ((EntityTag)entityCollidable.Entity.Tag).Type == EntityTag.EntityType.PushableBlock)
+                            if (entityCollidable.Entity.Tag is EntityTag && ((EntityTag)entityCollidable.Entity.Tag).Type == EntityTag.EntityType.PushableBlock)
                             {
                                 // A pushable block's normal arrives with Y the opposite sign from
                                 // a player's, so Y is flipped to make both compare the same way.
                                 normalnew.Y *= -1;
                             }
-                            if (entityCollidable.Entity.Tag != null && (entityCollidable.Entity.Tag as EntityTag).Owner is ProtoMan)
+                            if (entityCollidable.Entity.Tag is EntityTag && (entityCollidable.Entity.Tag as EntityTag).Owner is ProtoMan)
                             {
                                 // A supported robot touching vertically always counts as pressing
                                 // down.
