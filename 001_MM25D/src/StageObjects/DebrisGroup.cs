@@ -112,8 +112,8 @@ namespace MM25D.StageObjects
 
             Vector3 targetPos = Vector3.Zero;
             targetPos.X = x + Parameters.MinPos.X;
-            // Z is offset from MaxPos.Z rather than MinPos.Z, and Y is always the top of the area.
-            targetPos.Z = z + Parameters.MaxPos.Z;
+            // Y is always the top of the area.
+            targetPos.Z = z + Parameters.MinPos.Z;
             targetPos.Y = Parameters.MaxPos.Y;
             return targetPos;
         }
