@@ -141,14 +141,14 @@ namespace MM25D.StageObjects
 
             _pressDir = Vector3.Transform(
                                             Vector3.Down,
-                                            Matrix.CreateFromYawPitchRoll(Parameters.Rotation.Y,
-                                                                            Parameters.Rotation.X,
-                                                                            Parameters.Rotation.Z));
+                                            Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(Parameters.Rotation.Y),
+                                                                            MathHelper.ToRadians(Parameters.Rotation.X),
+                                                                            MathHelper.ToRadians(Parameters.Rotation.Z)));
             _pressDir2 = Vector3.Transform(
                                             Vector3.Down,
-                                            Matrix.CreateFromYawPitchRoll(Parameters.Rotation2.Y,
-                                                                            Parameters.Rotation2.X,
-                                                                            Parameters.Rotation2.Z));
+                                            Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(Parameters.Rotation2.Y),
+                                                                            MathHelper.ToRadians(Parameters.Rotation2.X),
+                                                                            MathHelper.ToRadians(Parameters.Rotation2.Z)));
 
 
         }
