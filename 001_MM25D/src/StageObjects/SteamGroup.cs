@@ -83,6 +83,7 @@ namespace MM25D.StageObjects
                 _steamEnd.Add(Parameters.SteamEnd[i]);
                 _steamVisibilty.Add(false);
                 _steams.Add(this.SetupSprite(i));
+                _steams[i].Disable();
             }
 
         }
