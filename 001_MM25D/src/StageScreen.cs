@@ -325,11 +325,11 @@ namespace MM25D
                         {
                             AudioPlayer.Play(stage.BGMusic[0], false);
                         }
-                        // The loop runs to Count - 2, so the entry just before the last is never
-                        // queued. Example: with entries A, B, C, D only B is queued here, then D
-                        // loops below and C is skipped. With a list of two or fewer the loop does
+                        // The loop queues every entry after the first, up to but not including the
+                        // last. Example: with entries A, B, C, D, B and C are queued here, then D
+                        // loops below. With a list of two or fewer the loop does
                         // not run.
-                        for (int i = 1; i < stage.BGMusic.Count - 2; i++)
+                        for (int i = 1; i < stage.BGMusic.Count - 1; i++)
                         {
                             AudioPlayer.addSongToQueue(stage.BGMusic[i], false);
                         }
@@ -344,7 +344,7 @@ namespace MM25D
                         {
                             AudioPlayer.Play(stage.BGMusicRemix[0], false);
                         }
-                        for (int i = 1; i < stage.BGMusicRemix.Count - 2; i++)
+                        for (int i = 1; i < stage.BGMusicRemix.Count - 1; i++)
                         {
                             AudioPlayer.addSongToQueue(stage.BGMusicRemix[i], false);
                         }
