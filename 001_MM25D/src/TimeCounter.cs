@@ -85,12 +85,14 @@ namespace MM25D
             }
             else { str = mins.ToString("00") + ":" + secondsInStage.ToString("00") + ":" + Globals.timeInStage.ToString("000"); }
             
-            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied,
-                      SamplerState.LinearClamp, DepthStencilState.None,
-                      RasterizerState.CullCounterClockwise,
-                      null, MM25DGame.Instance.OverlayTransform);
+            bool begun = false;
             try
             {
+                spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied,
+                          SamplerState.LinearClamp, DepthStencilState.None,
+                          RasterizerState.CullCounterClockwise,
+                          null, MM25DGame.Instance.OverlayTransform);
+                begun = true;
                 // The text is centred around x = 664 using the width of a full "00:00:00" string,
                 // so its position does not shift as the digits change.
                 spriteBatch.DrawString(spriteFont, str, new Vector2(664-spriteFont.MeasureString(startString).X/2, 60), Color.White);
@@ -104,7 +106,8 @@ namespace MM25D
             {
                 // End is called on the error path too, so the batch is not left open for the next
                 // frame.
-                spriteBatch.End();
+                if (begun)
+                    spriteBatch.End();
             }
         }
     }
