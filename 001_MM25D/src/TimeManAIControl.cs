@@ -85,10 +85,12 @@ namespace MM25D
             {
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
-                    // Boss is read here even though the condition allows it to be null, so this
-                    // branch assumes a boss body still exists once its life reaches zero.
-                    PowerUp po = new PowerUp(Boss.Sprite.Body.Position);
-                    po.PowerUpType = PowerUpType.LifeEnergyBig;
+                    // The power-up is only dropped when a boss body still exists.
+                    if (Boss != null)
+                    {
+                        PowerUp po = new PowerUp(Boss.Sprite.Body.Position);
+                        po.PowerUpType = PowerUpType.LifeEnergyBig;
+                    }
                     // The boss is taken to be the last entry in Players, so removing the last
                     // player removes the boss.
                     MM25DGame.Instance.Components.Remove(this);
