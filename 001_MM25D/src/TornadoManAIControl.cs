@@ -60,8 +60,9 @@ namespace MM25D
             {
                 if (StageScreen.Instance != null && StageScreen.Instance.GetStageName().Contains("Wily4"))
                 {
-                    // Boss is read here even though the condition allows it to be null, so this
+                    // With no boss assigned yet there is nothing to drop or remove; otherwise this
                     // branch assumes a boss body still exists once its life reaches zero.
+                    if (Boss == null) return;
                     PowerUp po = new PowerUp(Boss.Sprite.Body.Position);
                     po.PowerUpType = PowerUpType.LifeEnergyBig;
                     // The boss is taken to be the last entry in Players, so removing the last
@@ -148,12 +149,13 @@ namespace MM25D
                         _state = StateAITornadoMan.IDLE;
                         elapsed = 0;
                         _elapsedDiving = 0; //reset diving timer
+                        _dived = false;
                     }
                 }
             }
             {
                 // This check also runs when the body is still moving, so a landing at speed still
-                // ends the dive and resets the dived flag, which the check above does not.
+                // ends the dive and resets the dived flag.
                 if (_state == StateAITornadoMan.DIVE && pro.IsOnGround())
                 {
                     _state = StateAITornadoMan.IDLE;
