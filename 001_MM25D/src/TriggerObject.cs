@@ -216,7 +216,7 @@ namespace MM25D
 
                                         // Each activation uses up one of the remaining uses; at 0
                                         // the target is no longer activated.
-                                        if (t.TimesTriggered > 0)
+                                        if (t.TimesTriggered > 0 && act != null)
                                         {
                                             act.DoActivate(this);
                                             t.TimesTriggered--;
