@@ -196,7 +196,7 @@ namespace MM25D
                                 }
                                 else
                                 {
-                                    v = new Vector3(-1, 1.5f, 1);
+                                    v = new Vector3(-1, 1.5f, -1);
                                     posModif = new Vector3(0, 0, 0);
                                 }
                             }
