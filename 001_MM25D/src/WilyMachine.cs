@@ -1048,6 +1048,7 @@ namespace MM25D
                 {
                     _state = WILYMACHINESTATE.PREDYING;
                     _elapsedTime = 0;
+                    firstWaveExplosionsDeath = true;
                     justlanded = true;
                     _sprite.Body.LinearVelocity = Vector3.Zero;
                     Sprite.setAnimationSequence("FirstWeakSpotDestroyed", false, 0, 0, -1, true);
@@ -1064,6 +1065,9 @@ namespace MM25D
                     Sprite.setAnimationSequence("Destroyed", false, 0, 0, -1, true);
                     _dying = true;
                     _state = WILYMACHINESTATE.DYING;
+                    firstWaveExplosionsDeath = true;
+                    secondWaveExplosionsDeath = false;
+                    thirdWaveExplosionsDeath = false;
                     _sprite.Body.LinearVelocity = Vector3.Zero;
                 }
                 return;
