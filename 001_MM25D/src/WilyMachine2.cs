@@ -1854,8 +1854,10 @@ namespace MM25D
                 {
                     _sprite.toDraw = false;
                     _wahwee.toDraw = false;
-                    _rightArm.Remove();
-                    _leftArm.Remove();
+                    if (MM25DGame.Instance.PhysicsSystem.Entities.Contains(_rightArm.Body))
+                        _rightArm.Remove();
+                    if (MM25DGame.Instance.PhysicsSystem.Entities.Contains(_leftArm.Body))
+                        _leftArm.Remove();
                     if (_sprite.TransValue == 0)
                     {
                         _sprite.toDraw = false;
@@ -1986,7 +1988,6 @@ namespace MM25D
                 _rightArm.Remove();
             if (MM25DGame.Instance.PhysicsSystem.Entities.Contains(_leftArm.Body))
                 _leftArm.Remove();
-            _leftArm.Remove();
             _eyeR.Remove();
             _eyeL.Remove();
             base.Remove();
