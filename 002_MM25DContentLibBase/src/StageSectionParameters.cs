@@ -450,6 +450,8 @@ namespace MM25DContentLibBase
 				blockUp = this.blockUp,
 				blockRight = this.blockRight,
 				blockLeft = this.blockLeft,
+				AutomaticScrollDir = this.AutomaticScrollDir,
+				OverrideAutomaticScroll = this.OverrideAutomaticScroll,
 			};
 		}
 	}
