@@ -93,7 +93,7 @@ namespace MM25D
             // without the body's invincible rules.
             _bodyhead.CollisionInformation.CollisionRules.Group = CollisionDefinitions.CollisionGroups.NCEnemies;
             _bodyhead.Tag = taggie;
-            popjZ = new PointOnPlaneJoint(null, null, Vector3.Zero, Vector3.UnitZ, _body.Position);
+            popjZ = new PointOnPlaneJoint(_body, null, _body.Position, Vector3.UnitZ, _body.Position);
             MM25DGame.Instance.PhysicsSystem.Add(popjZ);
             // A zero inverse inertia tensor gives infinite rotational inertia, so contacts can
             // never tip or spin either box.
