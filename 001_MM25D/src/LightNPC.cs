@@ -203,7 +203,7 @@ namespace MM25D
                 // For example, a speed of 1.6 times 30 gives 48 units per second horizontally,
                 // before the speedPlayer scale. The vertical velocity is left alone so gravity
                 // still works.
-                _body.Body.LinearVelocity = new Vector3(_body.MovementDirection.X * 30, _body.Body.LinearVelocity.Y, _body.MovementDirection.Z * 30) * Globals.speedPlayer;
+                _body.Body.LinearVelocity = new Vector3(_body.MovementDirection.X * 30 * Globals.speedPlayer, _body.Body.LinearVelocity.Y, _body.MovementDirection.Z * 30 * Globals.speedPlayer);
             }
             else if(this.State == WahweeState.LADDER)
             {
