@@ -29,6 +29,7 @@ namespace MM25D
 
 
         bool player1;
+        bool onSand;
         float sinkingspeed = 5.0f;
         /// <summary>
         /// Each instance follows one player: true tracks Players[0], false tracks Players[1] and
@@ -98,7 +99,7 @@ namespace MM25D
             // of 300 bottoms out at 200.
             float yf = meshObject.OriginalPosition.Y - 100;
             
-			if (robot != null && robot.NewBody != null && robot.NewBody.Body.LinearVelocity.Y >= 0)
+			if (onSand && robot != null && robot.NewBody != null && robot.NewBody.Body.LinearVelocity.Y >= 0)
 			{
 				//do stuff only while player is rising (jump acts on quicksand)
 				float ytop = robot.NewBody.Body.Position.Y - (robot.NewBody.Body.Height / 2.0f) - 5; //top of player, slightly lowered
@@ -111,16 +112,18 @@ namespace MM25D
             _body.LocalInertiaTensorInverse = new BEPUphysics.MathExtensions.Matrix3X3();
             base.Update(gameTime);
 
-                if (robot != null)
+                if (robot != null && robot.NewBody != null)
                 {
 					if (robot.NewBody.SupportFinder.SupportData.HasValue)
 					{
+						onSand = false;
 						if (robot.NewBody.SupportFinder.SupportData.Value.Entity != null)
 						{
 							// Assumes every supporting entity carries an EntityTag; an untagged
 							// support would throw here.
 							if ((robot.NewBody.SupportFinder.SupportData.Value.Entity.Tag as EntityTag).Owner.Equals(meshObject))
 							{
+								onSand = true;
 								// Sinking only happens while standing on it, at 5 units per second
 								// downward.
 								_body.LinearVelocity = new Vector3(0, -sinkingspeed, 0);
