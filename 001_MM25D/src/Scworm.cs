@@ -146,7 +146,7 @@ namespace MM25D
             }
             else
             {
-                _body.LinearVelocity = new Vector3(0, _body.LinearVelocity.Y * Globals.speedPlayer, MovementDirection.X);
+                _body.LinearVelocity = new Vector3(0, _body.LinearVelocity.Y * Globals.speedPlayer, -MovementDirection.X);
             }
         }
         public override void Activate(object sender)
