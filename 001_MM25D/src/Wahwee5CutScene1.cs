@@ -672,14 +672,14 @@ namespace MM25D
                         if (!(Configuration.Data.Audio.Remix))
                         {
                             // Track 0 is played only when the list has more than one entry. The
-                            // loop queues indices 1 to Count-3, then the last track is queued with
+                            // loop queues indices 1 to Count-2, then the last track is queued with
                             // the flag set to true. For example, with 5 tracks: play 0, queue 1
-                            // and 2, then queue 4.
+                            // to 3, then queue 4.
                             if (StageScreen.Instance.stage.BGMusic.Count > 1)
                             {
                                 AudioPlayer.Play(StageScreen.Instance.stage.BGMusic[0]);
                             }
-                            for (int j = 1; j < StageScreen.Instance.stage.BGMusic.Count - 2; j++)
+                            for (int j = 1; j < StageScreen.Instance.stage.BGMusic.Count - 1; j++)
                             {
                                 AudioPlayer.addSongToQueue(StageScreen.Instance.stage.BGMusic[j]);
                             }
@@ -696,7 +696,7 @@ namespace MM25D
                             {
                                 AudioPlayer.Play(StageScreen.Instance.stage.BGMusic[0]);
                             }
-                            for (int j = 1; j < StageScreen.Instance.stage.BGMusicRemix.Count - 2; j++)
+                            for (int j = 1; j < StageScreen.Instance.stage.BGMusicRemix.Count - 1; j++)
                             {
                                 AudioPlayer.addSongToQueue(StageScreen.Instance.stage.BGMusicRemix[j]);
                             }
