@@ -94,7 +94,7 @@ namespace MM25D
                 float positionZ = r.Next((int)Math.Abs(Parameters.MaxPos.Z - Parameters.MinPos.Z));
                 Vector3 tmp = Vector3.Zero;
                 tmp.X = positionX + Parameters.MinPos.X;
-                tmp.Z = positionZ + Parameters.MaxPos.Z;
+                tmp.Z = positionZ + Parameters.MinPos.Z;
             
 
             tmp.Y = positionY + Parameters.MinPos.Y;
