@@ -43,8 +43,7 @@ namespace MM25D
             // first, as SniperJoe.Update provides.
             SniperJoeProjectile proj = new SniperJoeProjectile(Position + _posToAdd, 1, true, _parent.Sprite.RotateZ, this._parent);
             proj.Shoot(Position, Direction);
-            // The reload timer is set here but not counted down in this class, so CanShoot depends
-            // on the base class lowering it.
+            // The reload timer is set here and counted down in UpdateByOwner.
             timeNeededToShootAgain = timeToReload;
             _projectiles.Add(proj);
             return true;
@@ -58,6 +57,8 @@ namespace MM25D
         public override void UpdateByOwner(Robot parent, GameTime gameTime)
         {
             _parent = parent;
+            if (timeNeededToShootAgain > 0)
+                timeNeededToShootAgain -= gameTime.ElapsedGameTime.Milliseconds;
 
         }
     }
