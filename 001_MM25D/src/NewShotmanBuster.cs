@@ -69,6 +69,8 @@ namespace MM25D
         public override void UpdateByOwner(Robot parent, GameTime gameTime)
         {
             _parent = parent;
+            if (timeNeededToShootAgain > 0)
+                timeNeededToShootAgain -= gameTime.ElapsedGameTime.Milliseconds;
 
 
         }
