@@ -58,8 +58,7 @@ namespace MM25D
 
             NewShotmanSProjectile newBullet = new NewShotmanSProjectile(Position + _posToAdd, _parent);
             newBullet.Shoot(Position, Direction);
-            // Set here but never counted down in this class, so once it is set CanShoot stays
-            // false; the turret calls Shoot directly.
+            // Set here and counted down in UpdateByOwner; the turret calls Shoot directly.
             timeNeededToShootAgain = timeToReload;
             _projectiles.Add(newBullet);
 
@@ -74,6 +73,8 @@ namespace MM25D
         public override void UpdateByOwner(Robot parent, GameTime gameTime)
         {
             _parent = parent;
+            if (timeNeededToShootAgain > 0)
+                timeNeededToShootAgain -= gameTime.ElapsedGameTime.Milliseconds;
 
 
         }
