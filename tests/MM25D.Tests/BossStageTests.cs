@@ -16,8 +16,9 @@ namespace MM25D.Tests
 
         /// <summary>
         /// Runs right, shooting, and jumps at the step, the pit and the lava pit of the ShadowMan
-        /// stage until the boss room's walk-in brings ShadowMan in; then hits him as shots do, and
-        /// follows the weapon-get scene back to stage select.
+        /// stage until the boss room's walk-in brings ShadowMan in; watches him two seconds (his AI
+        /// presses only the buttons it means to, so he does not turn back and forth each frame);
+        /// then hits him as shots do, and follows the weapon-get scene back to stage select.
         /// </summary>
         private static void ShadowManDefeated()
         {
@@ -38,6 +39,14 @@ namespace MM25D.Tests
                 Robot boss = MM25DGame.Instance.Players[1].Robot;
                 Assert.IsType<ShadowMan>(boss);
                 Assert.Equal(28, boss.Life);
+                int turns = 0;
+                for (int f = 0; f < 120; f++)
+                {
+                    bool facing = boss.Sprite.MirrorHz;
+                    game.Frames(1);
+                    turns += boss.Sprite.MirrorHz != facing ? 1 : 0;
+                }
+                Assert.True(turns < 5, turns + " turns in two seconds");
 
                 game.Until(() => { boss.TakeDamage(damageID.MEGABUSTER, 4); return boss.Life <= 0; }, 600);
                 game.Until(() => game.Top<StageScreen>() != null && game.Top<StageScreen>().GetStageName() == "BossDefeatedCutscene"
