@@ -1,701 +1,657 @@
+#region Using Statements
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+#endregion
 
 namespace MM25D
 {
-    /// <summary>
-    /// Video settings submenu with resolution, fullscreen and damage display. Init must run once
-    /// before Show, since the items and handlers are attached only there.
-    /// </summary>
-    public static class Menu_OptionsVideo
+    #region Event Args
+    public class KeyDownEventArgs : EventArgs
     {
-        private enum Actions { nothing, back }
-        static Menu _menu = new Menu();
-        static Actions _action = Actions.nothing;
+        public KeyboardState KeyboardState;
 
-        public static void Init()
+        public KeyDownEventArgs() : base() { }
+    }
+    #endregion
+
+    public class Menu : DrawableGameComponent
+    {
+        #region StateChanged
+        public delegate void StateChangedEventHandler(object sender, StateChangedEventArgs e);
+        public event StateChangedEventHandler OnStateChanged;
+
+        public void StateChanged()
         {
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menu_OnStateChanged); ;
+            if (OnStateChanged != null)
+            {
+                StateChangedEventArgs args = new StateChangedEventArgs();
+                args.State = _state;
+                OnStateChanged(this, args);
+            }
+        }
+        #endregion
+        #region CursorChanged
+        public delegate void CursorMovedEventHandler(object sender);
+        public event CursorMovedEventHandler OnCursorChanged;
 
-            _mp_Resolution.TextDrawer.Text = "Resolution";
-            _mp_Resolution.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Resolution_OnKeyDown);
+        public void CursorChanged()
+        {
+            if (OnCursorChanged != null)
+            {
+                OnCursorChanged(this);
+            }
+        }
+        #endregion
+        /// <summary>
+        /// Progress of the current phase, from 0 to 1.
+        /// </summary>
+        public float GetProgress()
+        {
+            return _stateProgress;
+        }
+        #region Enums
 
-            _menu.MenuPoints.Add(_mp_Resolution);
+        public enum State
+        {
+            @reset,
+            unfold,
+            appearmenupoints,
+            appeartext,
+            ready,
+            hide,
+            hidden
+        };
 
-            _mp_FullScreen.TextDrawer.Text = "Fullscreen";
-            _mp_FullScreen.OnKeyDown += new MenuItemBase.KeyDownEventHandler(_mp_FullScreen_OnKeyDown);
+        #endregion
 
-            _menu.MenuPoints.Add(_mp_FullScreen);
-            _mp_FullScreen.List.Add("Yes");
-            _mp_FullScreen.List.Add("No");
+        #region Constants
 
-            _mp_FlickerChoice.TextDrawer.Text = "Damage Display";
-            _mp_FlickerChoice.OnKeyDown += new MenuItemBase.KeyDownEventHandler(_mp_FlickerChoice_OnKeyDown);
+        private const int _spacing = 10;
 
-            _menu.MenuPoints.Add(_mp_FlickerChoice);
-            _mp_FlickerChoice.List.Add("Flicker");
-            _mp_FlickerChoice.List.Add("Transparent");
+        #endregion
 
-            // This width is replaced by the scaled width each time Show runs.
-            _menu.CalcSize(680);
+        #region Declarations
+
+        private State _state = State.hidden;
+        private float _stateProgress;
+        private Color _color = new Color(1, 1, 1, 0);
+
+        private float _stride = 0.1f;
+
+        public KeyboardState _oldKbState = Keyboard.GetState();
+
+        private float _totalElapsed = 0;
+
+        private int _yOffset = 0;
+
+        private int _menuPointHeight = 40;
+
+        private List<MenuItemBase> _menuPoints = new List<MenuItemBase>();
+        /// <summary>
+        /// Copied from the parent in Show. Without a border, the selected item is highlighted at a
+        /// steady 0.5 and does not pulse.
+        /// </summary>
+        public bool MenuBorder { get; set; }
+        public Vector2 offset { get; set; }
+        public Menu Parent
+        {
+            get { return parent; }
+        }
+        private Menu parent;
+        public bool Locked;
+        private int _selectedMenuPointIndex;
+        public int SelectedMenuPointIndex
+        {
+            get { return _selectedMenuPointIndex; }
+            set { _selectedMenuPointIndex = value; }
+        }
+        public List<MenuItemBase> MenuPoints
+        {
+            get { return _menuPoints; }
         }
 
-        static MenuItemList _mp_Resolution = new MenuItemList();
-        static MenuItemList _mp_FullScreen = new MenuItemList();
-        static MenuItemList _mp_FlickerChoice = new MenuItemList();
-        public static void AddResolution(string res)
+        private static Texture2D _txtMenuHeadLeft;
+        private static Texture2D _txtMenuHeadMiddle;
+        private static Texture2D _txtMenuHeadRight;
+
+        private static Texture2D _txtMenuFooterLeft;
+        private static Texture2D _txtMenuFooterMiddle;
+        private static Texture2D _txtMenuFooterRight;
+
+        private Vector2 _posMenuHeadLeft;
+        private Vector2 _posMenuHeadMiddle;
+        private Vector2 _posMenuHeadRight;
+        private Vector2 _posMenuFooterLeft;
+        private Vector2 _posMenuFooterMiddle;
+        private Vector2 _posMenuFooterRight;
+
+        private Matrix _transform;
+
+        private int _width;
+        private int _height;
+        private int _widthTotal;
+
+        public State CurrentState
         {
-            _mp_Resolution.List.Add(res);
+            get { return _state; }
         }
 
         /// <summary>
-        /// The id is used directly as the list index, so it must refer to a resolution already
-        /// added through AddResolution.
+        /// Sets the inner width and the frame height. Only enabled items count. With 3 enabled
+        /// items, 3*40 + 4*10 = 160, because there is one spacing above each item and one more
+        /// below the last. Init must have run, because the head textures are read here.
         /// </summary>
-        public static void SelectResolution(int id)
+        public void CalcSize(int width)
         {
-            _mp_Resolution.ListIndex = id;
+            _width = width;
+            // Total width is the inner width plus the left and right head caps.
+            _widthTotal = _width + _txtMenuHeadLeft.Width + _txtMenuHeadRight.Width;
+            int visiblecounter = 0;
+            for (int i = 0; i < _menuPoints.Count; i++)
+            {
+            	 if (_menuPoints[i].Enabled)
+                    visiblecounter++;
+            }
+            _height = visiblecounter * _menuPointHeight + (visiblecounter + 1) * _spacing;
         }
+        private int _startX;
+        private bool _centered;
 
-        /// <summary>
-        /// Matches the fullscreen list order from Init: "Yes" is index 0 and "No" is index 1.
-        /// </summary>
-        public static void SelectFullscreen(bool fullscreen)
+        #endregion
+
+        #region Constructor
+        public Menu() : base(MM25DGame.Instance)
         {
-            if(fullscreen)
-            {
-                _mp_FullScreen.ListIndex = 0;
-            }
-            else
-            {
-                _mp_FullScreen.ListIndex = 1;
-            }
-        }
 
-        static void _mp_FullScreen_OnKeyDown(object sender)
-        {
-            // Cancel only records the action and hides the menu. Leaving happens in
-            // _menu_OnStateChanged once the menu reports it is hidden.
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            PlayerIndex pidx;
-
-            // Right is accepted from player one's configured button, player two's pad, or the
-            // keyboard arrow key. The choice wraps from the last entry back to the first.
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out pidx))
-            {
-                _mp_FullScreen.ListIndex++;
-
-                if (_mp_FullScreen.ListIndex >= _mp_FullScreen.List.Count)
-                {
-                    _mp_FullScreen.ListIndex = 0;
-                }
-            }
-
-            // Left wraps from the first entry to the last, so the index always stays inside the
-            // list.
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Left, null, out pidx))
-            {
-                _mp_FullScreen.ListIndex--;
-
-                if (_mp_FullScreen.ListIndex < 0)
-                {
-                    _mp_FullScreen.ListIndex = _mp_FullScreen.List.Count - 1;
-                }
-            }
-
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                ChangeResolution();
-            }
-        }
-
-        static void mp_Resolution_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            PlayerIndex pidx;
-
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out pidx))
-            {
-                _mp_Resolution.ListIndex++;
-
-                if (_mp_Resolution.ListIndex >= _mp_Resolution.List.Count)
-                {
-                    _mp_Resolution.ListIndex = 0;
-                }
-            }
-
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Left, null, out pidx))
-            {
-                _mp_Resolution.ListIndex--;
-
-                if (_mp_Resolution.ListIndex < 0)
-                {
-                    _mp_Resolution.ListIndex = _mp_Resolution.List.Count - 1;
-                }
-            }
-
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                ChangeResolution();
-                // The screen size may have changed, so item positions are recomputed against the
-                // new resolution.
-                _menu.CalcPositions();
-            }
-        }
-
-        static void _mp_FlickerChoice_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            PlayerIndex pidx;
-
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out pidx))
-            {
-                _mp_FlickerChoice.ListIndex++;
-
-                if (_mp_FlickerChoice.ListIndex >= _mp_FlickerChoice.List.Count)
-                {
-                    _mp_FlickerChoice.ListIndex = 0;
-                }
-                // Index 0 ("Flicker") sets InvFlicker to true and index 1 ("Transparent") sets it
-                // to false. The setting changes as soon as the choice moves, before confirm is
-                // pressed.
-                if (_mp_FlickerChoice.ListIndex == 1 && Globals.InvFlicker)
-                {
-                    Globals.InvFlicker = false;
-                }
-                if (_mp_FlickerChoice.ListIndex == 0 && Globals.InvFlicker == false)
-                {
-                    Globals.InvFlicker = true;
-                }
-            }
-
-            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(null, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.LEFT, out pidx) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Left, null, out pidx))
-            {
-                _mp_FlickerChoice.ListIndex--;
-
-                if (_mp_FlickerChoice.ListIndex < 0)
-                {
-                    _mp_FlickerChoice.ListIndex = _mp_FlickerChoice.List.Count - 1;
-                }
-                if (_mp_FlickerChoice.ListIndex == 1 && Globals.InvFlicker)
-                {
-                    Globals.InvFlicker = false;
-                }
-                if (_mp_FlickerChoice.ListIndex == 0 && Globals.InvFlicker == false)
-                {
-                    Globals.InvFlicker = true;
-                }
-            }
-
-            // Confirm applies the same mapping again, so InvFlicker follows the shown choice even
-            // if it was changed somewhere else while this item was selected.
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                if (_mp_FlickerChoice.ListIndex == 1 && Globals.InvFlicker)
-                {
-                    Globals.InvFlicker = false;
-                }
-                if (_mp_FlickerChoice.ListIndex == 0 && Globals.InvFlicker == false)
-                {
-                    Globals.InvFlicker = true;
-                }
-                _menu.CalcPositions();
-
-            }
-        }
-
-        static void ChangeResolution()
-        {
-            // Applies and saves only when the chosen resolution or fullscreen flag differs from
-            // the stored configuration, so pressing confirm on an unchanged choice does not reset
-            // the display or rewrite the file. Fullscreen index 0 is "Yes", so (ListIndex == 0) is
-            // the fullscreen flag.
-            if (Configuration.Data.Graphics.DisplayModeID != _mp_Resolution.ListIndex || Configuration.Data.Graphics.FullScreen != (_mp_FullScreen.ListIndex == 0))
-            {
-                // The resolution list index is stored as the display mode ID, so entries must be
-                // added through AddResolution in the same order as the display modes they stand
-                // for.
-                Configuration.Data.Graphics.DisplayModeID = (int)_mp_Resolution.ListIndex;
-                Configuration.Data.Graphics.FullScreen = (_mp_FullScreen.ListIndex == 0);
-                // The configuration is updated before the game applies it, because the game's
-                // ChangeResolution reads these values.
-                MM25DGame.Instance.ChangeResolution();
-                Configuration.Save();
-            }
-        }
-
-        public static void Show(Menu parent)
-        {
-            // Takes the parent's start column and centering, so the submenu lines up with the
-            // options menu it replaces.
-            _menu.StartX = parent.StartX;
-            _menu.Centered = parent.Centered;
-            // The width scales with the overlay, so a scale of 1.5 gives 680 * 1.5 = 1020 pixels.
-            // The fixed 680 set in Init is replaced here each time the menu opens.
-            _menu.CalcSize((int)((680f) * MM25DGame.Instance.OverlayScale.X));
-            _menu.CalcPositions();
-            _menu.Show(parent);
-        }
-
-        static void _menu_OnStateChanged(object sender, StateChangedEventArgs e)
-        {
-            // Navigation waits until the hide finishes, so the next menu opens only after this one
-            // has closed.
-            if (e.State == Menu.State.hidden)
-            {
-                switch (_action)
-                {
-                    case Actions.back:
-                        _menu.CalcPositions();
-                        Menu_OptionsMain.Show(_menu);
-                        break;
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// Options hub that leads to the audio, video, controls and misc submenus. The chosen action
-    /// runs only after this menu has finished hiding.
-    /// </summary>
-    public static class Menu_OptionsMain
-    {
-        public static Menu menu
-        {
-            get { return _menu; }
-        }
-
-        private enum Actions { nothing, video, audio, controls, misc, back }
-        static Menu _menu = new Menu();
-        static Actions _action = Actions.nothing;
-
-        public static void Init()
-        {
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menu_OnStateChanged);
-
-            MenuItemSimple item_Audio = new MenuItemSimple();
-            item_Audio.TextDrawer.Text = "Audio";
-            item_Audio.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Audio_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Audio);
-
-            MenuItemSimple item_Video = new MenuItemSimple();
-            item_Video.TextDrawer.Text = "Video";
-            item_Video.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Video_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Video);
-
-            MenuItemSimple item_Controls = new MenuItemSimple();
-            item_Controls.TextDrawer.Text = "Controls";
-            item_Controls.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Controls_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Controls);
-
-            MenuItemSimple item_Misc = new MenuItemSimple();
-            item_Misc.TextDrawer.Text = "Misc";
-            item_Misc.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Misc_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Misc);
-            _menu.CalcSize(200);
-        }
-
-        static void mp_Video_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.video;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Misc_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.misc;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Audio_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.audio;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Controls_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressCancelOrJump())
-            {
-                _action = Actions.back;
-                _menu.Hide();
-            }
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.controls;
-                _menu.Hide();
-            }
-        }
-
-        public static void Show(Menu parent)
-        {
-            // MenuPoints[3] is "Misc", the fourth item added in Init. If items are reordered, this
-            // index must change too. Misc is disabled whenever some screen other than TitleScreen
-            // is on top, which means it is available only from the title.
-            if (MM25DGame.ScreenManager.GetScreens().Length != 0 && MM25DGame.ScreenManager.Peek() is TitleScreen == false)
-            {
-                _menu.MenuPoints[3].Enabled = false;
-            }
-            else
-            {
-                _menu.MenuPoints[3].Enabled = true;
-            }
-            // The width set here replaces the 200 from Init each time the menu opens.
-            _menu.CalcSize(300);
-            _menu.StartX = parent.StartX;
-            _menu.Centered = parent.Centered;
-            _menu.CalcPositions();
-            _menu.Show(parent);
-        }
-
-        static void _menu_OnStateChanged(object sender, StateChangedEventArgs e)
-        {
-            if (e.State == Menu.State.hidden)
-            {
-                switch (_action)
-                {
-                    case Actions.back:
-                        // Back goes to the title menu when the top screen is TitleScreen.
-                        // Otherwise it goes to the in-game menu for the screen on top.
-                        if (MM25DGame.ScreenManager.Peek().GetType().Equals(typeof(TitleScreen)))
-                        {
-                            Menu_Main.Show(null);
-                        }
-                        else
-                        {
-                            Menu_IngameMain.Show(MM25DGame.ScreenManager.Peek());
-                        }
-                        break;
-                    case Actions.audio:
-                        Menu_OptionsAudio.Show(_menu);
-                        break;
-                    case Actions.video:
-                        Menu_OptionsVideo.Show(_menu);
-                        break;
-                    case Actions.controls:
-                        Menu_OptionsControlsMain.Show(_menu);
-                        break;
-                    case Actions.misc:
-                        Menu_Misc.Show(_menu);
-                        break;
-                }
-            }
-        }
-    }
-
-    public static class Menu_Main
-    {
-        public static Menu _menu = new Menu(50);
-        private enum Actions { nothing, multi, showoptions, exit, single, achievements, versus, timed, extras }
-        static Actions _action = Actions.nothing;
-
-        public static void Init()
-        {
-            MenuItemSimple item_Single = new MenuItemSimple();
-            item_Single.TextDrawer.Text = "Single Player";
-            item_Single.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Single_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Single);
-
-            MenuItemSimple item_Multi = new MenuItemSimple();
-            item_Multi.TextDrawer.Text = "Cooperative";
-            item_Multi.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Cooperative_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Multi);
-
-            // Time Attack is listed only after achievement 8 is unlocked. Because of this, the
-            // positions of the items after it change, so code should not rely on fixed indexes in
-            // this menu.
-            if (Configuration.Data.Save.Achievements[8])
-            {
-                MenuItemSimple item_Time = new MenuItemSimple();
-                item_Time.TextDrawer.Text = "Time Attack";
-                item_Time.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_TimeAttack_OnKeyDown);
-                _menu.MenuPoints.Add(item_Time);
-            }
-
-            MenuItemSimple item_Versus = new MenuItemSimple();
-            item_Versus.TextDrawer.Text = "Versus";
-            item_Versus.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Versus_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Versus);
-
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menuMain_OnStateChanged);
+            // A high DrawOrder makes menus draw after most other components.
+            DrawOrder = 2000000;
+            MenuBorder = true;
+            _startX = (int)(MM25DGame.Instance.Viewport.Width / 2 - ((_widthTotal / 2) * MM25DGame.Instance.OverlayScale.X));
             
-            MenuItemSimple item_Options = new MenuItemSimple();
-            item_Options.TextDrawer.Text = "Options";
-            item_Options.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Options_OnKeyDown);
+        }
 
-            _menu.MenuPoints.Add(item_Options);
+        public bool Centered
+        {
+            get { return _centered; }
+            set { _centered = value; }
+        }
+        public int StartX
+        {
+            get { return _startX; }
+            set { _startX = value; }
+        }
+        private bool playSfx;
+        public bool PlaySfx
+        {
+            get { return playSfx; }
+            set { playSfx = value; }
+        }
+        public Menu(int startpos) : base(MM25DGame.Instance)
+        {
 
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menuMain_OnStateChanged);
+            DrawOrder = 2000000;
+            MenuBorder = true;
+            _startX = startpos;
+        }
+        #endregion
 
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menuMain_OnStateChanged);
+        /// <summary>
+        /// Loads the frame textures shared by all menus. It must run before any CalcSize,
+        /// CalcPositions or Draw call, because those read the texture sizes.
+        /// </summary>
+        public static void Init()
+        {
+            _txtMenuHeadLeft = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuHeadLeft");
+            _txtMenuHeadMiddle = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuHeadMiddle");
+            _txtMenuHeadRight = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuHeadRight");
 
-            MenuItemSimple item_Extras = new MenuItemSimple();
-            item_Extras.TextDrawer.Text = "Extras";
-            item_Extras.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Extras_OnKeyDown);
+            _txtMenuFooterLeft = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuFooterLeft");
+            _txtMenuFooterMiddle = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuFooterMiddle");
+            _txtMenuFooterRight = MM25DGame.Instance.BaseContent.Load<Texture2D>("Content/Menus/MenuFooterRight");
+        }
+        public void CalcPositions()
+        {
+            CalcPositions(_startX);
+        }
+        /// <summary>
+        /// The head is placed at height/2 - _yOffset and the footer at height/2 + _yOffset. During
+        /// unfold they start together in the vertical middle and move apart.
+        /// </summary>
+        public void CalcPositions(int StartX)
+        {
+            int visiblecounter = 0;
+            for (int i = 0; i < _menuPoints.Count; i++)
+            {
+            	 if (_menuPoints[i].Enabled)
+                    visiblecounter++;
+            }
+            Vector2 pos = Vector2.Zero;
+            pos.X = _startX;
+            if (Centered)
+                pos.X = MM25DGame.Instance.Viewport.Width / 2 - ((_widthTotal / 2) * MM25DGame.Instance.OverlayScale.X);
+            // Centres the frame vertically on the viewport, in overlay-scaled units.
+            pos.Y = MM25DGame.Instance.Viewport.Height / 2 - ((_height / 2) * MM25DGame.Instance.OverlayScale.Y);
+            pos += offset;
+        	// Snaps the origin to whole pixels so the sprites are not sampled between texels.
+        	pos.X = (int)pos.X;
+        	pos.Y = (int)pos.Y;
+            _transform = MM25DGame.Instance.OverlayTransform * Matrix.CreateTranslation(pos.X, pos.Y, 0);
 
-            _menu.MenuPoints.Add(item_Extras);
+            _posMenuHeadLeft.X = 0;
+            _posMenuHeadLeft.Y = _height / 2 - _yOffset;
+            _posMenuHeadMiddle.X = _posMenuHeadLeft.X + _txtMenuHeadLeft.Width;
+            _posMenuHeadMiddle.Y = _height / 2 - _yOffset;
+            _posMenuHeadRight.X = _posMenuHeadMiddle.X + _width;
+            _posMenuHeadRight.Y = _height / 2 - _yOffset;
 
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menuMain_OnStateChanged);
+            // Only the first visiblecounter entries get positions. Enabled items are expected to
+            // come before disabled ones in the list.
+            for (int i = 0; i < visiblecounter ; i++)
+            {
+                _menuPoints[i].Transform = _transform;
+                _menuPoints[i].Size.X = _width - _txtMenuHeadLeft.Width - (_txtMenuHeadRight.Width);
+                _menuPoints[i].Size.Y = _menuPointHeight;
+                _menuPoints[i].Position.X = _posMenuHeadMiddle.X;
+                // Each item starts below the head bar. Item i sits i*(40+10) + 10 further down.
+                // For example, item 2 is 110 below the bottom of the head.
+                _menuPoints[i].Position.Y = _posMenuHeadMiddle.Y + _txtMenuHeadMiddle.Height + i * _menuPointHeight + i * _spacing + _spacing;
 
-            MenuItemSimple item_Quit = new MenuItemSimple();
-            item_Quit.TextDrawer.Text = "Quit Game";
-            item_Quit.OnKeyDown += new MenuItemBase.KeyDownEventHandler(mp_Exit_OnKeyDown);
-
-            _menu.MenuPoints.Add(item_Quit);
+            }
+            _posMenuFooterLeft.X = 0;
+            _posMenuFooterLeft.Y = _height / 2 + _yOffset;
+            _posMenuFooterMiddle.X = _posMenuFooterLeft.X + _txtMenuFooterLeft.Width;
+            // The footer middle strip is shifted down by its own height. The left and right caps
+            // are not.
+            _posMenuFooterMiddle.Y = _height / 2 + _yOffset + _txtMenuFooterMiddle.Height;
+            _posMenuFooterRight.X = _posMenuFooterMiddle.X + _width;
+            _posMenuFooterRight.Y = _height / 2 + _yOffset;
         }
 
         /// <summary>
-        /// The items are cleared and built again on every show, so a newly unlocked Time Attack
-        /// entry appears without a restart.
+        /// If the menu is already in the reset state, this does nothing, so a second call cannot
+        /// restart the state change event.
         /// </summary>
-        public static void Show(Menu parent)
+        private void Reset()
         {
-            _menu.MenuPoints.Clear();
-            Init();
-            _menu.Show(parent);
-            _menu.OnStateChanged += new Menu.StateChangedEventHandler(_menuMain_OnStateChanged);
-            _menu.offset -= Vector2.Zero;
-            _menu.MenuBorder = false;
-            // Runs every time the title menu is shown, so returning to the title always calls
-            // ResetOneShotMan.
-            Globals.ResetOneShotMan();
+            if (_state == State.reset)
+                return;
+            SetState(State.reset);
+            _stateProgress = 0;
 
-            // Checked each time the title menu is shown. Whether notification 18 repeats depends
-            // on ShowNotification.
-            if (Globals.AllTogether())
+            int visiblecounter = 0;
+            for (int i = 0; i < _menuPoints.Count; i++)
             {
-                AchievementNotification.ShowNotification(18);
+                if (_menuPoints[i].Enabled)
+                    visiblecounter++;
             }
-        }
+            // Progress was just set to 0, so this always gives 0, which means the frame starts
+            // closed.
+            _yOffset = (int)(((visiblecounter * _menuPointHeight) + (visiblecounter + 1) * _spacing) / 2 * _stateProgress);
+            _color = new Color(1, 1, 1, 0);
 
-        public static void Hide()
-        {
-            _menu.Hide();
+            foreach (MenuItemBase item in _menuPoints)
+            {
+                item.Alpha = 0;
+                // Items start invisible with no characters drawn. The appear phases fill them in.
+                item.TextDrawer.MaxCharacterToDraw = 0;
+            }
         }
 
         /// <summary>
-        /// Title menu items react only to confirm. Cancel is not handled here because there is no
-        /// menu above the title.
+        /// Hide only starts a fade-out. The other menus stay in Components until they reach the
+        /// hidden state, so indexing this list while looping stays valid.
         /// </summary>
-        static void mp_Cooperative_OnKeyDown(object sender)
+        public void HideAllMenusButThis()
         {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
+            for(int i = 0;i<MM25DGame.Instance.Components.Count;i++)
             {
-                _action = Actions.multi;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_TimeAttack_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.timed;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Single_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.single;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Options_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.showoptions;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Versus_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.versus;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Achievements_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.achievements;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Extras_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.extras;
-                _menu.Hide();
-            }
-        }
-
-        static void mp_Exit_OnKeyDown(object sender)
-        {
-            if (MM25DGame.ScreenManager.PressStartOrShoot())
-            {
-                _action = Actions.exit;
-                _menu.Hide();
-            }
-        }
-
-        
-
-        /// <summary>
-        /// Runs once the hide completes. _action goes back to nothing afterward, so a later hide
-        /// that had no selection does nothing.
-        /// </summary>
-        static void _menuMain_OnStateChanged(object sender, StateChangedEventArgs e)
-        {
-            if (e.State == Menu.State.hidden)
-            {
-                switch (_action)
+                var g = MM25DGame.Instance.Components[i] as GameComponent;
+               
+                if(g!=null)
+                if(g is Menu)
+                if(!g.Equals(this))
                 {
-                    case Actions.multi:
-                        MM25DGame.Instance.MultiplayerMode = StageSelectScreen.Mode.MULTIPLAYER;
-                        MM25DGame.Instance.Gametype = GameType.NORMAL;
-                        Menu_NewLoad.Show(_menu, false);
-                        break;
-                    // Versus always starts on normal difficulty with friendly fire on and four
-                    // lives for each player, whatever was set before.
-                    case Actions.versus:
-                        MM25DGame.Instance.MultiplayerMode = StageSelectScreen.Mode.MULTIPLAYER;
-                        MM25DGame.Instance.Gametype = GameType.VERSUS;
-                        Globals.FriendlyFire = true;
-                        MM25DGame.Instance.Difficulty = StageSelectScreen.Difficulty.NORMAL;
-                        Configuration.Data.Save.lives1 = 4;
-                        Configuration.Data.Save.lives2 = 4;
-                        LoadingScreen.Load(MM25DGame.ScreenManager, true, null, new VSSettingsScreen(MM25DGame.Instance));
-
-                        break;
-                
-                    // Time attack sets only the game type and difficulty. MultiplayerMode stays at
-                    // whatever it was last set to.
-                    case Actions.timed:
-                        MM25DGame.Instance.Gametype = GameType.NORMAL;
-                        MM25DGame.Instance.Difficulty = StageSelectScreen.Difficulty.NORMAL;
-                        LoadingScreen.Load(MM25DGame.ScreenManager, true, null, new TimeAttackScreen(MM25DGame.Instance));
-
-                        break;
-                                
-                    // Single player and co-op go through the new-or-load choice; the bool passed
-                    // tells it which mode was picked.
-                    case Actions.single:
-                        MM25DGame.Instance.MultiplayerMode = StageSelectScreen.Mode.SINGLEPLAYER;
-                        MM25DGame.Instance.Gametype = GameType.NORMAL;
-                        Menu_NewLoad.Show(_menu, true);
-                        break;
-                    case Actions.showoptions:
-                        Menu_OptionsMain.Show(_menu);
-                        break;
-                    case Actions.exit:
-                        MM25DGame.Instance.Exit();
-                        break;
-                    case Actions.achievements:
-                        LoadingScreen.Load(MM25DGame.ScreenManager , true, null, new AchievementsScreen(MM25DGame.Instance));
-                        break;
-                    case Actions.extras:
-                        Menu_Extras.Show(_menu);
-                        break;
+                   (g as Menu).Hide();
                 }
-                _action = Actions.nothing;
+            }
+        }
+        /// <summary>
+        /// The menu needs at least one item, because the old selection's highlight is cleared by
+        /// index before the index is set back to 0.
+        /// </summary>
+        public void Show(Menu parent)
+        {
+            HideAllMenusButThis();
+            _menuPoints[_selectedMenuPointIndex].Highlighting = 0;
+            _selectedMenuPointIndex = 0;
+
+            // The layout is computed before parent settings are copied, and then again on every
+            // animation step.
+            CalcPositions();
+            this.parent = parent;
+            if (parent != null)
+            {
+                MenuBorder = parent.MenuBorder;
+                offset = parent.offset;
+            }
+            else
+            {
+                MenuBorder = true;
+                offset = Vector2.Zero;
+            }
+
+            // The Contains check keeps the component from being added twice when Show is called
+            // while the menu is still visible or fading out.
+            if (!MM25DGame.Instance.Components.Contains(this))
+                MM25DGame.Instance.Components.Add(this);
+
+            // Reset then unfold: listeners get the reset state first, then unfold right away.
+            Reset();
+            SetState(State.unfold);
+            AudioPlayer.PlaySfx("menu_open");
+        }
+
+        /// <summary>
+        /// Calling Hide while the menu is already hiding or hidden does nothing, so an ongoing fade
+        /// is not restarted.
+        /// </summary>
+        public void Hide()
+        {
+            if (_state == State.hide || _state == State.hidden)
+                return;
+
+            // The fade starts from progress 0, which is fully visible, whatever phase was
+            // interrupted.
+            _stateProgress = 0;
+            SetState(State.hide);
+        }
+
+        /// <summary>
+        /// Input is handled only in the ready state, so the cursor cannot move while the menu
+        /// unfolds or fades.
+        /// </summary>
+        private void UpdateInput()
+        {
+            if (State.ready != _state)
+                return;
+
+            bool cursorChange = false;
+            PlayerIndex inputPlayerUses;
+
+            // Up and down move the cursor only on a new press. Holding the key does not repeat the
+            // move.
+            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.UP, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Up, null, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.UP, out inputPlayerUses))
+            {
+                // When Locked, the method returns before the wrap-around and the confirm checks,
+                // so no confirm is handled either in that frame.
+                if (Locked)
+                    return;
+                cursorChange = true;
+                _menuPoints[_selectedMenuPointIndex].Highlighting = 0;
+                _selectedMenuPointIndex--;
+                AudioPlayer.PlaySfx("menu_select");
+            }
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.DOWN, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Down, null, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.DOWN, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                cursorChange = true;
+                _menuPoints[_selectedMenuPointIndex].Highlighting = 0;
+                _selectedMenuPointIndex++;
+                AudioPlayer.PlaySfx("menu_select");
+            }
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.LEFT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.LEFT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Left, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            }
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.RIGHT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Right, null, out inputPlayerUses)
+                // Delete reaches the item's handler too; the controls menu clears a binding on it.
+                || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Delete, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            }
+            else if (MM25DGame.ScreenManager.input1.IsKeyPressed(PlayerIndex.One, Configuration.inputButtons.LEFT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsKeyPressed(PlayerIndex.Two, Configuration.inputButtons.LEFT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Left, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyPressedDown();
+            }
+            else if (MM25DGame.ScreenManager.input1.IsKeyPressed(null, Configuration.inputButtons.RIGHT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsKeyPressed(PlayerIndex.Two, Configuration.inputButtons.RIGHT, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Right, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyPressedDown();
+            }
+            else if (MM25DGame.ScreenManager.input1.IsKeyPressed(null, Configuration.inputButtons.UP, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsKeyPressed(PlayerIndex.Two, Configuration.inputButtons.UP, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Up, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyPressedDown();
+            }
+            else if (MM25DGame.ScreenManager.input1.IsKeyPressed(null, Configuration.inputButtons.DOWN, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input2.IsKeyPressed(PlayerIndex.Two, Configuration.inputButtons.DOWN, out inputPlayerUses)
+                || MM25DGame.ScreenManager.input1.IsKeyPressed(Keys.Down, null, out inputPlayerUses))
+            {
+                if (Locked)
+                    return;
+                _menuPoints[_selectedMenuPointIndex].KeyPressedDown();
+            }
+            int visiblecounter = 0;
+            for (int i = 0; i < _menuPoints.Count; i++)
+            {
+                if (_menuPoints[i].Enabled)
+                    visiblecounter++;
+            }
+            // The cursor wraps around within the enabled items: above the first goes to the last,
+            // and below the last goes to the first.
+            if (_selectedMenuPointIndex < 0)
+                _selectedMenuPointIndex = visiblecounter - 1;
+            if (_selectedMenuPointIndex >= visiblecounter)
+                _selectedMenuPointIndex = 0;
+
+            if (cursorChange)
+                CursorChanged();
+            // Start, cancel, shoot, jump, Enter and Escape all confirm the selected item. Enter
+            // and Escape use IsNewKeyPress, like the others.
+            if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.START, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.CANCEL, out inputPlayerUses))
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            else if (MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.START, out inputPlayerUses) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.CANCEL, out inputPlayerUses))
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Enter, null, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(Keys.Escape, null, out inputPlayerUses))
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            else if (MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.SHOOT, out inputPlayerUses) || MM25DGame.ScreenManager.input1.IsNewKeyPress(PlayerIndex.One, Configuration.inputButtons.JUMP, out inputPlayerUses))
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+            else if (MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.SHOOT, out inputPlayerUses) || MM25DGame.ScreenManager.input2.IsNewKeyPress(PlayerIndex.Two, Configuration.inputButtons.JUMP, out inputPlayerUses))
+                _menuPoints[_selectedMenuPointIndex].KeyDown();
+        }
+        #region Update & Draw
+
+        /// <summary>
+        /// Runs once per frame. Input is read first, but the animation only steps once more than
+        /// 1/60 s has built up, so the menu animates at a steady rate whatever the frame rate is.
+        /// </summary>
+        public override void Update(GameTime gameTime)
+        {
+            UpdateInput();
+
+            float elapsed = (float)(gameTime.ElapsedGameTime.TotalSeconds);
+
+            _totalElapsed += elapsed;
+            if (_totalElapsed > 1.0f / 60.0f)
+            {
+                _totalElapsed -= elapsed;
+
+                // Progress is clamped to 0..1, so the "1 == _stateProgress" checks below can
+                // become true. Adding 0.1 ten times in float may not land exactly on 1; the clamp
+                // on a later step makes it exactly 1.
+                _stateProgress += _stride;
+                _stateProgress = MathHelper.Clamp(_stateProgress, 0, 1);
+
+                // Each phase runs while progress goes from 0 to 1, then resets progress to 0 and
+                // moves to the next phase. The order is unfold, appearmenupoints, appeartext,
+                // ready.
+                switch (_state)
+                {
+                    case State.reset:
+                        _stride = 0.1f;
+                        _stateProgress = 0;
+                        SetState(State.unfold);
+                        break;
+                    case State.unfold:
+                        int visiblecounter = 0;
+                        for (int i = 0; i < _menuPoints.Count; i++)
+                        {
+                            if (_menuPoints[i].Enabled)
+                                visiblecounter++;
+                        }
+                        _color = new Color(1, 1, 1, _stateProgress);
+                        // Half the frame height times progress. With 3 enabled items, (3*40 +
+                        // 4*10) / 2 = 80, so at progress 0.5 the offset is 40. The division is
+                        // integer division and happens before the multiply.
+                        _yOffset = (int)(((visiblecounter * _menuPointHeight) + (visiblecounter + 1) * _spacing) / 2 * _stateProgress);
+
+                        if (1 == _stateProgress)
+                        {
+                            _stateProgress = 0;
+                            SetState(State.appearmenupoints);
+                        }
+                        break;
+                    case State.appearmenupoints:
+                        foreach (MenuItemBase item in _menuPoints)
+                        {
+                            item.Alpha = _stateProgress;
+                        }
+
+                        if (1 == _stateProgress)
+                        {
+                            _stateProgress = 0;
+                            SetState(State.appeartext);
+                        }
+                        break;
+                    case State.appeartext:
+                        foreach (MenuItemBase item in _menuPoints)
+                        {
+                            item.TextDrawer.Alpha = _stateProgress;
+                            // Typewriter reveal. A 12-character text at progress 0.5 shows 6
+                            // characters.
+                            item.TextDrawer.MaxCharacterToDraw = (int)(item.TextDrawer.Text.Length * _stateProgress);
+                        }
+
+                        if (1 == _stateProgress)
+                        {
+                            _stateProgress = 0;
+                            SetState(State.ready);
+                        }
+                        break;
+                    case State.ready:
+                        // A stride of 0.06 takes about 17 steps per cycle. The sine below goes 0,
+                        // up to 0.5, and back to 0, so the selected item pulses.
+                        _stride = 0.06f;
+                        if(Locked)
+                            _menuPoints[_selectedMenuPointIndex].Highlighting = 0.5f;
+                        else
+                        if(MenuBorder)
+                            _menuPoints[_selectedMenuPointIndex].Highlighting = (float)(Math.Sin((MathHelper.Pi * _stateProgress)) * 0.5);
+                        else
+                            _menuPoints[_selectedMenuPointIndex].Highlighting = 0.5f;
+
+                        if (1 == _stateProgress)
+                        {
+                            _stateProgress = 0;
+                        }
+                        break;
+                    case State.hide:
+                        // A stride of 0.2 fades the menu out in 5 steps.
+                        _stride = 0.2f;
+                        _color = new Color(1, 1, 1, 1 - _stateProgress);
+                        foreach (MenuItemBase item in _menuPoints)
+                        {
+                            item.Alpha = 1 - _stateProgress;
+                            // Text alpha follows the item alpha so the text fades out together
+                            // with its background.
+                            item.TextDrawer.Alpha = item.Alpha;
+                        }
+                        if (1 == _stateProgress)
+                        {
+                            _stateProgress = 0;
+                            SetState(State.hidden);
+                        }
+
+                        break;
+                    case State.hidden:
+                        // Once removed from Components, Update and Draw stop running until Show
+                        // adds the menu again.
+                        MM25DGame.Instance.Components.Remove(this);
+                        break;
+
+                }
+                // Layout is rebuilt on every animation step because _yOffset changes during
+                // unfold.
+                CalcPositions();
             }
         }
 
-        
+
+        private void SetState(State state)
+        {
+            _state = state;
+            StateChanged();
+        }
+        /// <summary>
+        /// The sprite batch uses immediate mode with the menu transform. The head is drawn first,
+        /// then the items, then the footer, so the footer is drawn over the items.
+        /// </summary>
+        public override void Draw(GameTime gameTime)
+        {
+            base.Draw(gameTime);
+
+            MM25DGame.SpriteBatch.Begin(SpriteSortMode.Immediate, null, null, null, null, null, _transform);
+        	if(MenuBorder)
+            {
+                MM25DGame.SpriteBatch.Draw(_txtMenuHeadLeft, _posMenuHeadLeft, null, _color, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
+                // The middle strip is stretched to the inner width. An 8-pixel texture with _width
+                // 200 gets an X scale of 25.
+                MM25DGame.SpriteBatch.Draw(_txtMenuHeadMiddle, _posMenuHeadMiddle, null, _color, 0, Vector2.Zero, new Vector2(1f / _txtMenuHeadMiddle.Width * _width, 1), SpriteEffects.None, 0);
+                MM25DGame.SpriteBatch.Draw(_txtMenuHeadRight, _posMenuHeadRight, null, _color, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
+        	}
+
+            foreach (MenuItemBase item in _menuPoints)
+            {
+                item.Draw(MenuBorder, gameTime);
+            }
+        	if(MenuBorder)
+            {
+                MM25DGame.SpriteBatch.Draw(_txtMenuFooterLeft, _posMenuFooterLeft, null, _color, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
+                MM25DGame.SpriteBatch.Draw(_txtMenuFooterMiddle, _posMenuFooterMiddle, null, _color, 0, Vector2.Zero, new Vector2(1f / _txtMenuFooterMiddle.Width * _width, 1), SpriteEffects.None, 0);
+                MM25DGame.SpriteBatch.Draw(_txtMenuFooterRight, _posMenuFooterRight, null, _color, 0, Vector2.Zero, 1, SpriteEffects.None, 0);
+            }
+            MM25DGame.SpriteBatch.End();
+        }
+        #endregion
     }
 
-
-    /// <summary>
-    /// Plain menu entry that keeps the base drawing. The options and title menus use it for items
-    /// that only open something.
-    /// </summary>
-    public class MenuItemSimple : MenuItemBase
-    {
-        public MenuItemSimple()
-        {
-        }
-
-        public override void Draw(bool drawBorder, GameTime gameTime)
-        {
-            base.Draw(drawBorder, gameTime);
-        }
-    }
-
-    /// <summary>
-    /// Carries the menu's new state. The handlers here act only when State is hidden.
-    /// </summary>
-    public class StateChangedEventArgs : EventArgs
-    {
-        public Menu.State State;
-
-        public StateChangedEventArgs()
-        {
-        }
-    }
 }
