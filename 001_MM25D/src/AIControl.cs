@@ -194,15 +194,15 @@ namespace MM25D
         {
 
             Robot p = MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Robot;
-            bool faceLeft;
+            bool faceRight;
             if (p.CurrentIgnoredAxisISZ())
             {
-                faceLeft = (p.Sprite.Body.Position.X - p.ClosestPlayer().Robot.Sprite.Body.Position.X > 0 ? 0 : 1) != 0;
+                faceRight = (p.Sprite.Body.Position.X - p.ClosestPlayer().Robot.Sprite.Body.Position.X > 0 ? 0 : 1) != 0;
             }
             else {
-                faceLeft = (p.Sprite.Body.Position.Z - p.ClosestPlayer().Robot.Sprite.Body.Position.Z > 0 ? 0 : 1) != 0;
+                faceRight = (p.Sprite.Body.Position.Z - p.ClosestPlayer().Robot.Sprite.Body.Position.Z > 0 ? 0 : 1) != 0;
             }
-            if (faceLeft)
+            if (faceRight)
             {
                 changeWalkDir(false, true);
                 if (p.InvertMovement())

@@ -1912,26 +1912,26 @@ namespace MM25D
         public Vector4 GetEntryCoords()
         {
             Robot player = MM25DGame.Instance.Players[0].Robot;
-            Ray rayA = new Ray(player.Sprite.Body.Position, Vector3.Up);
-            Ray rayZ = new Ray(player.Sprite.Body.Position, Vector3.Down);
-            Ray rayX = new Ray(player.Sprite.Body.Position, Vector3.Right);
-            Ray rayY = new Ray(player.Sprite.Body.Position, Vector3.Left);
+            Ray rayUp = new Ray(player.Sprite.Body.Position, Vector3.Up);
+            Ray rayDown = new Ray(player.Sprite.Body.Position, Vector3.Down);
+            Ray rayRight = new Ray(player.Sprite.Body.Position, Vector3.Right);
+            Ray rayLeft = new Ray(player.Sprite.Body.Position, Vector3.Left);
             // The top distance uses the upward ray and the bottom distance the downward ray.
-            float? TopIntersect = rayA.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
-            float? BottomIntersect = rayZ.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Bottom);
-            float? RightIntersect = rayX.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
-            float? LeftIntersect = rayY.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
+            float? TopIntersect = rayUp.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Top);
+            float? BottomIntersect = rayDown.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Bottom);
+            float? RightIntersect = rayRight.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
+            float? LeftIntersect = rayLeft.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
 
             // A ray that misses its side plane is retried in the opposite direction.
             if (!RightIntersect.HasValue)
             {
-                rayX = new Ray(player.Sprite.Body.Position, Vector3.Left);
-                RightIntersect = rayX.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
+                rayRight = new Ray(player.Sprite.Body.Position, Vector3.Left);
+                RightIntersect = rayRight.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Right);
             }
             if (!LeftIntersect.HasValue)
             {
-                rayY = new Ray(player.Sprite.Body.Position, Vector3.Right);
-                LeftIntersect = rayY.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
+                rayLeft = new Ray(player.Sprite.Body.Position, Vector3.Right);
+                LeftIntersect = rayLeft.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
             }
             // If any edge still has no intersection, the result is all zeros.
             if (!BottomIntersect.HasValue || !RightIntersect.HasValue || !LeftIntersect.HasValue || !TopIntersect.HasValue)

@@ -155,8 +155,8 @@ namespace MM25D
             // The other half is placed at the left edge of the camera frustum. It is found by
             // casting a ray leftward from the body. If the ray misses the left plane, the enemy
             // stays activated but remains invisible and Idle.
-            Ray boundingganteng = new Ray(_body.Position, Vector3.Left);
-            float? localPos = boundingganteng.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
+            Ray leftRay = new Ray(_body.Position, Vector3.Left);
+            float? localPos = leftRay.Intersects(MM25DGame.Instance.Camera.BoundingFrustum.Left);
             if (localPos != null)
             {
                 if (GetOrientation() == Orientation.CONTROLLED)

@@ -40,11 +40,11 @@ namespace MM25D
 
         public void FaceClosestPlayer()
         {
-            Robot closestPlayer = MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Robot;
-            if (closestPlayer.CurrentIgnoredAxisISZ())
-                dirR = ((NewBody.Position.X - closestPlayer.ClosestPlayer().Robot.Sprite.Body.Position.X > 0 ? 0 : 1) != 0);
+            Robot boss = MM25DGame.Instance.Players[MM25DGame.Instance.Players.Count - 1].Robot;
+            if (boss.CurrentIgnoredAxisISZ())
+                dirR = ((NewBody.Position.X - boss.ClosestPlayer().Robot.Sprite.Body.Position.X > 0 ? 0 : 1) != 0);
             else
-                dirR = ((NewBody.Position.Z - closestPlayer.ClosestPlayer().Robot.Sprite.Body.Position.Z > 0 ? 0 : 1) != 0);
+                dirR = ((NewBody.Position.Z - boss.ClosestPlayer().Robot.Sprite.Body.Position.Z > 0 ? 0 : 1) != 0);
             if (CurrentIgnoredAxisISZ())
             {
                 if (dirR)

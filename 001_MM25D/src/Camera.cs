@@ -577,7 +577,7 @@ namespace MM25D
 
             Vector3 pos = Vector3.Zero;
 
-            int ignore = 0;
+            int count = 0;
 
             foreach (Robot robot in _robots)
             {
@@ -610,15 +610,15 @@ namespace MM25D
                 else
                     pos.Y += robot.Sprite.Body.Position.Y;
                 pos.Z += robot.Sprite.Body.Position.Z;
-                ignore++;
+                count++;
             }
 
             // When no robot was counted, the target falls back to the current position, so the
             // camera holds still. For example, two robots at X 10 and 30 average to X 20.
-            if (ignore == 0)
+            if (count == 0)
                 pos = _position;
             else
-                pos = pos / ignore;
+                pos = pos / count;
 
             float maxvel = 0;
 

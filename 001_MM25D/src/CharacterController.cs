@@ -992,11 +992,11 @@ namespace MM25D
             Vector3 down = Body.OrientationMatrix.Down;
             Vector3 location = Body.Position;
 
-            // Half height and radius are shrunk by the collision margin. The variable sqrt holds
+            // Half height and radius are shrunk by the collision margin. The variable radiusSquared holds
             // the squared radius and is compared against squared distances.
             float shapeHeight = Body.Height * .5f - Body.CollisionInformation.Shape.CollisionMargin;
             float shapeRadius = Body.Radius - Body.CollisionInformation.Shape.CollisionMargin;
-            float sqrt = shapeRadius * shapeRadius;
+            float radiusSquared = shapeRadius * shapeRadius;
             //The goal is to prevent the collision system from detecting deep penetration contacts.
             //Prevent the collision system from detecting them by simply repositioning the contacts by their local collision margin.
             //That is, project each contact so that it is only as deeply penetrated as the collision margin.
@@ -1029,7 +1029,7 @@ namespace MM25D
                         float radialDistanceSquared = tempVector.LengthSquared();
 
                         //If the contact is beyond the radius of the cylinder, then project it radially onto the sphere.
-                        if (radialDistanceSquared > sqrt)
+                        if (radialDistanceSquared > radiusSquared)
                         {
                             Vector3.Multiply(ref tempVector, shapeRadius / (float)Math.Sqrt(radialDistanceSquared), out tempVector);
                             //tempVector is now at the shapeRadius distance from the centerline, but still along the cylinder's shape - not the centerline.

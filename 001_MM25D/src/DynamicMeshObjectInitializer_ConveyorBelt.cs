@@ -165,16 +165,16 @@ namespace MM25D
                         {
                             // This throws if a body in the PowerUp group has an owner that is not
                             // a PowerUp.
-                            PowerUp damageable = tag.Owner as PowerUp;
+                            PowerUp powerUp = tag.Owner as PowerUp;
                             if (side)
                             {
                                 // Power-ups take their direction from the camera as seen by the
                                 // first player's robot, and they are not scaled by speedPlayer.
-                                damageable.SetLinearSpeed(MM25DGame.Instance.Camera.Right(MM25DGame.Instance.Players[0].Robot) * Speed);
+                                powerUp.SetLinearSpeed(MM25DGame.Instance.Camera.Right(MM25DGame.Instance.Players[0].Robot) * Speed);
                             }
                             else
                             {
-                                damageable.SetLinearSpeed(MM25DGame.Instance.Camera.Right(MM25DGame.Instance.Players[0].Robot) * -Speed);
+                                powerUp.SetLinearSpeed(MM25DGame.Instance.Camera.Right(MM25DGame.Instance.Players[0].Robot) * -Speed);
                             }
                         }
                     }

@@ -86,9 +86,9 @@ namespace MM25D
             // Takes three characters starting seven from the end of the name. A name shorter than
             // seven characters makes Substring throw. Text that does not parse leaves id at 0, so
             // distance stays 0.
-            string aa = platNAME.Substring(platNAME.Length - 7, 3);
+            string idText = platNAME.Substring(platNAME.Length - 7, 3);
             int id = 0;
-            int.TryParse(aa, out id);
+            int.TryParse(idText, out id);
             int distance = 0;
 
             // An unlisted id gives distance 0, and endPos then equals startPos. The first move

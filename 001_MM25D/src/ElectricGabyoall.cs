@@ -305,12 +305,12 @@ namespace MM25D
                     continue;
                 }
 
-                EntityCollidable otherOfAnotherQuipo =
+                EntityCollidable otherCollidable =
                     (
                     otro.BroadPhaseOverlap.EntryA == this._spriteElectric.Body.CollisionInformation ?
                         otro.BroadPhaseOverlap.EntryB : otro.BroadPhaseOverlap.EntryA as Collidable) as EntityCollidable;
 
-                if (otherOfAnotherQuipo == null)
+                if (otherCollidable == null)
                 {
                     continue;
                 }
@@ -320,7 +320,7 @@ namespace MM25D
                 for (int i = 0; i < MM25DGame.Instance.Players.Count; i++)
                 {
                     if (MM25DGame.Instance.Players[i].Robot.Sprite.Body.Tag != null &&
-                        MM25DGame.Instance.Players[i].Robot.Sprite.Body.Tag.Equals(otherOfAnotherQuipo.Entity.Tag) &&
+                        MM25DGame.Instance.Players[i].Robot.Sprite.Body.Tag.Equals(otherCollidable.Entity.Tag) &&
                         MM25DGame.Instance.Players[i].Robot != this)
                     {
                         MM25DGame.Instance.Players[i].Robot.TakeDamage(this.damageID, this.damageVal);

@@ -600,7 +600,7 @@ namespace MM25D
         /// back foot. It returns default(BoundingBox), with Min and Max both at the origin, when
         /// there is no space or nothing is hit.
         /// </summary>
-        public Microsoft.Xna.Framework.BoundingBox GetGroundMeshName()
+        public Microsoft.Xna.Framework.BoundingBox GetGroundBoundingBox()
         {
             BEPUphysics.Space space = (BEPUphysics.Space)_body.Space;
 

@@ -128,12 +128,12 @@ namespace MM25D
                             // Strips the last "_" suffix to get the boss name. For example,
                             // "SnakeMan_2" becomes "SnakeMan".
                             int tmp = (_parent as GameOverScreen)._stageName.LastIndexOf("_");
-                            string ee = (_parent as GameOverScreen)._stageName;
+                            string bossName = (_parent as GameOverScreen)._stageName;
                             if (tmp != -1)
-                                ee = (_parent as GameOverScreen)._stageName.Substring(0, tmp);
+                                bossName = (_parent as GameOverScreen)._stageName.Substring(0, tmp);
                             // Index 4 has no case. Any name that is not matched falls back to
                             // index 0, so it reads ShadowMan's cleared flag.
-                            switch (ee)
+                            switch (bossName)
                             {
                                 case "ShadowMan":
                                     defeatedStage = 0;

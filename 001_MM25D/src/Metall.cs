@@ -181,11 +181,11 @@ namespace MM25D
                     _elapsedTime = postShootingTime;
                     state = NeoMetallState.SHOOTING;
                     // Muzzle sits 4.5 units above the body centre.
-                    Vector3 spawner = new Vector3(0, 4.5f, 0);
+                    Vector3 shootingOffset = new Vector3(0, 4.5f, 0);
                     attack = false;
-                    var m = new NeoMetallProjectile(_sprite.Body.Position + spawner, 0, Sprite.RotateZ, this);
-                    var m2 = new NeoMetallProjectile(_sprite.Body.Position + spawner, 0, Sprite.RotateZ, this);
-                    var m3 = new NeoMetallProjectile(_sprite.Body.Position + spawner, 0, Sprite.RotateZ, this);
+                    var m = new NeoMetallProjectile(_sprite.Body.Position + shootingOffset, 0, Sprite.RotateZ, this);
+                    var m2 = new NeoMetallProjectile(_sprite.Body.Position + shootingOffset, 0, Sprite.RotateZ, this);
+                    var m3 = new NeoMetallProjectile(_sprite.Body.Position + shootingOffset, 0, Sprite.RotateZ, this);
                     AudioPlayer.PlaySfx("sniperarmor_shoot");
                     // Vertical spread: the side shots add +1 and -1 to Y on the unit camera-right
                     // vector, so they leave at about 45 degrees up and down.
@@ -196,31 +196,31 @@ namespace MM25D
                     {
                         if (Sprite.Invert)
                         {
-                            m.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this));
-                            m2.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
-                            m3.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
+                            m.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this));
+                            m2.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
+                            m3.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
 
                         }
                         else
                         {
-                            m.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this));
-                            m2.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
-                            m3.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
+                            m.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this));
+                            m2.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
+                            m3.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
                         }
                     }
                     else
                     {
                         if (Sprite.Invert)
                         {
-                            m.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this));
-                            m2.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
-                            m3.Shoot(_sprite.Body.Position + spawner, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
+                            m.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this));
+                            m2.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
+                            m3.Shoot(_sprite.Body.Position + shootingOffset, MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
                         }
                         else
                         {
-                            m.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this));
-                            m2.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
-                            m3.Shoot(_sprite.Body.Position + spawner, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
+                            m.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this));
+                            m2.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, factor, 0));
+                            m3.Shoot(_sprite.Body.Position + shootingOffset, -MM25DGame.Instance.Camera.Right(this) + new Vector3(0, -factor * 1, 0));
                         }
                     }
                 }

@@ -96,10 +96,9 @@ namespace MM25D
             _head.Position = _body.Position + new Vector3(-15, 0, 0);
             base.Update(gameTime);
 
-            float vca = 90;
             // Re-applied every frame, which overrides any velocity changes from physics. With
             // speedPlayer s, the speed is 90 * s units/s.
-            SetDirection(Vector3.Left * vca);
+            SetDirection(Vector3.Left * 90);
 
             // Removal waits until 1000 ms have passed, so a bus spawned off-screen is not removed
             // before it drives into view.

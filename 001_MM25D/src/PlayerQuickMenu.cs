@@ -193,9 +193,9 @@ namespace MM25D
             int i = 0;
             int j = 11;
             int k = 0;
-            int fuckingAsssetPosition = 10;
+            int topMargin = 10;
             // Each weapon takes a 32 px row; i counts rows, j is the fixed left margin and
-            // fuckingAsssetPosition the top margin. The fourth weapon, for example, sits at y = 10
+            // topMargin the top margin. The fourth weapon, for example, sits at y = 10
             // + 3 * 32 = 106.
             foreach (Weapon w in _attachedTo.Player.Robot.Weapons)
             {
@@ -211,7 +211,7 @@ namespace MM25D
                     colorBlend = new Color(1.0f, 1.0f, 1.0f, _expandPercentage);
                 else
                     colorBlend = new Color(new Vector4(Color.Gray.ToVector3(), _expandPercentage));
-                Vector2 newPosition = position + new Vector2(j, fuckingAsssetPosition + i * 32);
+                Vector2 newPosition = position + new Vector2(j, topMargin + i * 32);
                 // Icons and bars appear only once the panel is at least 90% open, so they never
                 // spill past a frame that is still narrow.
                 if (w.GetOverlay() != null && _expandPercentage >= 0.9f)

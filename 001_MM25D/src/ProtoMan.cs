@@ -1645,10 +1645,10 @@ namespace MM25D
 
                     State = EnemyStates.Jump;
                     _newbody.StanceManager.DesiredStance = Stance.Standing;
-                    Vector3 noseOffset;
-                    if (_newbody.StanceManager.UpdateStance(out noseOffset))
+                    Vector3 newPosition;
+                    if (_newbody.StanceManager.UpdateStance(out newPosition))
                     {
-                        NewBody.Body.Position = noseOffset;
+                        NewBody.Body.Position = newPosition;
                     }
                 }
                 else
@@ -1956,13 +1956,13 @@ namespace MM25D
         public bool CancelSlide()
         {
             _newbody.StanceManager.DesiredStance = Stance.Standing;
-            Vector3 noseOffset;
-            if (_newbody.StanceManager.UpdateStance(out noseOffset))
+            Vector3 newPosition;
+            if (_newbody.StanceManager.UpdateStance(out newPosition))
             {
                 _sprite.CenterOffsetY = -36.5f;
                 // The stance manager gives the body position that keeps the feet in place after
                 // the height change.
-                _newbody.Position = noseOffset;
+                _newbody.Position = newPosition;
                 _slidingsofar = 0;
                 State = EnemyStates.Walk;
                 NewBody.SupportFinder.UpdateSupports();
@@ -1994,10 +1994,10 @@ namespace MM25D
                 }
 
                 _newbody.StanceManager.DesiredStance = Stance.Crouching;
-                Vector3 noseOffset;
-                if (_newbody.StanceManager.UpdateStance(out noseOffset))
+                Vector3 newPosition;
+                if (_newbody.StanceManager.UpdateStance(out newPosition))
                 {
-                    _newbody.Position = noseOffset;
+                    _newbody.Position = newPosition;
 
                     State = EnemyStates.Sliding;
                     // The slide direction is fixed at the start. Pressing the opposite direction

@@ -482,15 +482,15 @@ namespace MM25D
         public float DistanceToClosestPlayer()
         {
             float res = float.MaxValue;
-            float cenas;
+            float distance;
             // Only player 0 counts unless the mode is MULTIPLAYER, in which case players 0 and 1
             // count. This returns float.MaxValue if no player is checked.
             for (int i = 0; i < (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER ? 2 : 1); i++)
             {
-                cenas = DistanceToPlayer(MM25DGame.Instance.Players[i]);
+                distance = DistanceToPlayer(MM25DGame.Instance.Players[i]);
 
-                if (cenas < res)
-                    res = cenas;
+                if (distance < res)
+                    res = distance;
             }
 
             return res;
@@ -499,23 +499,23 @@ namespace MM25D
         public float DistanceXZToClosestPlayer()
         {
             float res = float.MaxValue;
-            float cenas;
+            float distance;
             for (int i = 0; i < (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER ? 2 : 1); i++)
             {
                 // Measures along the plane that player currently moves in: Z when that player's
                 // sprite is rotated for DEPTH, otherwise X.
                 if (MM25DGame.Instance.Players[i].Robot.Sprite.RotateZ)
                 {
-                    cenas =Math.Abs(MM25DGame.Instance.Players[i].Robot.Sprite.Body.Position.Z - Sprite.Body.Position.Z);
-                    if (cenas < res)
-                        res = cenas;
+                    distance =Math.Abs(MM25DGame.Instance.Players[i].Robot.Sprite.Body.Position.Z - Sprite.Body.Position.Z);
+                    if (distance < res)
+                        res = distance;
                 }
                 else
                 {
-                    cenas = Math.Abs(MM25DGame.Instance.Players[i].Robot.Sprite.Body.Position.X - Sprite.Body.Position.X);
+                    distance = Math.Abs(MM25DGame.Instance.Players[i].Robot.Sprite.Body.Position.X - Sprite.Body.Position.X);
 
-                    if (cenas < res)
-                        res = cenas;
+                    if (distance < res)
+                        res = distance;
                 }
             }
 
@@ -525,13 +525,13 @@ namespace MM25D
         public float XdistanceToClosestPlayer()
         {
             float res = float.MaxValue;
-            float cenas;
+            float distance;
             for (int i = 0; i < (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER ? 2 : 1); i++)
             {
-                cenas = XdistanceToPlayer(MM25DGame.Instance.Players[i]);
+                distance = XdistanceToPlayer(MM25DGame.Instance.Players[i]);
 
-                if (cenas < res)
-                    res = cenas;
+                if (distance < res)
+                    res = distance;
             }
 
             return res;
@@ -540,13 +540,13 @@ namespace MM25D
         public float ZdistanceToClosestPlayer()
         {
             float res = float.MaxValue;
-            float cenas;
+            float distance;
             for (int i = 0; i < (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER ? 2 : 1); i++)
             {
-                cenas = ZdistanceToPlayer(MM25DGame.Instance.Players[i]);
+                distance = ZdistanceToPlayer(MM25DGame.Instance.Players[i]);
 
-                if (cenas < res)
-                    res = cenas;
+                if (distance < res)
+                    res = distance;
             }
 
             return res;
@@ -555,13 +555,13 @@ namespace MM25D
         public float YdistanceToClosestPlayer()
         {
             float res = float.MaxValue;
-            float cenas;
+            float distance;
             for (int i = 0; i < (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER ? 2 : 1); i++)
             {
-                cenas = YdistanceToPlayer(MM25DGame.Instance.Players[i]);
+                distance = YdistanceToPlayer(MM25DGame.Instance.Players[i]);
 
-                if (cenas < res)
-                    res = cenas;
+                if (distance < res)
+                    res = distance;
             }
 
             return res;

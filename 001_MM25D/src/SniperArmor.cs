@@ -276,20 +276,20 @@ namespace MM25D
             {
                 // Spawn offset of 7 units up and 7 units forward on whichever axis the walker
                 // moves along.
-                Vector3 SpawningpointspawnOpf = new Vector3(7, 7, 0);
+                Vector3 spawnOffset = new Vector3(7, 7, 0);
 
                 if (CurrentIgnoredAxisISZ() && Sprite.MirrorHz)
-                    SpawningpointspawnOpf = new Vector3(7, 7, 0);
+                    spawnOffset = new Vector3(7, 7, 0);
                 else if (CurrentIgnoredAxisISZ() && !Sprite.MirrorHz)
-                    SpawningpointspawnOpf = new Vector3(-7, 7, 0);
+                    spawnOffset = new Vector3(-7, 7, 0);
 
                 if (!CurrentIgnoredAxisISZ() && !Sprite.MirrorHz)
-                    SpawningpointspawnOpf = new Vector3(0, 7, 7);
+                    spawnOffset = new Vector3(0, 7, 7);
                 else if (!CurrentIgnoredAxisISZ() && Sprite.MirrorHz)
-                    SpawningpointspawnOpf = new Vector3(0, 7, -7);
+                    spawnOffset = new Vector3(0, 7, -7);
 
                 // The projectile is built with ZAxis true when the walker moves along Z.
-                SAProjectile proj = new SAProjectile(Body.Body.Position + SpawningpointspawnOpf, CurrentIgnoredAxisISZ() == false, this);
+                SAProjectile proj = new SAProjectile(Body.Body.Position + spawnOffset, CurrentIgnoredAxisISZ() == false, this);
                 _currentAmountofshots++;
                 if (CurrentIgnoredAxisISZ() == true)
                 {

@@ -384,16 +384,16 @@ namespace MM25D
         private void ChaseTarget(Robot r)
         {
             forward = r.Sprite.Body.Position - _body.Position;
-            float secRotation;
+            float dx;
             if (this.CurrentIgnoredAxisISZ())
             {
-                secRotation = r.Sprite.Body.Position.X - _body.Position.X;
+                dx = r.Sprite.Body.Position.X - _body.Position.X;
             }
             else
             {
-                secRotation = r.Sprite.Body.Position.Z - _body.Position.Z;
+                dx = r.Sprite.Body.Position.Z - _body.Position.Z;
             }
-            float targetAngle = (float)Math.Atan2(r.Sprite.Body.Position.Y - _body.Position.Y, secRotation);
+            float targetAngle = (float)Math.Atan2(r.Sprite.Body.Position.Y - _body.Position.Y, dx);
 
             this.currentAngle = targetAngle;
             this.forward = new Vector3((float)Math.Cos(this.currentAngle), (float)Math.Sin(this.currentAngle), this.forward.Z);

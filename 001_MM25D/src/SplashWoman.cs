@@ -883,17 +883,17 @@ namespace MM25D
 
             // Fish are gathered first and killed afterwards, because killing them while
             // enumerating Components would change the collection during the loop.
-            ArrayList keypressed = new ArrayList();
+            ArrayList fishes = new ArrayList();
 
             foreach (GameComponent comp in MM25DGame.Instance.Components)
             {
                 if (comp is SplashFish)
-                    keypressed.Add(comp);
+                    fishes.Add(comp);
             }
-            while (keypressed.Count > 0)
+            while (fishes.Count > 0)
             {
-                ((keypressed[0] as Robot)).KillNoPowerUp();
-                keypressed.RemoveAt(0);
+                ((fishes[0] as Robot)).KillNoPowerUp();
+                fishes.RemoveAt(0);
             }
         }
 

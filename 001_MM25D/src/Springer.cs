@@ -239,13 +239,13 @@ namespace MM25D
 
             if (((ProtoMan)MM25DGame.Instance.Players[0].Robot).NewBody.SupportFinder.SupportData != null || (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER && ((ProtoMan)MM25DGame.Instance.Players[1].Robot).NewBody.SupportFinder.SupportData != null))
             {
-                if (((ProtoMan)MM25DGame.Instance.Players[0].Robot).NewBody.SupportFinder.SupportData != null && _ecc.GetGroundMeshName().Equals(((ProtoMan)MM25DGame.Instance.Players[0].Robot).NewBody.SupportFinder.SupportData.Value.SupportObject.BoundingBox))
+                if (((ProtoMan)MM25DGame.Instance.Players[0].Robot).NewBody.SupportFinder.SupportData != null && _ecc.GetGroundBoundingBox().Equals(((ProtoMan)MM25DGame.Instance.Players[0].Robot).NewBody.SupportFinder.SupportData.Value.SupportObject.BoundingBox))
                 {
                     // With SPEED 25 this gives 75 units along the walking axis, sign taken from
                     // dir.
                     velo = new Vector2(SPEED * 3, 0) * (dir ? 1 : -1);
                 }
-                else if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER && ((ProtoMan)MM25DGame.Instance.Players[1].Robot).NewBody.SupportFinder.SupportData != null && _ecc.GetGroundMeshName().Equals(((ProtoMan)MM25DGame.Instance.Players[1].Robot).NewBody.SupportFinder.SupportData.Value.SupportObject.BoundingBox))
+                else if (MM25DGame.Instance.MultiplayerMode == StageSelectScreen.Mode.MULTIPLAYER && ((ProtoMan)MM25DGame.Instance.Players[1].Robot).NewBody.SupportFinder.SupportData != null && _ecc.GetGroundBoundingBox().Equals(((ProtoMan)MM25DGame.Instance.Players[1].Robot).NewBody.SupportFinder.SupportData.Value.SupportObject.BoundingBox))
                 {
                     velo = new Vector2(SPEED * 3, 0) * (dir ? 1 : -1);
                 }

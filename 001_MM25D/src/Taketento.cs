@@ -380,7 +380,7 @@ namespace MM25D
             {
                 radians -= MathHelper.TwoPi;
             }
-            float ___ = MathHelper.ToDegrees(radians);
+            float degrees = MathHelper.ToDegrees(radians);
             return radians;
         }
 

@@ -387,10 +387,10 @@ namespace MM25D
 
         public override void Draw(GameTime gameTime)
         {
-            // subtotal is the x position of the labels' center, and sharpness is the x position of
-            // the values' center. Both are in overlay space, not screen pixels.
-            float subtotal = 427f;
-            float sharpness = 918f;
+            // leftColumnX is the x position of the labels' center, and rightColumnX is the x
+            // position of the values' center. Both are in overlay space, not screen pixels.
+            float leftColumnX = 427f;
+            float rightColumnX = 918f;
             Vector2 stringDimensions;
 
             MM25DGame.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, MM25DGame.Instance.OverlayTransform);
@@ -400,28 +400,28 @@ namespace MM25D
                 Color.White
                 );
             stringDimensions = spriteFont.MeasureString("GAME MODE");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "GAME MODE", new Vector2(subtotal - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "GAME MODE", new Vector2(leftColumnX - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("TIME ATTACK TYPE");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "TIME ATTACK TYPE", new Vector2(subtotal - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "TIME ATTACK TYPE", new Vector2(leftColumnX - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("E-TANKS");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "E-TANKS", new Vector2(subtotal - (stringDimensions.X / 2), 249 - (stringDimensions.Y / 2)), (selectedoption == 2) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "E-TANKS", new Vector2(leftColumnX - (stringDimensions.X / 2), 249 - (stringDimensions.Y / 2)), (selectedoption == 2) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("STAGE");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "STAGE", new Vector2(subtotal - (stringDimensions.X / 2), 312 - (stringDimensions.Y / 2)), (selectedoption == 3) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "STAGE", new Vector2(leftColumnX - (stringDimensions.X / 2), 312 - (stringDimensions.Y / 2)), (selectedoption == 3) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("PLAYER 1");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "PLAYER 1", new Vector2(subtotal - (stringDimensions.X / 2), 376 - (stringDimensions.Y / 2)), (selectedoption == 4) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "PLAYER 1", new Vector2(leftColumnX - (stringDimensions.X / 2), 376 - (stringDimensions.Y / 2)), (selectedoption == 4) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("PLAYER 2");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "PLAYER 2", new Vector2(subtotal - (stringDimensions.X / 2), 440 - (stringDimensions.Y / 2)), (selectedoption == 5) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "PLAYER 2", new Vector2(leftColumnX - (stringDimensions.X / 2), 440 - (stringDimensions.Y / 2)), (selectedoption == 5) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("WEAPONS");
-            MM25DGame.SpriteBatch.DrawString(spriteFont, "WEAPONS", new Vector2(subtotal - (stringDimensions.X / 2), 504 - (stringDimensions.Y / 2)), (selectedoption == 6) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, "WEAPONS", new Vector2(leftColumnX - (stringDimensions.X / 2), 504 - (stringDimensions.Y / 2)), (selectedoption == 6) ? Color.White : Color.Gray);
             switch (selectedoption)
             {
                 default:
                     break;
                 case 0:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 122 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 122 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 122 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 122 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f
@@ -429,45 +429,45 @@ namespace MM25D
                     break;
                 case 1:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 185 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 185 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 185 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 185 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f);
                     break;
                 case 2:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 249 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 249 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 249 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 249 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f);
                     break;
                 case 3:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 312 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 312 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 312 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 312 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f);
                     break;
                 case 4:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 376 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 376 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 376 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 376 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f);
                     break;
                 case 5:
                     //triangolino
-                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(sharpness - 220, 440 - (stringDimensions.Y / 2)), Color.White);
+                    MM25DGame.SpriteBatch.Draw(_arrow, new Vector2(rightColumnX - 220, 440 - (stringDimensions.Y / 2)), Color.White);
                     MM25DGame.SpriteBatch.Draw(_arrow,
-                        new Vector2(sharpness + 220, 440 - (stringDimensions.Y / 2)),
+                        new Vector2(rightColumnX + 220, 440 - (stringDimensions.Y / 2)),
                         null,
                         Color.White, 0f,
                         Vector2.Zero, 1f, SpriteEffects.FlipHorizontally, 0f);
@@ -479,29 +479,29 @@ namespace MM25D
             {
                 case 0:
                     stringDimensions = spriteFont.MeasureString("Singleplayer");
-                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Single player", new Vector2(sharpness - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
+                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Single player", new Vector2(rightColumnX - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
                     break;
                 case 1:
                     stringDimensions = spriteFont.MeasureString("Cooperative");
-                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Cooperative", new Vector2(sharpness - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
+                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Cooperative", new Vector2(rightColumnX - (stringDimensions.X / 2), 122 - (stringDimensions.Y / 2)), (selectedoption == 0) ? Color.White : Color.Gray);
                     break;
             }
             switch (TimeAttackTypeOption)
             {
                 case 0:
                     stringDimensions = spriteFont.MeasureString("Practice");
-                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Practice", new Vector2(sharpness - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
+                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Practice", new Vector2(rightColumnX - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
                     break;
                 case 1:
                     stringDimensions = spriteFont.MeasureString("Live");
-                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Live", new Vector2(sharpness - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
+                    MM25DGame.SpriteBatch.DrawString(spriteFont, "Live", new Vector2(rightColumnX - (stringDimensions.X / 2), 185 - (stringDimensions.Y / 2)), (selectedoption == 1) ? Color.White : Color.Gray);
                     break;
             }
             int dummy = EtanksOption;
             stringDimensions = spriteFont.MeasureString(dummy.ToString());
-            MM25DGame.SpriteBatch.DrawString(spriteFont, dummy.ToString(), new Vector2(sharpness - (stringDimensions.X / 2), 249 - (stringDimensions.Y / 2)), (selectedoption == 2) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, dummy.ToString(), new Vector2(rightColumnX - (stringDimensions.X / 2), 249 - (stringDimensions.Y / 2)), (selectedoption == 2) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString(stage[StageOption]);
-            MM25DGame.SpriteBatch.DrawString(spriteFont, stage[StageOption], new Vector2(sharpness - (stringDimensions.X / 2), 312 - (stringDimensions.Y / 2)), (selectedoption == 3) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, stage[StageOption], new Vector2(rightColumnX - (stringDimensions.X / 2), 312 - (stringDimensions.Y / 2)), (selectedoption == 3) ? Color.White : Color.Gray);
             // Internal robot names are turned into display names. Names not listed here are shown
             // as they are.
             string character = chars[Player1Option];
@@ -510,14 +510,14 @@ namespace MM25D
             if (character.Equals("DrLight")) character = "Dr Light";
             if (character.Equals("BadBoxArtMegaMan")) character = "Bad box art Mega Man";
             stringDimensions = spriteFont.MeasureString(character);
-            MM25DGame.SpriteBatch.DrawString(spriteFont, character, new Vector2(sharpness - (stringDimensions.X / 2), 376 - (stringDimensions.Y / 2)), (selectedoption == 4) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, character, new Vector2(rightColumnX - (stringDimensions.X / 2), 376 - (stringDimensions.Y / 2)), (selectedoption == 4) ? Color.White : Color.Gray);
             character = chars[Player2Option];
             if (character.Equals("MegaMan")) character = "Mega Man";
             if (character.Equals("ProtoMan")) character = "Proto Man";
             if (character.Equals("DrLight")) character = "Dr Light";
             if (character.Equals("BadBoxArtMegaMan")) character = "Bad box art Mega Man";
             stringDimensions = spriteFont.MeasureString(character);
-            MM25DGame.SpriteBatch.DrawString(spriteFont, character, new Vector2(sharpness - (stringDimensions.X / 2), 440 - (stringDimensions.Y / 2)), (selectedoption == 5) ? Color.White : Color.Gray);
+            MM25DGame.SpriteBatch.DrawString(spriteFont, character, new Vector2(rightColumnX - (stringDimensions.X / 2), 440 - (stringDimensions.Y / 2)), (selectedoption == 5) ? Color.White : Color.Gray);
             stringDimensions = spriteFont.MeasureString("OK");
             MM25DGame.SpriteBatch.DrawString(spriteFont, "OK", new Vector2(1010 - (stringDimensions.X / 2), 718 - (stringDimensions.Y / 2)), (selectedoption == 7) ? Color.White : Color.Gray);
             for (int i = 0; i < WeaponIcons.Length; ++i)

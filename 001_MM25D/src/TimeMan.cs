@@ -482,14 +482,14 @@ namespace MM25D
             // hits within it return -1.
             _invSoFar = _invTime;
 
-            var ob = damageChart.ContainsKey(did) ? damageChart[did] : 1;
+            var mul = damageChart.ContainsKey(did) ? damageChart[did] : 1;
             // Damage is scaled by the weapon's multiplier, and weapons not in the chart use 1. The
             // result is rounded up, so every hit costs at least 1 life. For example, a TORNADOSHOT
             // with damage 1 does 1 × 0.25 → ceil 1, and a LASERTRIDENT with damage 3 does 3 × 0.5
             // = 1.5 → 2.
-            int tail = (int)Math.Ceiling(damage * ob);
+            int trueDamage = (int)Math.Ceiling(damage * mul);
             // Life never drops below 0 and never rises from a hit.
-            _life = (float)MathHelper.Clamp(_life - tail, 0, _life);
+            _life = (float)MathHelper.Clamp(_life - trueDamage, 0, _life);
             // Once any weapon other than the two busters lands a hit, the buster-only flag stays
             // false for this fight.
             if(did!=damageID.MEGABUSTER && did != damageID.PROTOBUSTER)
@@ -515,7 +515,7 @@ namespace MM25D
         }
         public override void Kill()
         {
-            ExplosionEffect durp = new ExplosionEffect(_sprite.Body.Position, ExplosionEffect.ExplosionType.ExplosionPlayer, GetOrientation());
+            ExplosionEffect explosion = new ExplosionEffect(_sprite.Body.Position, ExplosionEffect.ExplosionType.ExplosionPlayer, GetOrientation());
             //check If the time hands are in the correct configuration
             if (th != null)
             {

@@ -46,9 +46,9 @@ namespace MM25D
             //get the bounding box
             BoundingBox b = new BoundingBox(parameters.BBoxPosition - (parameters.BBoxSize / 2), parameters.BBoxPosition + (parameters.BBoxSize / 2));
             //vacuum up its max min and position in center
-            Vector3 size = b.Max - (b.Max - b.Min) / 2;
+            Vector3 center = b.Max - (b.Max - b.Min) / 2;
             Vector3 width = b.Max - b.Min;
-            _body = new Box(size, width.X, width.Y, width.Z);
+            _body = new Box(center, width.X, width.Y, width.Z);
             // The box only needs broad-phase pairs to find overlaps, so narrow-phase contacts are
             // skipped.
             _body.CollisionInformation.CollisionRules.Personal = BEPUphysics.CollisionRuleManagement.CollisionRule.NoNarrowPhaseUpdate;

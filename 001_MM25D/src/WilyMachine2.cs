@@ -313,9 +313,7 @@ namespace MM25D
             MM25DGame.Instance.PhysicsSystem.Add(_eyeL.Body);
             MM25DGame.Instance.PhysicsSystem.Add(_eyeR.Body);
 
-            System.Collections.ObjectModel.Collection<IGameComponent> blah =
-            MM25DGame.Instance.Components;
-            blah.Add(this);
+            MM25DGame.Instance.Components.Add(this);
 
             // Pins the body to the plane through its starting position with normal Z, so it cannot
             // drift in depth.

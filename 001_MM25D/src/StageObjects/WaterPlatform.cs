@@ -97,19 +97,19 @@ namespace MM25D.StageObjects
             {
                 if (p.Robot is ProtoMan) 
                 {
-                    ProtoMan cast = p.Robot as ProtoMan;
-                    if (cast.NewBody.SupportFinder.HasSupport)
+                    ProtoMan protoMan = p.Robot as ProtoMan;
+                    if (protoMan.NewBody.SupportFinder.HasSupport)
                     {
-                        if (!cast.NewBody.SupportFinder.SupportData.HasValue)
+                        if (!protoMan.NewBody.SupportFinder.SupportData.HasValue)
                             return;
                         // Only entity-backed supports can be compared with the platform body.
                         // Static geometry gives null here.
-                        var support = cast.NewBody.SupportFinder.SupportData.Value.SupportObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable;
+                        var support = protoMan.NewBody.SupportFinder.SupportData.Value.SupportObject as BEPUphysics.Collidables.MobileCollidables.EntityCollidable;
                         if (support != null && _platform.Body.Equals(support.Entity))
                         {
                             // This carries the player along by adding the platform's velocity to
                             // ProtoMan's movement while he stands on it.
-                            cast.AditionalLinearSpeed = _platform.Body.LinearVelocity;
+                            protoMan.AditionalLinearSpeed = _platform.Body.LinearVelocity;
                         }
                     }
                 }
