@@ -105,7 +105,7 @@ namespace MM25D
             MakeDamage();
             
             // A state of 0 marks the hit; rage waits below until _hurtTime has run out.
-            if (state == 0)
+            if (state == EnemyStates.Hurt)
             {
                 rage = true;
             }

@@ -91,7 +91,7 @@ namespace MM25D
             // jump and none on a jump begun in the air.
             if (state == EnemyStates.Jump && landed)
             {
-                ((Weapon as BalladeBuster) as BalladeBuster).LandMine(NewBody.Position);
+                (Weapon as BalladeBuster).LandMine(NewBody.Position);
                 landed = false;
             }
             if (state == EnemyStates.Idle)

@@ -139,7 +139,7 @@ namespace MM25D
       // JustReleased, then Released, so a press made in Control lasts a fixed number of frames.
       for (int i = 0; i < 9; i++)
       {
-        ButtonStatePlus bsp = (ButtonStatePlus)pi.Get(i);
+        ButtonStatePlus bsp = pi.Get(i);
 
         if (bsp == ButtonStatePlus.PressedZero)
           bsp = ButtonStatePlus.Pressed;

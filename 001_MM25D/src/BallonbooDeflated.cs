@@ -210,7 +210,7 @@ namespace MM25D
 
                 if (InvertMovement() == false)
                 {
-                    if ((int)GetOrientation() == (int)Orientation.NATURAL)
+                    if (GetOrientation() == Orientation.NATURAL)
                     {
                         if (_rightdir)
                     {
@@ -324,7 +324,7 @@ namespace MM25D
                     }
                     else
                     {
-                        if ((int)GetOrientation() == (int)Orientation.NATURAL)
+                        if (GetOrientation() == Orientation.NATURAL)
                         {
                             if (_rightdir == false)
                             {
@@ -469,9 +469,7 @@ namespace MM25D
 
             // Atan2 of the vertical and in-plane offsets gives the angle to the target. For
             // example, an offset of (dx 10, dy 10) gives pi/4.
-            float atan = (float)Math.Atan2((r.Sprite.Body.Position.Y - _body.Position.Y), angle);
-           
-            currentAngle = atan;
+            currentAngle = (float)Math.Atan2((r.Sprite.Body.Position.Y - _body.Position.Y), angle);
 
 
             forward = new Vector3((float)Math.Cos(currentAngle), (float)Math.Sin(currentAngle), forward.Z);

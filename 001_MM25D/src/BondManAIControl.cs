@@ -50,7 +50,7 @@ namespace MM25D {
             // Ages each button state by one frame, in the same order as the other AI controls.
             for(int i = 0; i < 9; i++) {
 
-                ButtonStatePlus bsp = (ButtonStatePlus) pi.Get(i);
+                ButtonStatePlus bsp = pi.Get(i);
 
                 if(bsp == ButtonStatePlus.PressedZero) {
                     bsp = ButtonStatePlus.Pressed;

@@ -422,8 +422,7 @@ namespace MM25D
         {
             if (_cameraMode == CameraMode.Automatic)
             {
-                Vector3 finalposition = Vector3.Clamp(_position, _params.MinPos, _params.MaxPos);
-                _position = finalposition;
+                _position = Vector3.Clamp(_position, _params.MinPos, _params.MaxPos);
                 if (_camSwitchAct != null)
                     _camSwitchAct.DoActivate(this);
                 _camSwitchAct = null;

@@ -145,12 +145,12 @@ namespace MM25D
               Entity en = ea.Entity;
               Entity other2 = eb.Entity;
 
-              if (((Entity)other2).Tag != null && ((Entity)other2).Tag is EntityTag)
+              if (other2.Tag != null && other2.Tag is EntityTag)
               {
-                  EntityTag et = (EntityTag)((Entity)other2).Tag;
+                  EntityTag et = (EntityTag)other2.Tag;
                   // Players are excluded by collision group. Damage of int.MaxValue is meant to be
                   // lethal to any IDamageable.
-                  if (et.Owner is IDamageable && ((Entity)other2).CollisionInformation.CollisionRules.Group != CollisionDefinitions.CollisionGroups.Player)
+                  if (et.Owner is IDamageable && other2.CollisionInformation.CollisionRules.Group != CollisionDefinitions.CollisionGroups.Player)
                   {
                       if (falling == true || (_body.IsDynamic && _body.LinearVelocity.Y < -10f))
                       {
@@ -159,7 +159,7 @@ namespace MM25D
                   }
                   // The platform is moved to float.MaxValue on all axes and frozen, which takes it
                   // out of play until Reset restores OriginalPosition.
-                  if (((Entity)other2).CollisionInformation.CollisionRules.Group == CollisionDefinitions.CollisionGroups.Pit)
+                  if (other2.CollisionInformation.CollisionRules.Group == CollisionDefinitions.CollisionGroups.Pit)
                   {
                       _body.Position = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
                       _body.LinearVelocity = Vector3.Zero;

@@ -93,7 +93,7 @@ namespace MM25D
                     else
                     {
                         if (entityTag.Owner is IDamageable)
-                            (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, 2147483647f);
+                            (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, int.MaxValue);
                         // Unlike rising lava, plain lava never turns into fluid when a raft
                         // touches it.
                         if (entityTag.Owner is Raft)
@@ -155,7 +155,7 @@ namespace MM25D
                 else
                 {
                     if (entityTag.Owner is IDamageable)
-                        (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, 2147483647f);
+                        (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, int.MaxValue);
                 }
             }
 

@@ -97,7 +97,7 @@ namespace MM25D
                 else
                 {
                     if (entityTag.Owner is IDamageable)
-                        (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, 2147483647f);
+                        (entityTag.Owner as IDamageable).DoDamage(damageID.LAVA, int.MaxValue);
                     if (entityTag.Owner is Raft)
                     {
                         // The raft's blocks become dynamic with a mass of 200 so they fall instead

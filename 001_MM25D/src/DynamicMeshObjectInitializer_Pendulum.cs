@@ -92,7 +92,7 @@ namespace MM25D
             Matrix[] boneTransforms = new Matrix[m.Model.Bones.Count];
             m.Model.CopyAbsoluteBoneTransformsTo(boneTransforms);
 
-            ModelMesh mesh = m.Model.Meshes[0] as ModelMesh;
+            ModelMesh mesh = m.Model.Meshes[0];
 
             BoundingBox bb = (BoundingBox)mesh.Tag;
             Vector3 bbsize = bb.Max - bb.Min;

@@ -109,8 +109,8 @@ namespace MM25D
             if ((subEntity != null &&
                       subEntity.Entity != null) &&
                       superCollidable != null && subCollidable != null &&
-                      (((subCollidable as BEPUphysics.Collidables.Collidable).CollisionRules.Group == CollisionDefinitions.CollisionGroups.NABSEnemies) || 
-                       ((subCollidable as BEPUphysics.Collidables.Collidable).CollisionRules.Group == CollisionDefinitions.CollisionGroups.InvincibleEnemies)))
+                      ((subCollidable.CollisionRules.Group == CollisionDefinitions.CollisionGroups.NABSEnemies) || 
+                       (subCollidable.CollisionRules.Group == CollisionDefinitions.CollisionGroups.InvincibleEnemies)))
             {
             }
             else if (subEntity != null &&

@@ -152,7 +152,7 @@ namespace MM25D
 
                     if (_axisToRotate.Length() != 0)
                         _axisToRotate.Normalize();
-                    else if ((float)_restRotation == (float)MathHelper.ToRadians(90))
+                    else if ((float)_restRotation == MathHelper.ToRadians(90))
                         _restRotation = 0;
 
                     // An active Roar is never cut off; Dash is queued to play after it instead.

@@ -434,12 +434,12 @@ namespace MM25D
             if (Configuration.Data.Graphics.DisplayModeID >= _displayModes.Count || Configuration.Data.Graphics.DisplayModeID < 0)
                 Configuration.Data.Graphics.DisplayModeID = _displayModes.Count - 1;
             DisplayMode dnew = _displayModes[Configuration.Data.Graphics.DisplayModeID];
-            _viewport.Width = Math.Min(dnew.Width, (int)(dnew.Height * (16.0f / 9.0f)));
+            _viewport.Width = Math.Min(dnew.Width, (int)(dnew.Height * Globals.AspectRatio));
             _viewport.X = (dnew.Width - _viewport.Width) / 2;
             // Height scales by the mode's own aspect over 16:9, so a 1920x1200 mode (1.6) gives
             // 1200*1.6/1.778 = 1080 rows; a mode wider than 16:9 keeps the full screen height and
             // is centred horizontally instead.
-            _viewport.Height = Math.Min(dnew.Height, (int)(dnew.Height * dnew.AspectRatio / (16.0f / 9.0f)));
+            _viewport.Height = Math.Min(dnew.Height, (int)(dnew.Height * dnew.AspectRatio / Globals.AspectRatio));
             _ydisplacement = (dnew.Height - _viewport.Height) / 2;
             // Centres the 16:9 band vertically; with 1920x1200 the bars are (1200-1080)/2 = 60
             // rows top and bottom.

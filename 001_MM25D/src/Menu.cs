@@ -501,7 +501,7 @@ namespace MM25D
             float elapsed = (float)(gameTime.ElapsedGameTime.TotalSeconds);
 
             _totalElapsed += elapsed;
-            if (_totalElapsed > 1.0f / 60.0f)
+            if (_totalElapsed > Globals.GameTick)
             {
                 _totalElapsed -= elapsed;
 

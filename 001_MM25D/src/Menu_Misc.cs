@@ -214,11 +214,11 @@ namespace MM25D
             switch (option)
             {
                 case 0:
-                    Globals.shaderUsed = "MultipleLights"; break;
+                    Globals.shaderUsed = Globals.shader1; break;
                 case 1:
-                    Globals.shaderUsed = "BlackAndWhite"; break;
+                    Globals.shaderUsed = Globals.shader2; break;
                 case 2:
-                    Globals.shaderUsed = "Sepia"; break;
+                    Globals.shaderUsed = Globals.shader3; break;
             }
         }
 

@@ -202,8 +202,8 @@ namespace MM25D
 
                 // Both volumes are rewritten from the two lists, so the stored pair always matches
                 // what is shown. For example, index 50.3 gives 0.503.
-                Configuration.Data.Audio.MusicVolume = (float)_mp_Music.ListIndex / 100;
-                Configuration.Data.Audio.SoundVolume = (float)_mp_SFX.ListIndex / 100;
+                Configuration.Data.Audio.MusicVolume = _mp_Music.ListIndex / 100;
+                Configuration.Data.Audio.SoundVolume = _mp_SFX.ListIndex / 100;
                 Configuration.Data.Audio.MusicVolume = MathHelper.Clamp(Configuration.Data.Audio.MusicVolume, 0, 1);
                 Configuration.Data.Audio.SoundVolume = MathHelper.Clamp(Configuration.Data.Audio.SoundVolume, 0, 1);
 
@@ -221,8 +221,8 @@ namespace MM25D
                     _mp_SFX.ListIndex = 0;
                 _mp_SFX.ListIndex = MathHelper.Clamp(_mp_SFX.ListIndex, 0, 100);
 
-                Configuration.Data.Audio.MusicVolume = (float)_mp_Music.ListIndex / 100;
-                Configuration.Data.Audio.SoundVolume = (float)_mp_SFX.ListIndex / 100;
+                Configuration.Data.Audio.MusicVolume = _mp_Music.ListIndex / 100;
+                Configuration.Data.Audio.SoundVolume = _mp_SFX.ListIndex / 100;
                 Configuration.Data.Audio.MusicVolume = MathHelper.Clamp(Configuration.Data.Audio.MusicVolume, 0, 1);
                 Configuration.Data.Audio.SoundVolume = MathHelper.Clamp(Configuration.Data.Audio.SoundVolume, 0, 1);
 
@@ -249,8 +249,8 @@ namespace MM25D
                     _mp_Music.ListIndex = _mp_Music.List.Count - 1;
                 _mp_Music.ListIndex = MathHelper.Clamp(_mp_Music.ListIndex, 0, 100);
 
-                Configuration.Data.Audio.MusicVolume = (float)_mp_Music.ListIndex / 100;
-                Configuration.Data.Audio.SoundVolume = (float)_mp_SFX.ListIndex / 100;
+                Configuration.Data.Audio.MusicVolume = _mp_Music.ListIndex / 100;
+                Configuration.Data.Audio.SoundVolume = _mp_SFX.ListIndex / 100;
                 Configuration.Data.Audio.MusicVolume = MathHelper.Clamp(Configuration.Data.Audio.MusicVolume, 0, 1);
                 Configuration.Data.Audio.SoundVolume = MathHelper.Clamp(Configuration.Data.Audio.SoundVolume, 0, 1);
 
@@ -265,8 +265,8 @@ namespace MM25D
                     _mp_Music.ListIndex = 0;
                 _mp_Music.ListIndex = MathHelper.Clamp(_mp_Music.ListIndex, 0, 100);
 
-                Configuration.Data.Audio.MusicVolume = (float)_mp_Music.ListIndex / 100;
-                Configuration.Data.Audio.SoundVolume = (float)_mp_SFX.ListIndex / 100;
+                Configuration.Data.Audio.MusicVolume = _mp_Music.ListIndex / 100;
+                Configuration.Data.Audio.SoundVolume = _mp_SFX.ListIndex / 100;
                 Configuration.Data.Audio.MusicVolume = MathHelper.Clamp(Configuration.Data.Audio.MusicVolume, 0, 1);
                 Configuration.Data.Audio.SoundVolume = MathHelper.Clamp(Configuration.Data.Audio.SoundVolume, 0, 1);
 
@@ -299,8 +299,8 @@ namespace MM25D
                             // The volumes are written and saved only here, on leaving. Live
                             // changes before this point are not persisted until the page is
                             // exited.
-                            Configuration.Data.Audio.MusicVolume = (float)_mp_Music.ListIndex / 100;
-                            Configuration.Data.Audio.SoundVolume = (float)_mp_SFX.ListIndex / 100;
+                            Configuration.Data.Audio.MusicVolume = _mp_Music.ListIndex / 100;
+                            Configuration.Data.Audio.SoundVolume = _mp_SFX.ListIndex / 100;
                             Configuration.Save();
 
                             AudioPlayer.ChangeVolume(Configuration.Data.Audio.MusicVolume);

@@ -78,7 +78,7 @@ namespace MM25D
         {
             get
             {
-                return ((float)1.0f / _numFramesTotal) * _frame;
+                return (1.0f / _numFramesTotal) * _frame;
             }
         }
 

@@ -130,11 +130,9 @@ namespace MM25D
 
 
 
-            Vector3 additionalGravity = AdditionalGravity;
-            Cylinder body = this._body.Body;
             // Subtracting (0, 3.5, 0) each frame lowers Y velocity by 3.5 per frame on top of the
             // engine's own gravity.
-            body.LinearVelocity -= additionalGravity;
+            this._body.Body.LinearVelocity -= AdditionalGravity;
 
 
             base.Update(gameTime);

@@ -450,7 +450,7 @@ namespace MM25D
            
             // The damage is rounded up after the modifier is applied, so any hit does at least 1
             // damage. For example, 2 * .32 = 0.64 rounds up to 1, and 3 * 3 = 9.
-            int dmg = (int)Math.Ceiling((float)(damage * modifier));
+            int dmg = (int)Math.Ceiling(damage * modifier);
             // Clamping keeps the life from going below 0.
             _life = MathHelper.Clamp(_life - dmg, 0, _life);
             _invSoFar = _invTime;
@@ -473,12 +473,12 @@ namespace MM25D
                if (!Globals.busteronly[1])
                    Globals.busteronly[1] = justbuster;
                if(Globals.BusterOnly())
-               AchievementNotification.ShowNotification(11);
+               AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
                 if (!Globals.oneshotman[1])
                     Globals.oneshotman[1] = true;
                
                 if (Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
                 if(ownweapon)
                 switch (did)
                 {

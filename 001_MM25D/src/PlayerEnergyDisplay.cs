@@ -199,7 +199,7 @@ namespace MM25D
             // Runs the animation step only once more than 1/60 s has built up; slower frames still
             // advance one step each, so the bars move at a fixed rate per step rather than per
             // second.
-            if (_totalElapsed > (1f/60f))
+            if (_totalElapsed > Globals.GameTick)
             {
                 //LIFE
                 //Count down from the _energyHealth index to zero looking for an element which must be "emptied".

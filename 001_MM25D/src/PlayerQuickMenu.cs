@@ -100,7 +100,7 @@ namespace MM25D
             // _totalElapsed is never reset, so after the first frame past about 16.7 ms this check
             // always passes and the menu moves 0.125 per Update call, reaching full or empty in
             // eight calls.
-            if (_totalElapsed > (16.6666681f / 1000.0f))
+            if (_totalElapsed > MM25DGame.GameTick)
             {
                 // Update our expansion percentage
                 _expandPercentage += (0.125f * _expandFactor);

@@ -82,7 +82,7 @@ namespace MM25D
             Vector3 pos = Vector3.Zero;
 
             if (parameters is MM25DContentLibBase.SpawnableParameters_Player)
-                pos = ((MM25DContentLibBase.SpawnableParameters_Player)(parameters as MM25DContentLibBase.SpawnableParameters_Player)).Position;
+                pos = (parameters as MM25DContentLibBase.SpawnableParameters_Player).Position;
 
             _newbody = new CharacterController(pos, 15, 8, 4.5f, 1, 40, CollisionDefinitions.CollisionGroups.NCEnemies, this);
             _newbody.JumpSpeed = JumpSpeed;
@@ -169,11 +169,11 @@ namespace MM25D
             float mod = 1;
 
             if (damageChart.ContainsKey(did) == true)
-                mod = (float)damageChart[did];
+                mod = damageChart[did];
 
             // Rounded up, so even small multipliers cost at least 1 point: 1 × 0.32 → 1, 2 × 2.5 →
             // 5.
-            int res = (int)Math.Ceiling((float)damage * mod);
+            int res = (int)Math.Ceiling(damage * mod);
 
             // Clamp keeps life from going below 0 on overkill.
             _life = MathHelper.Clamp(_life - res, 0, _life);
@@ -197,13 +197,13 @@ namespace MM25D
                 // Shows the notification after the slot is updated, so the check includes this
                 // kill.
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
 
                 if (!Globals.oneshotman[2])
                     Globals.oneshotman[2] = true;
 
                 if(Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
 
             }
 

@@ -219,9 +219,7 @@ namespace MM25D
                 return false;
 
             // Adds a random upward boost of 0 to 199 to the normal jump.
-            Vector3 rand = new Vector3(0, (float)(new Random().Next(0, 200)), 0);
-
-            self.Sprite.Body.LinearVelocity += rand;
+            self.Sprite.Body.LinearVelocity += new Vector3(0, new Random().Next(0, 200), 0);
             pi.Jump = ButtonStatePlus.JustPressed;
 
             return true;

@@ -166,10 +166,9 @@ namespace MM25D
                 }
                 if (active)
                 {
-                    var block = _blocks[i].Body;
                     // Gravity scaled by Globals.speedPlayer and the frame time is added by hand,
                     // since kinematic bodies are not moved by the gravity setting.
-                    block.LinearVelocity += MM25DGame.Instance.PhysicsSystem.ForceUpdater.Gravity * Globals.speedPlayer * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    _blocks[i].Body.LinearVelocity += MM25DGame.Instance.PhysicsSystem.ForceUpdater.Gravity * Globals.speedPlayer * (float)gameTime.ElapsedGameTime.TotalSeconds;
                     
                     // A player standing on this block and not sliding is snapped to its top (block
                     // Y + HalfHeight + 7.4) so the rider moves with the raft instead of bouncing.

@@ -30,7 +30,7 @@ namespace MM25D
             Vector3 pos = Vector3.Zero;
 
             if (parameters is SpawnableParameters_Player)
-                pos = ((SpawnableParameters_Player)(parameters as SpawnableParameters_Player)).Position;
+                pos = (parameters as SpawnableParameters_Player).Position;
 
             // Placed in the Player collision group, unlike QuickMan, so she collides as a player
             // character.
@@ -211,7 +211,7 @@ namespace MM25D
             Vector3 pos = Vector3.Zero;
 
             if (parameters is SpawnableParameters_Player)
-                pos = ((SpawnableParameters_Player)(parameters as SpawnableParameters_Player)).Position;
+                pos = (parameters as SpawnableParameters_Player).Position;
 
             _newbody = new CharacterController(pos, 15, 8, 4.5f, 1, 40, CollisionDefinitions.CollisionGroups.Player, this);
             _newbody.JumpSpeed = JumpSpeed;

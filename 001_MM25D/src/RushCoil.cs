@@ -223,8 +223,7 @@ namespace MM25D
             //deals with landing
             if (!landed && (owner.Sprite.Body.Position.Y - _body.Position.Y) > -10f && !wascollidingwithblocks && _ecc.LandObject())
             {
-                ReadOnlyList<CollidablePairHandler> b = _body.CollisionInformation.Pairs;
-                foreach (CollidablePairHandler c in b)
+                foreach (CollidablePairHandler c in _body.CollisionInformation.Pairs)
                 {
                     Collidable other;
                     if (c.BroadPhaseOverlap.EntryA != _body.CollisionInformation)

@@ -83,10 +83,10 @@ namespace MM25D
 
             MakeDamage();
 
-            ((BEPUphysics.Entities.Entity)this._body).LocalInertiaTensorInverse = new BEPUphysics.MathExtensions.Matrix3X3();
+            this._body.LocalInertiaTensorInverse = new BEPUphysics.MathExtensions.Matrix3X3();
             if(this._sprite.GetAnimSequence().Equals("Idle") && this.DistanceToClosestPlayer() < distanceActivate)
             {
-                ((SpriteObject)this._sprite).setAnimationSequence("Flash", false, 0, 0, -1, true);
+                this._sprite.setAnimationSequence("Flash", false, 0, 0, -1, true);
             }
             if (this._sprite.GetAnimSequence().Equals("Flash"))
             {

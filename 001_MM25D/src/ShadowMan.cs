@@ -389,14 +389,14 @@ namespace MM25D
                 if (!Globals.busteronly[0])
                     Globals.busteronly[0] = justbuster;
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
 
                 // Every defeat of this robot is recorded for the one-shot achievement check.
                 if (!Globals.oneshotman[0])
                     Globals.oneshotman[0] = true;
                 if (Globals.OneShotMan())
                 {
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
                 }
             }
             return _life;

@@ -403,7 +403,7 @@ namespace MM25D
 
             // Integer damage can never push _life below zero, because the clamp's upper bound is
             // the current _life. Example: _life 3, trueDamage 5, result 0.
-            _life = (float)MathHelper.Clamp(_life - trueDamage, 0, _life);
+            _life = MathHelper.Clamp(_life - trueDamage, 0, _life);
             // Any hit from a weapon other than the two busters clears justbuster for the rest of
             // the fight. Hits absorbed while teleporting or invulnerable do not clear it, because
             // those return before this point.
@@ -425,14 +425,14 @@ namespace MM25D
                 if (!Globals.busteronly[3])
                     Globals.busteronly[3] = justbuster;
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
 
                 // This slot is set on every defeat. Nothing in the damage path checks how many
                 // hits were taken.
                 if (!Globals.oneshotman[3])
                     Globals.oneshotman[3] = true;
                 if (Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
             }
             return _life;
         }

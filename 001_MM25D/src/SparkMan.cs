@@ -433,7 +433,7 @@ namespace MM25D
                 // Only sets the flag, never clears it, so a buster-only win that is already
                 // recorded stays recorded.
                 if (!Globals.busteronly[0]) Globals.busteronly[0] = justbuster;
-                if (Globals.BusterOnly()) AchievementNotification.ShowNotification(11);
+                if (Globals.BusterOnly()) AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
             }
 
             return _life;

@@ -138,7 +138,7 @@ namespace MM25D
                 Type t = Type.GetType("MM25D." + parameters.ClassName);
                 Activator.CreateInstance(t);
                 _spawnedObject = (ISpawnable)Activator.CreateInstance(t);
-                _spawnedObject.Init(parameters as SpawnableParametersBase);
+                _spawnedObject.Init(parameters);
             }
         }
     }

@@ -853,15 +853,15 @@ namespace MM25D
                 if (!Globals.busteronly[7])
                     Globals.busteronly[7] = justbuster;
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
                 if (!Globals.oneshotman[7])
                     Globals.oneshotman[7] = true;
                 if (Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
             }
 
 
-            return (float)_life;
+            return _life;
         }
 
         public override void Kill()

@@ -195,7 +195,7 @@ namespace MM25D
             {
                 // Milliseconds is only the millisecond part of the frame time, so a frame of one
                 // second or more counts as zero here.
-                _invSoFar -= (int)gameTime.ElapsedGameTime.Milliseconds;
+                _invSoFar -= gameTime.ElapsedGameTime.Milliseconds;
                 if (_invSoFar <= 0)
                     _sprite.toDraw = true;
                 else

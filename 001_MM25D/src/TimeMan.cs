@@ -165,7 +165,7 @@ namespace MM25D
                     {
                         // Contact damage of 4 goes to whichever player's body tag matches the
                         // touching entity. Only pairs that include the Player group get this far.
-                        if (MM25DGame.Instance.Players[i].Robot.Sprite.Body.Tag.Equals(((EntityCollidable)otherCollid).Entity.Tag))
+                        if (MM25DGame.Instance.Players[i].Robot.Sprite.Body.Tag.Equals(otherCollid.Entity.Tag))
                         {
                             MM25DGame.Instance.Players[i].Robot.TakeDamage(MM25D.damageID.TIMEMAN, 4);
                         }
@@ -359,7 +359,7 @@ namespace MM25D
                 // Horizontal speed in the air depends on jump height: 60 on the low jump and 130
                 // on the high one. It is 0 on the ground and during "SlowTime", so the boss only
                 // moves while jumping.
-                if (((CharacterController)_newbody).JumpSpeed == JumpSpeed1)
+                if (_newbody.JumpSpeed == JumpSpeed1)
                     WalkingSpeed = 60.0f;
                 else
                     WalkingSpeed = 130.0f;
@@ -374,7 +374,7 @@ namespace MM25D
                 // because Next(0, 2) returns 0 or 1.
                 if (oldYspeed > 0 && currentYspeed < 0)
                 {
-                    if (((CharacterController)_newbody).JumpSpeed == JumpSpeed2)
+                    if (_newbody.JumpSpeed == JumpSpeed2)
                     {
                         if (SlowingTime)
                             SlowTime();
@@ -489,7 +489,7 @@ namespace MM25D
             // = 1.5 → 2.
             int trueDamage = (int)Math.Ceiling(damage * mul);
             // Life never drops below 0 and never rises from a hit.
-            _life = (float)MathHelper.Clamp(_life - trueDamage, 0, _life);
+            _life = MathHelper.Clamp(_life - trueDamage, 0, _life);
             // Once any weapon other than the two busters lands a hit, the buster-only flag stays
             // false for this fight.
             if(did!=damageID.MEGABUSTER && did != damageID.PROTOBUSTER)
@@ -505,11 +505,11 @@ namespace MM25D
                 if (!Globals.busteronly[5])
                     Globals.busteronly[5] = justbuster;
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
                 if (!Globals.oneshotman[5])
                     Globals.oneshotman[5] = true;
                 if (Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
             }
             return _life;
         }

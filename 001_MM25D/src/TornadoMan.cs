@@ -446,13 +446,13 @@ namespace MM25D
                     Globals.busteronly[4] = justbuster;
 
                 if (Globals.BusterOnly())
-                    AchievementNotification.ShowNotification(11);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.BUSTERONLY);
 
                 if (!Globals.oneshotman[4])
                     Globals.oneshotman[4] = true;
 
                 if (Globals.OneShotMan())
-                    AchievementNotification.ShowNotification(17);
+                    AchievementNotification.ShowNotification((int)AchievementNotification.Achievements.ONESHOTMAN);
 
             }
             return _life;

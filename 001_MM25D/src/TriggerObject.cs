@@ -18,7 +18,7 @@ namespace MM25D
         public List<MM25DContentLibBase.Trigger> ToActivate()
         {
             List<MM25DContentLibBase.Trigger> tri = new List<MM25DContentLibBase.Trigger>();
-            foreach (MM25DContentLibBase.Trigger t in _parameters.Triggers) tri.Add((MM25DContentLibBase.Trigger)t);
+            foreach (MM25DContentLibBase.Trigger t in _parameters.Triggers) tri.Add(t);
             return tri;
         }
         public void SetActivatable(MM25DContentLibBase.Trigger t, IActivatable iact)

@@ -221,12 +221,12 @@ namespace PCInput
                     }
                     else if (controls.Mapping[(int)player][i].GetType() == typeof(Keys))
                     {
-                        PlayerIndex playIn = (PlayerIndex)(int)player;
+                        PlayerIndex playIn = player;
                         Keys key = (Keys)controls.Mapping[(int)player][i];
 
                         // Keyboard bindings are checked through the player's own input handler,
                         // input1 for player One and input2 for everyone else.
-                        if ((int)playIn == (int)PlayerIndex.One)
+                        if (playIn == PlayerIndex.One)
                         {
                             if (MM25DGame.ScreenManager.input1.IsKeyPressed(key, player, out playIn))
                             {

@@ -117,7 +117,7 @@ namespace MM25D.StageObjects
             {
                 // When State is greater than 1 the door moves faster. Clamping keeps progress in
                 // the range [0, 1].
-                _progress += _door.Parameters.CompressSpeed * (int)_state;
+                _progress += _door.Parameters.CompressSpeed * _state;
 
                 _progress = MathHelper.Clamp(_progress, 0, 1);
                 HandleMotion(dt);

@@ -171,7 +171,7 @@ namespace MM25D.StageObjects
                 {
                     // The window length is Parameters.Timer in milliseconds, counted down in
                     // Update.
-                    _elapsedB1 = (float)(Parameters.Timer);
+                    _elapsedB1 = Parameters.Timer;
                     for (int i = 0; i < lights.Length/2; i++)
                     {
                         lights[i].Animations[0].additionalTextureOffset = 0.5f;
@@ -192,7 +192,7 @@ namespace MM25D.StageObjects
                 
                 if (_elapsedB2 <= 0)
                 {
-                    _elapsedB2 = (float)(Parameters.Timer);
+                    _elapsedB2 = Parameters.Timer;
                     for (int i = lights.Length/2; i < lights.Length; i++)
                     {
                         lights[i].Animations[0].additionalTextureOffset = 0.5f;
