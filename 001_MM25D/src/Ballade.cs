@@ -199,9 +199,8 @@ namespace MM25D
                 return -1;
 
             float Multiplier = (damageChart.ContainsKey(did)) ? damageChart[did] : 1;
-            // The multiplier is rounded up before use, so 0.25 and 0.5 both count as 1 and 4.5
-            // counts as 5; with damage 2 and SEARCHSNAKE that is 10.
-            Multiplier = (int)Math.Ceiling(Multiplier);
+            // The product is rounded up, so a hit always costs at least 1: with damage 2 and
+            // SEARCHSNAKE (4.5) that is 9, with PHARAOHSHOTL (0.25) it is 1.
             int damageAmount = (int)Math.Ceiling((damage * Multiplier));
             // Clamps at zero so life never goes negative; the upper bound is the current life,
             // since damage cannot heal.
