@@ -247,6 +247,8 @@ namespace MM25D
                     // This runs every straight-flight frame, so linearSpeed always holds the
                     // latest full-speed velocity, already multiplied by speedPlayer.
                     linearSpeed = _body.LinearVelocity;
+                    // The turn timer starts from zero when a turn begins.
+                    _elapsedTimer = 0;
                     var v = _body.LinearVelocity;
                     v.Normalize();
                     // Casting a ray along the heading against the camera frustum's side planes
