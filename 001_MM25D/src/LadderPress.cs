@@ -154,9 +154,6 @@ namespace MM25D
                     if (_sprite.GetAnimSequence().Equals("Idle"))
                     {
                         _state = State.IDLE;
-                        // After each press cycle the press always heads toward endPos, whichever
-                        // way it was going before.
-                        movingTowardsEnd = true;
                     }
                     break;
             }
