@@ -53,9 +53,9 @@ namespace MM25D
             float elapsed;
             elapsed = gameTime.ElapsedGameTime.Milliseconds * Globals.speedPlayer;
              _totalElapsed += elapsed;
-            // Once instance is set it is never cleared, so only the first umbrella is ever
-            // spawned; the timer keeps running.
-            if (this._totalElapsed >= TARGETTIME && instance == null)
+            // A new umbrella comes once the previous one is removed; the timer keeps running
+            // meanwhile.
+            if (this._totalElapsed >= TARGETTIME && (instance == null || instance.IsRemoved()))
             {
                 _totalElapsed -= TARGETTIME;
                 SpawnableParameters_Default parameters = new SpawnableParameters_Default();
