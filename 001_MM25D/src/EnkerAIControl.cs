@@ -403,9 +403,10 @@ namespace MM25D
             ProtoMan p = (ProtoMan)r;
 
             int rnd = rand.Next(0, 4);
-            // The longer slide time and the 400 ms countdown are set before the ground check, so
+            // As with Jump, only one slide in four uses the longer slide time, and only right
+            // after a wall edge; it and the 400 ms countdown are set before the ground check, so
             // they stay in place even when the slide is refused.
-            p.SlidingTime = longSlideTime;
+            p.SlidingTime = (rnd == 2 && longslideJumpEnabled) ? longSlideTime : originalSlideTime;
             _elapsedSliding = 400;
 
             if (!p.IsOnGround() || p.State == EnemyStates.Sliding)
