@@ -246,8 +246,8 @@ namespace MM25D
                     _shotsFired = 0;
                 }
             }
-            // One pass over all contact pairs both detects the player and moves the state machine
-            // along.
+            // One pass over all contact pairs detects the player and the walls; the sink and rise
+            // follow it.
             foreach (CollidablePairHandler i in _body.CollisionInformation.Pairs)
             {
                 CollidablePairHandler pair = i;
@@ -351,14 +351,14 @@ namespace MM25D
                             if (c.PenetrationDepth > 0)
                             {
 
-                                // A wall contact on the leading side ends the hover: +X/+Z when
-                                // inverted, -X/-Z otherwise.
+                                // A wall contact on the leading side ends the hover: -X/+Z when
+                                // inverted, +X/-Z otherwise.
                                 if (param.inverted)
                                 {
                                     if (c.Normal == MM25DGame.Instance.Camera.Right(this) ||
                                     c.Normal == -MM25DGame.Instance.Camera.Right(this))
                                     {
-                                        if (c.Position.X > _body.Position.X ||
+                                        if (c.Position.X < _body.Position.X ||
                                         c.Position.Z > _body.Position.Z)
                                         {
                                             Kill();
@@ -370,7 +370,7 @@ namespace MM25D
                                     if (c.Normal == MM25DGame.Instance.Camera.Right(this) ||
                                                            c.Normal == -MM25DGame.Instance.Camera.Right(this))
                                     {
-                                        if (c.Position.X < _body.Position.X ||
+                                        if (c.Position.X > _body.Position.X ||
                                         c.Position.Z < _body.Position.Z)
                                         {
                                             Kill();
@@ -381,42 +381,42 @@ namespace MM25D
                         }
                     }
                 }
-                if (state == HoverState.SINKING)
+            }
+            if (state == HoverState.SINKING)
+            {
+                // Lerp runs from the rest height to 4 units lower over 250 ms; at _elapsed =
+                // 125 it is 2 units down.
+                _body.Position =
+                new Vector3(_body.Position.X,
+                    MathHelper.Lerp(idlePos.Y, idlePos.Y - SINKINGDEPTH,
+                    _elapsed / SINKINGTIME),
+                    _body.Position.Z);
+                if (_elapsed >= SINKINGTIME)
                 {
-                    // Lerp runs from the rest height to 4 units lower over 250 ms; at _elapsed =
-                    // 125 it is 2 units down.
-                    _body.Position =
-                    new Vector3(_body.Position.X,
-                        MathHelper.Lerp(idlePos.Y, idlePos.Y - SINKINGDEPTH,
-                        _elapsed / SINKINGTIME),
-                        _body.Position.Z);
-                    if (_elapsed >= SINKINGTIME)
-                    {
-                        // The return skips the remaining pairs for this frame, so the rise begins
-                        // cleanly next frame from _elapsed 0.
-                        state = HoverState.RISING;
-                        new ExplosionEffect(_body.Position, ExplosionEffect.ExplosionType.HoverDust, GetOrientation(), 0);
-                        _elapsed = 0;
-                        return;
-                    }
+                    // The return ends this frame's update, so the rise begins cleanly next frame
+                    // from _elapsed 0.
+                    state = HoverState.RISING;
+                    new ExplosionEffect(_body.Position, ExplosionEffect.ExplosionType.HoverDust, GetOrientation(), 0);
+                    _elapsed = 0;
+                    return;
                 }
-                if (state == HoverState.RISING)
+            }
+            if (state == HoverState.RISING)
+            {
+                _body.Position =
+                new Vector3(_body.Position.X,
+                    MathHelper.Lerp(idlePos.Y - SINKINGDEPTH, idlePos.Y + 0.2f,
+                    _elapsed / SINKINGTIME),
+                    _body.Position.Z);
+                if (_elapsed >= SINKINGTIME)
                 {
-                    _body.Position =
-                    new Vector3(_body.Position.X,
-                        MathHelper.Lerp(idlePos.Y - SINKINGDEPTH, idlePos.Y + 0.2f,
-                        _elapsed / SINKINGTIME),
-                        _body.Position.Z);
-                    if (_elapsed >= SINKINGTIME)
-                    {
-                        state = HoverState.WALKING;
-                        // Kinematic from here on: contacts no longer push it and only the velocity
-                        // set above moves it.
-                        _body.BecomeKinematic();
-                        _sprite.setAnimationSequence("Move", false, 0, 0, -1, true);
-                        _sprite.setNextAnimationSequence(null);
-                        return;
-                    }
+                    state = HoverState.WALKING;
+                    // Kinematic from here on: contacts no longer push it and only the velocity
+                    // set above moves it.
+                    _body.BecomeKinematic();
+                    _sprite.setAnimationSequence("Move", false, 0, 0, -1, true);
+                    _sprite.setNextAnimationSequence(null);
+                    return;
                 }
             }
         }
