@@ -79,6 +79,8 @@ namespace MM25D.Tests
                 {
                     EndStage(game);
                     StandIn(game, "Wily" + n + "_singleplayer");
+                    if (n == 3)
+                        Wily3Enemies(game);
                 }
 
                 // Door1's trigger starts the rescue scene, which gives control back at its end.
@@ -133,6 +135,26 @@ namespace MM25D.Tests
         {
             MM25DGame.Instance.Players[0].Control = new EndAIControl(game.Game);
             game.Player1.State = EnemyStates.TeleportOutStart;
+        }
+
+        /// <summary>
+        /// On Wily3 a ladder press whose run is longer than one idle period still gets back to its
+        /// start, and a quarter in Ballade's damage chart takes one point from a 2-damage hit.
+        /// </summary>
+        private static void Wily3Enemies(GameHarness game)
+        {
+            Vector3 start = game.Player1.NewBody.Position + new Vector3(40, 20, 0), end = start + new Vector3(0, 50, 0);
+            LadderPress press = new LadderPress();
+            press.Init(new MM25DContentLibBase.SpawnableParameters_Jamacy { startPos = start, endPos = end, UniqueName = "press" });
+            game.Until(() => { game.Player1.Life = 28; return Vector3.Distance(press.Sprite.Body.Position, end) < 2; }, 900);
+            game.Until(() => { game.Player1.Life = 28; return Vector3.Distance(press.Sprite.Body.Position, start) < 2; }, 900);
+            press.Remove();
+
+            Ballade ballade = new Ballade();
+            ballade.Init(new MM25DContentLibBase.SpawnableParameters_Player { Position = start });
+            ballade.State = EnemyStates.Idle;
+            Assert.Equal(27, ballade.TakeDamage(damageID.PHARAOHSHOTL, 2));
+            ballade.Remove();
         }
 
         private static void StandIn(GameHarness game, string stage)
